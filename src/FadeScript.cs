@@ -71,11 +71,10 @@ public class FadeScript : MonoBehaviour {
     }
 
     /// <summary>
-    /// Sets alpha at once without animation; a running fade is stopped only when showing, so a
-    /// fade-out still in progress can go on and override the hide.
+    /// Sets alpha at once without animation, stopping any running fade.
     /// </summary>
     public void ShowForce(bool fadeIn) {
-        if (fadeIn && gameObject.activeSelf) {
+        if (gameObject.activeSelf) {
             StopAllCoroutines();
         }
         Color c;

@@ -97,7 +97,8 @@ public enum UpgradeType
 	supply,
 	hull,
 	engine,
-	mobility
+	mobility,
+	none
 }
 
 public enum AllianceJoinMethod

@@ -1,0 +1,107 @@
+// The scenes and prefabs of the game, built in code as the editor would have saved them: the
+// GameObjects, their components and the serialized fields wired. Only what the scripts look up.
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Example
+{
+	public static partial class Scenes
+	{
+		// Build settings: the hangar is scene 2; maps load by name.
+		static readonly string[] build = { "login", "loading", "hangar", "quickmatch", "tutorial", "match" };
+
+		public static void Start(string scene)
+		{
+			SceneManager.scenesInBuild = build;
+			SceneManager.build = Build;
+			EngineHost.BeginEdit();
+			Prefabs();
+			EngineHost.EndEdit();
+			SceneManager.LoadScene(scene);
+			EngineHost.Step();
+		}
+
+		static void Build(string scene)
+		{
+			Console.WriteLine("scene " + scene);
+			switch (scene)
+			{
+				case "hangar": Hangar(); break;
+				case "tutorial": Tutorial(); break;
+				case "quickmatch": QuickMatch(); break;
+				default: Match(scene); break;
+			}
+		}
+
+		static void Prefabs() {}
+
+		static void Hangar()
+		{
+			new GameObject("FlagsDictionary", typeof(FlagsDictionary));
+			Transform canvas = Object("Canvas", null, typeof(RectTransform), typeof(Canvas)).transform;
+			Object("StoreShine", canvas, typeof(RectTransform), typeof(ShineAnimation))
+				.GetComponent<ShineAnimation>().Set("frames", new[] { Sprite.Create("shine0"), Sprite.Create("shine1"), Sprite.Create("shine2") });
+		}
+
+		static void Tutorial()
+		{
+			Transform canvas = Object("Canvas", null, typeof(RectTransform), typeof(Canvas)).transform;
+			GameObject msg = Object("TutorialMsg", canvas, typeof(RectTransform), typeof(FadeScript), typeof(TutorialMsg));
+			msg.GetComponent<TutorialMsg>().Set("toFade", msg.GetComponent<FadeScript>())
+				.Set("nukeImage", Object("Nuke", msg.transform, typeof(RectTransform), typeof(Image)))
+				.Set("ticketImage", Object("Ticket", msg.transform, typeof(RectTransform), typeof(Image)))
+				.Set("centered", Label("Centered", msg.transform)).Set("left", Label("Left", msg.transform));
+		}
+
+		static void QuickMatch() {}
+
+		static void Match(string map)
+		{
+			Transform world = Object("Map").transform;
+			GameObject buoy = Object("Buoy", world, typeof(UpDownPong));
+			buoy.GetComponent<UpDownPong>().Set("max", Object("BuoyMax", buoy.transform).transform);
+			buoy.transform.Find("BuoyMax").localPosition = Vector3.up * 0.5f;
+			Object("Flag", world, typeof(EdgeFixedRotation)).GetComponent<EdgeFixedRotation>().axis = RotationAxis.x;
+			Object("Wake", world, typeof(TrailEmitter)).GetComponent<TrailEmitter>().Set("rateOverDistance", 4);
+
+			Transform hud = Object("HUD", null, typeof(RectTransform), typeof(Canvas)).transform;
+			Counter<FuelCounter>("Fuel", hud);
+			Counter<VipCounter>("Vip", hud);
+		}
+
+		static void Counter<T>(string name, Transform hud) where T : ScoreCounterBase
+		{
+			GameObject go = Object(name + "Counter", hud, typeof(RectTransform), typeof(T));
+			go.GetComponent<T>().Set("totalTxt", Label(name + "Total", go.transform))
+				.Set("addedTxt", Label(name + "Added", go.transform)).Set("center", Object(name + "Center", go.transform, typeof(RectTransform)).transform);
+		}
+
+		// Helpers for building: a GameObject under a parent, with components.
+		public static GameObject Object(string name, Transform parent = null, params Type[] components)
+		{
+			var go = new GameObject(name, components);
+			if (parent != null) go.transform.SetParent(parent, false);
+			return go;
+		}
+
+		// Sets a serialized field, as the inspector does, whatever its access.
+		public static T Set<T>(this T component, string field, object value) where T : Component
+		{
+			for (Type t = component.GetType(); t != null; t = t.BaseType)
+			{
+				var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+				if (f != null) { f.SetValue(component, value); return component; }
+			}
+			throw new MissingFieldException(component.GetType().Name, field);
+		}
+
+		public static Text Label(string name, Transform parent, string text = "")
+		{
+			Text t = Object(name, parent, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+			t.text = text;
+			return t;
+		}
+	}
+}

@@ -1,0 +1,5 @@
+public enum ItemType
+{
+	Leaderboard1,
+	Leaderboard3
+}

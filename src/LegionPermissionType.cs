@@ -1,0 +1,6 @@
+public enum LegionPermissionType
+{
+	AnyoneCanJoin,
+	Closed,
+	Permission
+}

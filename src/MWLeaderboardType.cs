@@ -1,0 +1,9 @@
+/// <summary>
+/// Indexes UILeaderboard.presenters.
+/// </summary>
+public enum MWLeaderboardType
+{
+	MyLeague,
+	Global,
+	Weekly
+}

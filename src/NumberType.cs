@@ -1,0 +1,5 @@
+public enum NumberType
+{
+	Generic,
+	USD
+}

@@ -1,0 +1,8 @@
+public enum ResultRowType
+{
+	kills,
+	streaks,
+	suicides,
+	paybacks,
+	total
+}

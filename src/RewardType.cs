@@ -1,0 +1,8 @@
+public enum RewardType
+{
+	Tech,
+	Decal,
+	Pattern,
+	Diamonds,
+	Money
+}

@@ -1,0 +1,6 @@
+public enum RotationAxis
+{
+	x,
+	y,
+	z
+}

@@ -1,0 +1,7 @@
+public enum StatType
+{
+	Armor,
+	Movement,
+	Attack,
+	FireSpeed
+}

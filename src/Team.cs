@@ -1,0 +1,6 @@
+public enum Team
+{
+	none,
+	red,
+	blue
+}

@@ -1,0 +1,6 @@
+public enum TechCategory
+{
+	defensive,
+	offensive,
+	miner_damage
+}

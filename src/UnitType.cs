@@ -1,0 +1,8 @@
+/// <summary>
+/// Value = index into TitleData.squadSettings.
+/// </summary>
+public enum UnitType
+{
+	suicideDrone,
+	suicideSpider
+}

@@ -1,0 +1,25 @@
+public enum WeaponType
+{
+	cannon,
+	lightCannon,
+	missile,
+	lightMissile,
+	homingMissile,
+	HOMINGMISSILE,
+	grenadeLauncher,
+	grenade,
+	spreadGun,
+	spreadBomb,
+	LMG,
+	MMG,
+	HMG,
+	flameThrower,
+	flakCannon,
+	shield,
+	mine,
+	droneSuicide,
+	droneSwarm,
+	godzilla,
+	explosiveBarrel,
+	gasTruck
+}
