@@ -18,6 +18,7 @@ namespace Example
 			SceneManager.build = Build;
 			EngineHost.BeginEdit();
 			Prefabs();
+			GameData();
 			EngineHost.EndEdit();
 			SceneManager.LoadScene(scene);
 			EngineHost.Step();
@@ -35,7 +36,26 @@ namespace Example
 			}
 		}
 
-		static void Prefabs() {}
+		static void Prefabs()
+		{
+			NetworkPrefabs();
+			VehiclePrefabs();
+			ProjectilePrefabs();
+			PickupPrefabs();
+		}
+
+		// Each part of the game adds its objects in a file of its own (Scenes.<Area>.cs).
+		static partial void NetworkPrefabs();
+		static partial void VehiclePrefabs();
+		static partial void ProjectilePrefabs();
+		static partial void PickupPrefabs();
+		static partial void HangarScreens(Transform canvas);
+		static partial void TutorialParts(Transform canvas);
+		static partial void QuickMatchParts();
+		static partial void MatchNetwork(string map, Transform world, Transform hud);
+		static partial void MatchVehicles(Transform world, Transform hud);
+		static partial void MatchHazards(Transform world);
+		static partial void MatchHud(Transform world, Transform hud);
 
 		static void Hangar()
 		{
@@ -43,6 +63,7 @@ namespace Example
 			Transform canvas = Object("Canvas", null, typeof(RectTransform), typeof(Canvas)).transform;
 			Object("StoreShine", canvas, typeof(RectTransform), typeof(ShineAnimation))
 				.GetComponent<ShineAnimation>().Set("frames", new[] { Sprite.Create("shine0"), Sprite.Create("shine1"), Sprite.Create("shine2") });
+			HangarScreens(canvas);
 		}
 
 		static void Tutorial()
@@ -53,9 +74,10 @@ namespace Example
 				.Set("nukeImage", Object("Nuke", msg.transform, typeof(RectTransform), typeof(Image)))
 				.Set("ticketImage", Object("Ticket", msg.transform, typeof(RectTransform), typeof(Image)))
 				.Set("centered", Label("Centered", msg.transform)).Set("left", Label("Left", msg.transform));
+			TutorialParts(canvas);
 		}
 
-		static void QuickMatch() {}
+		static void QuickMatch() { QuickMatchParts(); }
 
 		static void Match(string map)
 		{
@@ -69,6 +91,10 @@ namespace Example
 			Transform hud = Object("HUD", null, typeof(RectTransform), typeof(Canvas)).transform;
 			Counter<FuelCounter>("Fuel", hud);
 			Counter<VipCounter>("Vip", hud);
+			MatchNetwork(map, world, hud);
+			MatchVehicles(world, hud);
+			MatchHazards(world);
+			MatchHud(world, hud);
 		}
 
 		static void Counter<T>(string name, Transform hud) where T : ScoreCounterBase

@@ -266,7 +266,7 @@ public class PickupsManager : Photon.MonoBehaviour {
 					minDist = tempDist;
 					nearestPickup = go.transform.position;
 				}
-				if (water == false && tankController.vehicleType == VehicleType.common) {
+				if (water == false && tankController.vehicleType == VehicleType.ground) {
 					minDist = tempDist;
 					nearestPickup = go.transform.position;
 				}

@@ -2,10 +2,6 @@ using UnityEngine;
 using System.Collections;
 using CodeStage.AntiCheat.ObscuredTypes;
 
-public enum TerrainType { normal, sand, snow, water };
-public enum VehicleType { ground, water, sky };
-public enum Tech { none, medkit, shield, emp, nuke, defenseTurret, godzilla, abaddon, ignis, mine, droneMedic, droneSuicide };
-
 public class TankController : Photon.MonoBehaviour {
 
 	[Header("Tank Controller")]

@@ -50,7 +50,7 @@ public class WeaponsData : MonoBehaviour
 
 	[SerializeField] WeaponSettings[] settings;
 
-	public WeaponSettings GetSetting(WeaponType weaponType, UIStats stat)
+	public WeaponSettings GetSetting(WeaponType weaponType, UIStats stat = default(UIStats))
 	{
 		// An unknown type falls back to default settings.
 		var s = new WeaponSettings();

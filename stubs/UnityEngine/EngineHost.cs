@@ -238,6 +238,9 @@ namespace UnityEngine
 			Physics.Reset();
 			PlayerPrefs.DeleteAll();
 			SceneManagement.SceneManager.Reset();
+			ExitGames.Client.Photon.Chat.ChatClient.Reset();
+			I2.Loc.LocalizationManager.Reset();
+			global::PhotonNetwork.Reset();
 		}
 
 		static void Guard(Action a)

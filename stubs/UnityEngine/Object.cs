@@ -56,9 +56,9 @@ namespace UnityEngine
 			GameObject copy = CloneTree(source, map);
 			copy.name = source.name + "(Clone)";
 			Transform t = copy.transform;
+			foreach (var pair in map) if (pair.Key is Component) Serialization.CopyFields(pair.Key, pair.Value, map);
 			if (parent != null) t.SetParent(parent, worldStays);
 			if (position.HasValue) { t.position = position.Value; t.rotation = rotation.Value; }
-			foreach (var pair in map) if (pair.Key is Component) Serialization.CopyFields(pair.Key, pair.Value, map);
 			if (!EngineHost.editing) copy.EnterScene();
 			return (T)map[original];
 		}

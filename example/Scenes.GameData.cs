@@ -1,0 +1,17 @@
+// The data the game keeps across scenes, as login leaves it: the catalog, the player's profile
+// (which loads the title data) and the weapon settings. Each keeps itself with DontDestroyOnLoad,
+// so they are built once, in this order.
+using UnityEngine;
+
+namespace Example
+{
+	public static partial class Scenes
+	{
+		static void GameData()
+		{
+			Object("Catalog", null, typeof(Catalog), typeof(VehicleUpgradeTransform));
+			Object("MyProfile", null, typeof(MyProfile));
+			Object("WeaponsData", null, typeof(WeaponsData));
+		}
+	}
+}

@@ -1,0 +1,302 @@
+using System;
+using System.Collections.Generic;
+using CodeStage.AntiCheat.ObscuredTypes;
+using PlayFab;
+using PlayFab.ClientModels;
+using UnityEngine;
+
+/// <summary>
+/// The player's profile, kept across scenes. A new player starts with the catalog's first
+/// vehicle and the currencies of the title data; the server's answers update it.
+/// </summary>
+public class MyProfile : MonoBehaviour
+{
+	/// <summary>
+	/// Values of the match that analytics reports.
+	/// </summary>
+	public class EpValues
+	{
+		public int starting_vehicle, vehicle_used, defend_equip, attack_equip, reconnect;
+		public int mega_explosion, spread_bomb, spread_gun, fire_rate_up, damage_up, turtle, speed_up, kaiju, health_recovery;
+		public float matchmaking_time, auto_aim_used, manual_aim_used, primary_weapon_used, secondary_weapon_used;
+		public bool bot_battle = true, vehicle_changed;
+
+		public void Clear()
+		{
+			starting_vehicle = vehicle_used = defend_equip = attack_equip = reconnect = 0;
+			mega_explosion = spread_bomb = spread_gun = fire_rate_up = damage_up = turtle = speed_up = kaiju = health_recovery = 0;
+			matchmaking_time = auto_aim_used = manual_aim_used = primary_weapon_used = secondary_weapon_used = 0f;
+			bot_battle = true;
+			vehicle_changed = false;
+		}
+	}
+
+	[Serializable]
+	public class Profile
+	{
+		public string id, name, country;
+
+		// "null" when the player is in no legion.
+		public string legion = "null", legionId = "null";
+		public int legionRole;
+
+		public int division, battles;
+		public ulong xp, leagueXP, vp;
+		public uint money, diamond;
+
+		public uint activeVehicle;
+
+		// Catalog ids; -1 for an empty slot or none.
+		public int activeDefensive = -1, activeOffensive = -1, activePattern = -1, activeDecal = -1;
+
+		public TutorialStep tutorialStep;
+
+		public List<ObscuredPlayerVehicle> vehicles = new List<ObscuredPlayerVehicle>();
+
+		public List<Consumable> decals = new List<Consumable>(), patterns = new List<Consumable>();
+
+		// By honor key: the progress, and the tiers collected.
+		public Dictionary<string, ulong> honorItems = new Dictionary<string, ulong>();
+		public Dictionary<string, int> honorCollected = new Dictionary<string, int>();
+
+		// Uses left, by tech id.
+		public Dictionary<int, int> techs = new Dictionary<int, int>();
+
+		// -1 stands for the active vehicle.
+		public ObscuredPlayerVehicle GetVehicleData(int id = -1)
+		{
+			uint vehicleId = id < 0 ? (uint)activeVehicle : (uint)id;
+			return vehicles.Find(v => v.id == vehicleId);
+		}
+
+		public void UpdateVehicleData(PlayerVehicle data)
+		{
+			vehicles.RemoveAll(v => v.id == data.id);
+			vehicles.Add(new ObscuredPlayerVehicle(data));
+		}
+
+		public int GetUpgradeLevel(UpgradeType t)
+		{
+			return GetVehicleData().GetUpgradeLevel(t);
+		}
+
+		public bool IsUpgrading(UpgradeType t)
+		{
+			return GetVehicleData().currentUpgrade == t;
+		}
+
+		public UpgradeType GetCurrentUpgradeType()
+		{
+			return GetVehicleData().currentUpgrade;
+		}
+
+		// The server time (ms) when the active vehicle's upgrade is done.
+		public ulong GetCurrentUpgradeTime()
+		{
+			return GetVehicleData().upgradeTime;
+		}
+
+		public ObscuredInt GetVehicleUpgradeVipLevel()
+		{
+			return Utils.GetVipLevel(vp);
+		}
+
+		public int GetStrongestVehicle()
+		{
+			int strongest = 0;
+			foreach (ObscuredPlayerVehicle v in vehicles)
+				strongest = Mathf.Max(strongest, Instance.GetCombatStrength(Catalog.Instance.GetVehicleStats((int)(uint)v.id)));
+			return strongest;
+		}
+
+		public float GetStrongestArmor()
+		{
+			float armor = 0f;
+			foreach (ObscuredPlayerVehicle v in vehicles)
+				armor = Mathf.Max(armor, Catalog.Instance.GetVehicleStats((int)(uint)v.id).armor);
+			return armor;
+		}
+
+		public void UpdateTechCount(int itemId, int amount, string instanceId)
+		{
+			techs[itemId] = amount;
+		}
+
+		public void AddNewDecal(string itemId, ulong expiration)
+		{
+			decals.Add(new Consumable { id = itemId, expiration = expiration });
+		}
+
+		public void AddNewPattern(string itemId, ulong expiration)
+		{
+			patterns.Add(new Consumable { id = itemId, expiration = expiration });
+		}
+
+		/// <summary>
+		/// True when the progress reaches a tier not yet collected; id is that tier.
+		/// </summary>
+		public bool HasHonorReward(string key, out int id)
+		{
+			ulong progress;
+			honorItems.TryGetValue(key, out progress);
+			honorCollected.TryGetValue(key, out id);
+			return id < TitleData.honor[key].Count && progress >= TitleData.honor[key][id].target;
+		}
+	}
+
+	public static MyProfile Instance;
+
+	public static bool autoTarget;
+
+	public static EpValues epValues = new EpValues();
+
+	public Profile profile;
+
+	public InGameData inGameData = new InGameData();
+
+	public bool Effects = true, Props = true;
+
+	public bool firstMatch = true;
+
+	public bool VIPEnabled;
+
+	public bool waiting;
+
+	public bool queueActionIsActive;
+
+	List<Action> queue = new List<Action>();
+
+	// The server's clock in ms.
+	public ulong playfabTimestamp
+	{
+		get { return (ulong)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
+	}
+
+	void Awake()
+	{
+		if (Instance != null)
+		{
+			DestroyImmediate(gameObject);
+			return;
+		}
+		Instance = this;
+		DontDestroyOnLoad(gameObject);
+
+		TitleData.Load();
+		PlayerVehicle first = new PlayerVehicle { id = (uint)Catalog.Instance.GetFirstVehicle() };
+		profile = new Profile
+		{
+			id = Utils.GetDeviceID(),
+			name = "Player",
+			country = "US",
+			money = TitleData.startMoney,
+			diamond = TitleData.startDiamond,
+			activeVehicle = first.id
+		};
+		profile.UpdateVehicleData(first);
+	}
+
+	public static void SetCloudScriptRevision(ref ExecuteCloudScriptRequest request)
+	{
+		// The live revision runs unless a request names another; this build names none.
+	}
+
+	public int GetCombatStrength(UIStats stats)
+	{
+		return (int)(stats.attack + stats.armor + stats.fireSpeed + stats.movement);
+	}
+
+	public int GetCombatStrength(int vehicleId, int decal, int pattern, PlayerVehicle v)
+	{
+		return GetCombatStrength(Catalog.Instance.GetVehicleStats((byte)v.firePower, (byte)v.supply, (byte)v.hull, (byte)v.engine, (byte)v.mobility, vehicleId, pattern, decal));
+	}
+
+	// Runs before the actions already waiting.
+	public void EnqueueFirst(Action action)
+	{
+		queue.Insert(0, action);
+	}
+
+	public void GetHonorFromJSON(GetHonorResponse response)
+	{
+		for (int i = 0; i < response.keys.Length; i++)
+		{
+			profile.honorItems[response.keys[i]] = response.progress[i];
+			profile.honorCollected[response.keys[i]] = response.collected[i];
+		}
+	}
+
+	public void CollectHonorReward(string key)
+	{
+		int id;
+		if (profile.HasHonorReward(key, out id))
+			CollectHonorReward(key, id);
+	}
+
+	public void CollectHonorReward(string key, int id)
+	{
+		Call("collectHonorReward", new Dictionary<string, string> { { "key", key }, { "id", id.ToString() } }, json =>
+		{
+			BuyResponse response = JsonUtility.FromJson<BuyResponse>(json);
+			if (!response.success)
+				return;
+			profile.money = response.virtualCurrency.mn;
+			profile.diamond = response.virtualCurrency.dm;
+			if (response.honorChanged)
+				GetHonorFromJSON(response.honorResponse);
+		});
+	}
+
+	/// <summary>
+	/// Sends the match's result; the server answers the profile with the rewards credited.
+	/// </summary>
+	public void MatchOverCall()
+	{
+		Call("matchOver", new Dictionary<string, string> { { "data", JsonUtility.ToJson(inGameData) } }, json =>
+		{
+			Profile p = JsonUtility.FromJson<Profile>(json);
+			profile.money = p.money;
+			profile.diamond = p.diamond;
+			profile.xp = p.xp;
+			profile.leagueXP = p.leagueXP;
+			profile.division = p.division;
+			profile.battles = p.battles;
+		});
+	}
+
+	public void PullInfo()
+	{
+		Call("getPlayerInfo", null, json =>
+		{
+			Profile p = JsonUtility.FromJson<Profile>(json);
+			profile.legion = p.legion;
+			profile.legionId = p.legionId;
+			profile.legionRole = p.legionRole;
+		});
+	}
+
+	// The server's legion fields tell whether the player is still in the legion.
+	public void CheckIfKickedFromLegion()
+	{
+		PullInfo();
+	}
+
+	public void GetUpdatedVehicleData(int vehicleId)
+	{
+		Call("getVehicleData", new Dictionary<string, string> { { "vehicleId", "v" + vehicleId.ToString("000") } }, json =>
+		{
+			profile.UpdateVehicleData(JsonUtility.FromJson<PlayerVehicle>(json));
+		});
+	}
+
+	void Call(string function, Dictionary<string, string> parameters, Action<string> onResult)
+	{
+		ExecuteCloudScriptRequest request = new ExecuteCloudScriptRequest { FunctionName = function, FunctionParameter = parameters };
+		SetCloudScriptRevision(ref request);
+		PlayFabClientAPI.ExecuteCloudScript(request, result =>
+		{
+			if (result.FunctionResult != null)
+				onResult(result.FunctionResult.ToString());
+		}, error => Debug.Log(function + ": " + error.ErrorMessage));
+	}
+}

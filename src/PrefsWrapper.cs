@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public static class PrefsWrapper
+{
+	public static void Save()
+	{
+		PlayerPrefs.Save();
+	}
+}

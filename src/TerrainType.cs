@@ -1,0 +1,1 @@
+public enum TerrainType { normal, sand, snow, water };

@@ -1,0 +1,6 @@
+public struct VehicleStat
+{
+	public float hp;
+
+	public float speed;
+}

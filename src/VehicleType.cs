@@ -1,0 +1,1 @@
+public enum VehicleType { ground, water, sky };
