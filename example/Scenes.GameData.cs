@@ -1,6 +1,6 @@
 // The data the game keeps across scenes, as login leaves it: the catalog, the player's profile
-// (which loads the title data) and the weapon settings. Each keeps itself with DontDestroyOnLoad,
-// so they are built once, in this order.
+// (which loads the title data), the weapon settings and the assets. Each keeps itself with
+// DontDestroyOnLoad, so they are built once, in this order.
 using UnityEngine;
 
 namespace Example
@@ -12,6 +12,7 @@ namespace Example
 			Object("Catalog", null, typeof(Catalog), typeof(VehicleUpgradeTransform));
 			Object("MyProfile", null, typeof(MyProfile));
 			Object("WeaponsData", null, typeof(WeaponsData));
+			Object("AssetsDownloader", null, typeof(AssetsDownloader));
 		}
 	}
 }

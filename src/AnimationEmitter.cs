@@ -9,8 +9,13 @@ public class AnimationEmitter : MonoBehaviour
 	[SerializeField]
 	int particleCount = 2;
 
+	void Awake()
+	{
+		canEmit = !MyProfile.Instance || MyProfile.Instance.Effects;
+	}
+
 	/// <summary>
-	/// Emits nothing while canEmit is false, which is its default.
+	/// Emits nothing while canEmit is false: with the player's effects off.
 	/// </summary>
 	public void Emit()
 	{

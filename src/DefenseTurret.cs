@@ -107,7 +107,7 @@ public class DefenseTurret : Photon.MonoBehaviour
         maxHp = hp;
 
         machineGun.weaponBase = (WeaponType)(int)catalogData.baseWeapon;
-        machineGun.damagePercent = (ObscuredShort)-stats.attack;
+        machineGun.damagePercent = (ObscuredShort)(-stats.attack);
         machineGun.Setup(stats);
         machineGun.owner = owner;
     }

@@ -397,15 +397,34 @@ public class DroneScript : Photon.MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// A drone has no hp of its own: any hit brings it down.
+    /// </summary>
     [PunRPC]
     void AddDroneDamage(short bulletDamage, byte shooterId)
     {
+        if (dead)
+        {
+            return;
+        }
 
+        Die();
     }
 
+    /// <summary>
+    /// The drone's state for a client that missed it: no hp left means it is down; otherwise a
+    /// suicide drone chases playerId, unless that is its owner.
+    /// </summary>
     [PunRPC]
     void UpdateHpPosition(short hp, byte playerId)
     {
-
+        if (hp <= 0)
+        {
+            AddDroneDamage(hp, playerId);
+        }
+        else if (type == Tech.droneSuicide && playerId != owner)
+        {
+            DroneAction(0, playerId);
+        }
     }
 }

@@ -43,7 +43,7 @@ public class GrenadeLauncherWeapon : WeaponBase
 	public override void Dead ()
 	{
 		base.Dead ();
-		CancelInvoke ("CanFireAgain");
+		CancelInvoke ("CoolDown");
 		CoolDown ();
 	}
 

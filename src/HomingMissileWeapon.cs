@@ -82,6 +82,10 @@ public class HomingMissileWeapon : WeaponBase {
             missile.layer = 8;
             bullet.hitMask = GameParams.Instance.bulletGroundMask;
         }
+        // OnEnable starts the steering from steeringStart, so this shot's rates go in first.
+        bullet.steeringStart = weapon.minError;
+        bullet.steeringEnd = weapon.maxError;
+        bullet.steeringAcceleration = weapon.errorTime;
         // Activation runs OnEnable, which resets shooterId, isMine and other fields, so everything
         // below must be assigned after this call.
         missile.SetActive (true);
@@ -102,9 +106,6 @@ public class HomingMissileWeapon : WeaponBase {
         bullet.rig.isKinematic = !photonView.isMine;
         bullet.GetComponent<Collider> ().isTrigger = !photonView.isMine;
         bullet.target = theTarget;
-        bullet.steeringStart = weapon.minError;
-        bullet.steeringEnd = weapon.maxError;
-        bullet.steeringAcceleration = weapon.errorTime;
         // Starts the hit sweep at the muzzle instead of where the pooled missile last was.
         bullet.prevPos = bulletDefPos;
         var boxCols = GetComponents<BoxCollider>();

@@ -163,9 +163,8 @@ public class InGameTask : MonoBehaviour
             {
                 if (activeTask[i].Completed)
                 {
-                    // A completed task is never reset; this also stops the loop over any later
-                    // tasks of the same type.
-                    return;
+                    // A completed task is never reset.
+                    continue;
                 }
                 activeTask[i].count = 0;
             }

@@ -95,12 +95,12 @@ public class MineScript : Photon.MonoBehaviour
                     {
                         // Offline play has no room to send an RPC to, so the blast runs locally.
                         MineExplode();
+                        return;
                     }
                     else if (!GamePool.Instance.vehicles[i].GetComponent<NetworkTank>().IsMineAndNotNpc)
                     {
-                        // There is no return here, so several vehicles inside the radius can send
-                        // several explode RPCs in one frame.
                         photonView.RPC("MineExplode", PhotonTargets.All);
+                        return;
                     }
                 }
             }

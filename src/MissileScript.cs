@@ -64,7 +64,7 @@ public class MissileScript : MonoBehaviour
         isMine = false;
         velocity = Vector3.up;
         update = true;
-        speed = 0.1f;
+        speed = startSpeed;
         // The wobble starts at 40 degrees and fades by 10 per second, so it is gone after 4
         // seconds.
         randomOffset = 40f;

@@ -67,7 +67,7 @@ public class MuzzleFireManager : MonoBehaviour
 				freeFire.transform.rotation = trans.rotation;
 				// Parented so the flash follows the muzzle while it plays.
 				freeFire.transform.parent = trans;
-				freeFire.SetActive(true);
+				freeFire.GetComponent<MuzzleFireScript>().CannonShoot();
 				break;
 			}
 		}

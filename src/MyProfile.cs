@@ -194,6 +194,8 @@ public class MyProfile : MonoBehaviour
 			activeVehicle = first.id
 		};
 		profile.UpdateVehicleData(first);
+		foreach (string key in TitleData.honor.Keys)
+			profile.honorItems[key] = 0;
 	}
 
 	public static void SetCloudScriptRevision(ref ExecuteCloudScriptRequest request)
@@ -261,6 +263,19 @@ public class MyProfile : MonoBehaviour
 			profile.leagueXP = p.leagueXP;
 			profile.division = p.division;
 			profile.battles = p.battles;
+		});
+	}
+
+	/// <summary>
+	/// Tells the server that the player enters a match; it answers the match's tasks.
+	/// </summary>
+	public void EnterMatch(Action<ServerTask> onTask)
+	{
+		Call("enterMatch", null, json =>
+		{
+			EnterMatchResponse response = JsonUtility.FromJson<EnterMatchResponse>(json);
+			if (response.success)
+				onTask(response.task);
 		});
 	}
 

@@ -450,6 +450,9 @@ public class NetworkManager : MonoBehaviour
             if (OnEnterMatch != null)
                 OnEnterMatch();
 
+            if (!tutorial)
+                MyProfile.Instance.EnterMatch(InGameTask.Instance.Set);
+
             // Every client seeds NPC names from the room's stored seed so all of them generate the
             // same names. The tutorial has no such room property and uses a fixed seed instead.
             GamePool.GenerateNpcNames(tutorial ? 666 : int.Parse(PhotonNetwork.room.CustomProperties[RoomProperties.npcNamesSeed].ToString()));
@@ -520,8 +523,7 @@ public class NetworkManager : MonoBehaviour
 
     void OnPhotonJoinRoomFailed(object[] codeAndMsg)
     {
-        // This check does not clear a name that has a value.
-        if (string.IsNullOrEmpty(quickMatchRoomName))
+        if (!string.IsNullOrEmpty(quickMatchRoomName))
             quickMatchRoomName = null;
 
         kickedCode = int.Parse(codeAndMsg[0].ToString());
@@ -531,11 +533,10 @@ public class NetworkManager : MonoBehaviour
 
     void JoinLeaderMatch()
     {
-        // Disconnecting does not stop this call. The join attempt below still runs in the same
-        // invocation.
         if (Time.time - invitedTimeOut > 20f)
         {
             DisconnectUser(true, DisconectReason.legionInviteTimeout);
+            return;
         }
 
         if (!PhotonNetwork.inRoom)

@@ -48,6 +48,9 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 	private IEnumerator
 		runningCoroutine = null;
 
+	private Coroutine
+		npcLoop;
+
 	private void Awake ()
 	{
 		Instance = this;
@@ -73,7 +76,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 
 		StopAllCoroutines ();
 		CancelInvoke ("SendPing");
-		StartCoroutine (AddingNpc ());
+		npcLoop = StartCoroutine (AddingNpc ());
 		InvokeRepeating ("SendPing", 1f, 5);
 
 	}
@@ -774,10 +777,10 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 	public void RestartNPC ()
 	{
 		try {
-			StopCoroutine (AddingNpc ());
+			StopCoroutine (npcLoop);
 		} catch {
 		}
-		StartCoroutine (AddingNpc ());
+		npcLoop = StartCoroutine (AddingNpc ());
 	}
 
 	public void UserDisconnected (PhotonPlayer p)

@@ -117,7 +117,7 @@ public class PickupsManager : Photon.MonoBehaviour {
 		PickUpData data = PickUps.pickups [PickUpList.spreadBomb];
 		WeaponSettings setting = WeaponsData.Instance.GetSetting (WeaponType.spreadGun);
 		int total = (int)data.time;
-		float polar = 360f / (total - 1);
+		float polar = 360f / total;
 		while (total > 0) {
 			total--;
 			GameObject bullet = ObjectPooler.spreadGunBullet.GetPooledObject ();

@@ -1,3 +1,6 @@
 public enum PropState
 {
+	intact,
+	damaged,
+	destroyed
 }

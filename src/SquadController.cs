@@ -90,7 +90,7 @@ public class SquadController : Photon.MonoBehaviour
             photonView.RPC("SpawnSquad", PhotonTargets.AllViaServer, GetSpawnPoint(), (short)Random.Range(0, 32767));
         }
         yield return new WaitForSeconds(0.5f);
-        StartCoroutine(MainCoroutine());
+        StartCoroutine("MainCoroutine");
     }
 
     /// <summary>
@@ -409,14 +409,14 @@ public class SquadController : Photon.MonoBehaviour
 
             try
             {
-                StopCoroutine(MainCoroutine());
+                StopCoroutine("MainCoroutine");
             }
             catch
             {
 
             }
 
-            StartCoroutine(MainCoroutine());
+            StartCoroutine("MainCoroutine");
         }
     }
 

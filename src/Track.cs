@@ -1,4 +1,5 @@
 public enum Track
 {
+	battle,
 	end
 }

@@ -71,8 +71,8 @@ public class UIHonorItem : MonoBehaviour
   }
 
   /// <summary>
-  /// Undoes ShowCollect only when it ran, since the item may be reused for a reward that is not
-  /// collectable.
+  /// Undoes ShowCollect or Done only when one of them ran, since the item may be reused for a
+  /// reward that is neither collectable nor done.
   /// </summary>
   public void Refresh()
   {
@@ -84,10 +84,12 @@ public class UIHonorItem : MonoBehaviour
     btnCollect.gameObject.SetActive(false);
     rewardIcon.gameObject.SetActive(true);
     textAchReward.gameObject.SetActive(true);
+    textDone.SetActive(false);
   }
 
   public void Done()
   {
+    changed = true;
     rewardIcon.gameObject.SetActive(false);
     textAchReward.gameObject.SetActive(false);
     fillProgress.transform.parent.gameObject.SetActive(false);

@@ -261,10 +261,9 @@ public class UILeaderboard : UIBaseMultiScreen
     int selectedUserPos = -1;
     UILeaderboardItem item;
 
-    // League entries outside this XP range are skipped; the top division uses its own lower border
-    // as the ceiling as well.
+    // League entries outside this XP range are skipped; the top division has no ceiling.
     ulong minLeague = (ulong)TitleData.division[(int)MyProfile.Instance.profile.division];
-    ulong maxLeague = (ulong)TitleData.division[(int)MyProfile.Instance.profile.division];
+    ulong maxLeague = ulong.MaxValue;
 
     // pos counts only the rows shown, so skipped league entries leave no gaps in the ranking.
     int pos = 1;

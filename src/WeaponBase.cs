@@ -336,10 +336,7 @@ public abstract class WeaponBase : Photon.MonoBehaviour
 				lockedTargetTank = lockedTarget.GetComponent<NetworkTank>();
 			autoTargetTimer = 0;
 		}
-		// The timer only advances while nothing is locked, so a lost lock triggers a rescan within
-		// 0.5 s.
-		if( lockedTarget == null )
-			autoTargetTimer += Time.deltaTime;
+		autoTargetTimer += Time.deltaTime;
 	}
 
 	void WeaponUpdate()

@@ -174,5 +174,7 @@ namespace UnityEngine.AI
 	public class NavMeshObstacle : Behaviour
 	{
 		public NavMeshObstacleShape shape;
+		public bool carving, carveOnlyStationary;
+		public float carvingTimeToStationary = 0.5f;
 	}
 }

@@ -53,6 +53,7 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity;
+		public Vector3 angularVelocity;
 		public bool isKinematic;
 		public bool useGravity = true;
 

@@ -104,6 +104,7 @@ namespace UnityEngine
 
 		void Awake() { if (playOnAwake && clip != null) isPlaying = true; }
 		public void Play() { isPlaying = true; }
+		public void Play(ulong delay) { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
 	}
 

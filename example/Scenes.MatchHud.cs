@@ -1,0 +1,194 @@
+// The part of a match that the player handles and sees besides the vehicles: the pickup and the
+// tutorial prefabs, the joysticks, the diamond counter, the task list, the emoji bar, the pickup
+// spawn points with their timers, a camouflage bush and the effect managers.
+using System;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Example
+{
+	public static partial class Scenes
+	{
+		static partial void PickupPrefabs()
+		{
+			// The title data's pickup table, as login hands it to the game.
+			PickUps.Set(JObject.Parse(Resources.Load<TextAsset>("TitleData").text)["pickups"].ToString());
+
+			GameObject manager = Object("PickupsManager", null, typeof(PhotonView), typeof(PickupsManager));
+			manager.GetComponent<PickupsManager>().Set("pickupPrefab", HudPickup());
+			Resources.Register("PickupsManager", EngineHost.MakeAsset(manager));
+			Resources.Register("TutorialManager", EngineHost.MakeAsset(HudTutorialManager()));
+		}
+
+		// One model per kind; the power-ups share a box whose texture offset and effect follow the type.
+		static GameObject HudPickup()
+		{
+			GameObject go = Object("Pickup", null, typeof(BoxCollider), typeof(PickUpScript));
+			go.tag = "pickup";
+			go.GetComponent<BoxCollider>().isTrigger = true;
+			PickUpScript pickup = go.GetComponent<PickUpScript>();
+			GameObject powerUp = Object("PowerUp", go.transform);
+			Object("PowerUpBox", powerUp.transform, typeof(MeshRenderer));
+			Object("PowerUpIcon", powerUp.transform, typeof(MeshRenderer));
+			Transform effects = Object("PowerUpEffects", powerUp.transform).transform;
+			var offsets = new Vector2[(int)PickUpList.medkit + 1];
+			for (int i = 0; i < offsets.Length; i++)
+			{
+				offsets[i] = new Vector2(0.2f * i, 0f);
+				Object("PowerUpEffect_" + (PickUpList)i, effects, typeof(ParticleSystem)).SetActive(false);
+			}
+			pickup.Set("offsets", offsets).Set("powerUp", powerUp).Set("effects", effects);
+			foreach (string model in new[] { "money", "diamond", "fuel", "vip", "spreadGun", "spreadBomb", "megaExplosion", "turtle", "kaiju" })
+				pickup.Set(model, Object("Pickup_" + model, go.transform, typeof(MeshRenderer)));
+			return EngineHost.MakeAsset(go);
+		}
+
+		// The tutorial map's points, and the camera of the helicopter crash that brings the weapons.
+		static GameObject HudTutorialManager()
+		{
+			GameObject go = Object("TutorialManager", null, typeof(PhotonView), typeof(TutorialManager));
+			TutorialManager manager = go.GetComponent<TutorialManager>();
+			manager.playerSpawnPoint = HudPoint("PlayerSpawn", go.transform, new Vector3(0f, 0f, -20f));
+			manager.npcSpawnPoint = new Transform[5];
+			for (int i = 0; i < manager.npcSpawnPoint.Length; i++)
+				manager.npcSpawnPoint[i] = HudPoint("NpcSpawn" + (i + 1), go.transform, new Vector3(-20f + 10f * i, 0f, 20f));
+			var supplies = new Transform[3];
+			for (int i = 0; i < supplies.Length; i++)
+				supplies[i] = HudPoint("Supply" + (i + 1), go.transform, new Vector3(-6f + 6f * i, 0f, -12f));
+			manager.Set("supplyPoints", supplies);
+			GameObject heli = Object("HeliCrashCamera", go.transform, typeof(Animator), typeof(HeliCrashCamera));
+			heli.GetComponent<Animator>().enabled = false;
+			manager.heliCrashCamera = heli.GetComponent<HeliCrashCamera>();
+			return go;
+		}
+
+		static partial void MatchHud(Transform world, Transform hud)
+		{
+			// The hangar's choice; the tutorial scene sets it again after building its match.
+			NetworkManager.tutorial = false;
+			Object("EventSystem", null, typeof(EventSystem));
+			HudJoysticks(hud);
+			Counter<DiamondCounter>("Diamond", hud);
+			HudTasks(hud);
+			HudEmojis(hud);
+			HudPickupPoints(world);
+			HudEffects(world);
+
+			GameObject bush = Object("Bush", world, typeof(BoxCollider), typeof(CamoAmount));
+			bush.tag = "camo";
+			bush.transform.position = new Vector3(25f, 0f, -25f);
+			bush.GetComponent<BoxCollider>().isTrigger = true;
+			bush.GetComponent<BoxCollider>().size = new Vector3(6f, 2f, 6f);
+		}
+
+		static void HudJoysticks(Transform hud)
+		{
+			GameObject go = Object("Joysticks", hud, typeof(RectTransform), typeof(TouchJoystick));
+			Image left = HudImage("LeftStickArea", go.transform, new Vector3(300f, 300f, 0f));
+			Image right = HudImage("RightStickArea", go.transform, new Vector3(1620f, 300f, 0f));
+			GameObject autoFire = HudImage("AutoFireButton", go.transform, new Vector3(1620f, 300f, 0f)).gameObject;
+			autoFire.AddComponent<AutoTargetButton>();
+			go.GetComponent<TouchJoystick>().Set("centerLeftImage", left).Set("joystickLeftImage", HudImage("LeftStick", left.transform, left.transform.position))
+				.Set("centerRightImage", right).Set("joystickRightImage", HudImage("RightStick", right.transform, right.transform.position))
+				.Set("autoFireButton", autoFire);
+		}
+
+		static void HudTasks(Transform hud)
+		{
+			GameObject go = Object("Tasks", hud, typeof(RectTransform), typeof(GUIInGameTask));
+			Transform grid = Object("TaskList", go.transform, typeof(RectTransform)).transform;
+			GameObject row = Object("TaskRow", null, typeof(RectTransform), typeof(GUIInGameTaskItem));
+			GameObject tick = HudImage("TaskTick", row.transform, Vector3.zero).gameObject;
+			tick.SetActive(false);
+			row.GetComponent<GUIInGameTaskItem>().Set("txt", Label("TaskText", row.transform)).Set("checkBoxTicket", tick);
+			go.GetComponent<GUIInGameTask>().Set("title", Label("TaskTitle", grid)).Set("taskCount", Label("TaskCount", grid))
+				.Set("grid", grid).Set("taskItemPrefab", EngineHost.MakeAsset(row));
+		}
+
+		static void HudEmojis(Transform hud)
+		{
+			var previews = new Sprite[4];
+			var emojis = new GameObject[previews.Length];
+			for (int i = 0; i < previews.Length; i++)
+			{
+				previews[i] = Sprite.Create("emoji" + i);
+				emojis[i] = EngineHost.MakeAsset(Object("Emoji" + i, null, typeof(MeshRenderer)));
+			}
+			GameObject manager = Object("EmojiManager", null, typeof(EmojiManager));
+			manager.GetComponent<EmojiManager>().emojiPreview = previews;
+			manager.GetComponent<EmojiManager>().Set("emojis", emojis);
+
+			Vector3 centre = new Vector3(1800f, 700f, 0f);
+			GameObject bar = HudImage("EmojiBar", hud, centre).gameObject;
+			bar.AddComponent<EmojiButtons>();
+			var buttons = new Button[previews.Length];
+			for (int i = 0; i < buttons.Length; i++)
+				buttons[i] = HudImage("EmojiButton" + i, bar.transform, centre).gameObject.AddComponent<Button>();
+			bar.GetComponent<EmojiButtons>().Set("btns", buttons).Set("bg", HudImage("EmojiFan", bar.transform, centre))
+				.Set("center", Object("EmojiCenter", bar.transform, typeof(RectTransform)).transform)
+				.Set("startPoint", HudImage("EmojiStart", bar.transform, centre + Vector3.up * 150f).rectTransform)
+				.Set("speedCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.25f, 1f)));
+			bar.transform.Find("EmojiCenter").position = centre;
+		}
+
+		static void HudPickupPoints(Transform world)
+		{
+			for (int i = 0; i < 4; i++)
+			{
+				GameObject point = Object("PickupSpawnPoint" + i, world, typeof(PickupSpawnPoint));
+				point.transform.position = new Vector3(i % 2 == 0 ? -15f : 15f, 0f, i < 2 ? -15f : 15f);
+				point.GetComponent<PickupSpawnPoint>().minMaxTime = new Vector2(3f, 6f);
+			}
+			GameObject timer = EngineHost.MakeAsset(Object("PickupTimer", null, typeof(RectTransform), typeof(Image)));
+			Object("PickupsTimers", world, typeof(PickupsTimers)).GetComponent<PickupsTimers>().Set("prefab", timer);
+		}
+
+		static void HudEffects(Transform world)
+		{
+			// A flash for each weapon that has one, by power-up and, without one, by level.
+			GameObject flash = Object("MuzzleFlash", null, typeof(ParticleSystem), typeof(MuzzleFireScript));
+			EngineHost.MakeAsset(flash);
+			var flashes = new System.Collections.Generic.List<MuzzleStruct>();
+			foreach (WeaponType type in new[] { WeaponType.cannon, WeaponType.lightCannon, WeaponType.missile, WeaponType.lightMissile, WeaponType.homingMissile, WeaponType.grenadeLauncher })
+				foreach (CurrentPowerUp powerUp in Enum.GetValues(typeof(CurrentPowerUp)))
+					for (int level = 0; level < (powerUp == CurrentPowerUp.none ? 4 : 1); level++)
+						flashes.Add(new MuzzleStruct { type = type, powerUp = powerUp, level = level, pSystem = flash });
+			Object("MuzzleFireManager", null, typeof(MuzzleFireManager)).GetComponent<MuzzleFireManager>().Set("muzzleFire", flashes.ToArray());
+
+			// The effects on a player, in PlayerState order.
+			var states = (PlayerState[])Enum.GetValues(typeof(PlayerState));
+			var vfx = new GameObject[states.Length];
+			for (int i = 0; i < states.Length; i++)
+				vfx[i] = EngineHost.MakeAsset(Object("VFX_" + states[i], null, typeof(ParticleSystem)));
+			Object("PlayerVFXPool", null, typeof(PlayerVFXPool)).GetComponent<PlayerVFXPool>().Set("prefabs", vfx);
+
+			GameObject spark = Object("HitSpark", world, typeof(HitSpark));
+			spark.GetComponent<HitSpark>().Set("ps", Object("HitSparkParticles", spark.transform, typeof(ParticleSystem)).GetComponent<ParticleSystem>());
+			GameObject vehicleSpark = Object("HitSparkVehicle", world, typeof(HitSparkVehicle));
+			vehicleSpark.GetComponent<HitSparkVehicle>().Set("ps", Object("HitSparkVehicleParticles", vehicleSpark.transform, typeof(ParticleSystem)).GetComponent<ParticleSystem>())
+				.Set("hasSound", true).Set("sound", SoundName.cannonHit);
+
+			// The map's own effects, shown as the player's settings say; the geyser's animation bursts it.
+			GameObject effects = Object("MapEffects", world, typeof(EffectManager));
+			Object("Smoke", effects.transform, typeof(ParticleSystem));
+			GameObject geyser = Object("Geyser", effects.transform, typeof(ParticleSystem), typeof(AnimationEmitter));
+			geyser.GetComponent<AnimationEmitter>().Set("ps", geyser.GetComponent<ParticleSystem>());
+		}
+
+		static Transform HudPoint(string name, Transform parent, Vector3 position)
+		{
+			Transform t = Object(name, parent).transform;
+			t.position = position;
+			return t;
+		}
+
+		static Image HudImage(string name, Transform parent, Vector3 position)
+		{
+			Image image = Object(name, parent, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+			image.transform.position = position;
+			return image;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// The boss's life bar, beside the top bar in boss matches.
+/// </summary>
+public class BossLifeBar : MonoBehaviour {
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+
+/// <summary>
+/// Flags by country code, from the FlagsDictionary.
+/// </summary>
+public class FlagsManager : MonoBehaviour
+{
+  public static FlagsManager Instance;
+
+  void Awake()
+  {
+    Instance = this;
+  }
+
+  /// <summary>
+  /// Null for a country without a flag.
+  /// </summary>
+  public Sprite GetFlag(string country)
+  {
+    Sprite flag = null;
+    if (country != null)
+      FlagsDictionary.Instance.flags.TryGetValue(country, out flag);
+    return flag;
+  }
+}

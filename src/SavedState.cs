@@ -1,0 +1,6 @@
+/// <summary>
+/// A vehicle's state as NetworkManager keeps it by id.
+/// </summary>
+public struct SavedState
+{
+}

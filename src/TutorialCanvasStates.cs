@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public class TutorialCanvasStates
+{
+	public GameObject[] turnOn, turnOff, animatedOn;
+}

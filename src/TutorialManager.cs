@@ -1,0 +1,82 @@
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// The offline tutorial's map part and flow: where the player and the bots spawn, the supply
+/// crates of the first step, the helicopter crash that brings the weapons, and the steps of
+/// TutorialCanvas in turn: moving, the primary weapon on bot 1, the secondary on bot 5, then the
+/// super weapon on the rest.
+/// </summary>
+public class TutorialManager : MonoBehaviour
+{
+	public static TutorialManager Instance;
+
+	public Transform playerSpawnPoint;
+	public Transform[] npcSpawnPoint;
+	public HeliCrashCamera heliCrashCamera;
+
+	[SerializeField]
+	Transform[] supplyPoints;
+
+	void Awake()
+	{
+		Instance = this;
+	}
+
+	IEnumerator Start()
+	{
+		TutorialCanvas canvas = TutorialCanvas.Instance;
+		while (CameraSmoothFollow.Instance.tankController == null)
+			yield return null;
+		yield return NpcSays(NpcText.Welcome);
+
+		canvas.ShowFirstHud();
+		for (int i = 0; i < supplyPoints.Length; i++)
+			PickupsManager.Instance.AddPickup(PickUpList.money, supplyPoints[i].position);
+		while (FindObjectsOfType<PickUpScript>().Length > 0)
+			yield return null;
+
+		canvas.SetState(TutorialState.primary);
+		while (NpcAlive(1))
+			yield return null;
+
+		canvas.SetState(TutorialState.secondary);
+		while (NpcAlive(5))
+			yield return null;
+
+		canvas.SetState(TutorialState.superweapon);
+		canvas.AnimateThis(new GameObject[] { WeaponButtons.Instance.superWeaponBtn.gameObject });
+		while (NpcAlive(0))
+			yield return null;
+
+		yield return NpcSays(NpcText.Victory);
+		NetworkManager.Instance.DisconnectUser(false, DisconectReason.none);
+	}
+
+	/// <summary>
+	/// Shows the companion's line and waits until the player has read it.
+	/// </summary>
+	IEnumerator NpcSays(NpcText text)
+	{
+		bool read = false;
+		TutorialCanvas.Instance.HideCallback = () => read = true;
+		TutorialCanvas.Instance.ShowNpcText(text);
+		while (!read)
+			yield return null;
+	}
+
+	/// <summary>
+	/// Whether bot n (bot ids start at 101, as GamePool.NpcName counts them) is alive; n = 0 asks
+	/// for any bot.
+	/// </summary>
+	bool NpcAlive(int n)
+	{
+		for (int i = 0; i < GamePool.Instance.networkTank.Count; i++)
+		{
+			NetworkTank tank = GamePool.Instance.networkTank[i];
+			if (tank.tankController.npc && !tank.dead && (n == 0 || tank.npcId == 100 + n))
+				return true;
+		}
+		return false;
+	}
+}

@@ -1,0 +1,235 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using PlayFab;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class HangarTests : SceneTest
+	{
+		static readonly string[] cloudScripts = { "getMyLeagueLeaderBoard", "getGlobalLeaderboard", "getWeeklyLeaderboard", "getLegionLeaderboard", "collectHonorReward" };
+
+		MyProfile.Profile profile;
+
+		public HangarTests()
+		{
+			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+			Load("hangar");
+			profile = MyProfile.Instance.profile;
+		}
+
+		public override void Dispose()
+		{
+			foreach (string name in cloudScripts)
+				PlayFabClientAPI.RegisterCloudScript(name, null);
+			UIHonorPopup.stack.Clear();
+			base.Dispose();
+		}
+
+		static LeaderboardUser User(string id, ulong xp, ulong leagueXP = 0, int division = 0)
+		{
+			return new LeaderboardUser { id = id, name = id, country = "US", xp = xp, leagueXP = leagueXP, division = division };
+		}
+
+		static void Click(string name)
+		{
+			Example.Program.Command(new[] { "click", name });
+		}
+
+		static string Text(string name)
+		{
+			return Find<Text>(name).text;
+		}
+
+		// The active rows of a grid, in the order shown: "position name score".
+		static string[] Rows(string grid)
+		{
+			return Find<UILeaderboardPresenter>(grid).GetComponentsInChildren<UILeaderboardItem>()
+				.Select(r => r.textPlayerPos.text + " " + r.textPlayerName.text + " " + r.textPlayerScore.text).ToArray();
+		}
+
+		[Fact]
+		public void LeagueLeaderboardListsTheDivisionAndMarksThePlayer()
+		{
+			profile.division = 1;
+			PlayFabClientAPI.RegisterCloudScript("getMyLeagueLeaderBoard", p => new MyLeagueLeaderBoard
+			{
+				myLeagueLeaderBoard = new[] { User("ann", 5000, 290, 1), User(profile.id, 300, 150, 1), User("bob", 100, 120, 1) }
+			});
+			Click("LeaderboardBtn");
+			Assert.Equal(new[] { "1 ann 290", "2 " + profile.id + " 150", "3 bob 120" }, Rows("LeagueGrid"));
+			Assert.Equal("100 - 300", Text("DivisionBorders"));
+			Assert.Equal("Bronze", Text("LeagueDivision"));
+			UILeaderboardItem own = Find<UILeaderboardPresenter>("LeagueGrid").items[1];
+			Assert.True(own.transform.Find("Highlight").gameObject.activeSelf);
+			Assert.Equal("rank1", own.imgRank.sprite.name);
+			Assert.False(DragMouseOrbit.Instance.CanDrag);
+		}
+
+		[Fact]
+		public void TabsShowTheGlobalWeeklyAndLegionLists()
+		{
+			PlayFabClientAPI.RegisterCloudScript("getGlobalLeaderboard", p => new GlobalLeaderboard { globalLeaderboard = new[] { User("ann", 90000), User("bob", 800) } });
+			PlayFabClientAPI.RegisterCloudScript("getWeeklyLeaderboard", p => new WeeklyLeaderBoard { weeklyLeaderboard = new[] { User("cid", 700) } });
+			PlayFabClientAPI.RegisterCloudScript("getLegionLeaderboard", p => new LegionLeaderBoard { legionLeaderboard = new[] { User("wolves", 12000) } });
+			Click("LeaderboardBtn");
+			Click("TabGlobal");
+			Assert.Equal(new[] { "1 ann 90,000", "2 bob 800" }, Rows("GlobalGrid"));
+			Assert.False(Find<Button>("TabGlobal").interactable);
+			Click("TabWeekly");
+			Assert.Equal(new[] { "1 cid 700" }, Rows("WeeklyGrid"));
+			Assert.Null(Find<UILeaderboardPresenter>("GlobalGrid"));
+			Click("TabLegion");
+			Assert.Equal(new[] { "1 wolves 12,000" }, Rows("LegionGrid"));
+		}
+
+		[Fact]
+		public void WithoutTheCloudScriptTheLeaderboardShowsNoRows()
+		{
+			Click("LeaderboardBtn");
+			Assert.Equal("0 - 100", Text("DivisionBorders"));
+			Click("TabGlobal");
+			Assert.Empty(Rows("GlobalGrid"));
+			Assert.Null(Find<Image>("LeaderboardLoading"));
+		}
+
+		[Fact]
+		public void HonorListsTheAchievementsAndCollectsAReward()
+		{
+			profile.honorItems["kills"] = 12;
+			PlayFabClientAPI.RegisterCloudScript("collectHonorReward", p => new
+			{
+				success = true,
+				virtualCurrency = new { mn = profile.money + 500, dm = profile.diamond },
+				honorChanged = true,
+				honorResponse = new { keys = new[] { "kills" }, progress = new[] { 12 }, collected = new[] { 1 } }
+			});
+			uint money = profile.money;
+			Click("HonorBtn");
+			Assert.Equal("Destroyer", Text("HonorName0"));
+			Assert.Equal("x 500", Text("HonorReward0"));
+			Assert.Equal("Reach the rank of Sergeant.", Text("HonorDesc1"));
+			Assert.Equal("0/3", Text("HonorProgress1"));
+			Assert.Null(Find<UIHonorItem>("HonorItem2"));
+			Click("HonorCollect0");
+			Assert.Equal(money + 500, profile.money);
+			Click("CloseHonor");
+			Click("HonorBtn");
+			Assert.Null(Find<Button>("HonorCollect0"));
+			Assert.Equal("Destroy 100 enemies.", Text("HonorDesc0"));
+			Assert.Equal("12/100", Text("HonorProgress0"));
+		}
+
+		[Fact]
+		public void HonorPopupShowsAPushedRewardAndCollectsIt()
+		{
+			var asked = new List<object>();
+			PlayFabClientAPI.RegisterCloudScript("collectHonorReward", p => { asked.Add(p); return new { success = false }; });
+			UIHonorPopup.Push("mas", 0);
+			MyProfile.Instance.queueActionIsActive = true;
+			GameObject popup = Find<Canvas>("Canvas").transform.Find("HonorPopup").gameObject;
+			popup.SetActive(true);
+			Assert.Equal("Climb the Ranks", Text("PopupTitle"));
+			Assert.Equal("1,000", Text("PopupReward"));
+			Assert.Equal("POINTS: 10", Text("PopupPoints"));
+			Click("PopupCollect");
+			Assert.Equal(new Dictionary<string, string> { { "key", "mas" }, { "id", "0" } }, asked.Single());
+			Assert.False(popup.activeSelf);
+			Assert.False(MyProfile.Instance.queueActionIsActive);
+		}
+
+		[Fact]
+		public void LanguageSwitchMarksTheCurrentLanguage()
+		{
+			Click("LanguageBtn");
+			Assert.True(Find<Image>("TickEnglish").enabled);
+			Click("LanguageSpanish");
+			Assert.Equal("Spanish", I2.Loc.LocalizationManager.CurrentLanguage);
+			Assert.True(Find<Image>("TickSpanish").enabled);
+			Assert.False(Find<Image>("TickEnglish").enabled);
+			Assert.Equal(Color.green, Find<Image>("LanguageSpanish").color);
+			Assert.Equal(Color.gray, Find<Image>("LanguageEnglish").color);
+		}
+
+		[Fact]
+		public void VehicleSwitchStepsThroughTheOwnedVehicles()
+		{
+			profile.UpdateVehicleData(new PlayerVehicle { id = 3 });
+			profile.UpdateVehicleData(new PlayerVehicle { id = 2 });
+			UnityEngine.SceneManagement.SceneManager.LoadScene("hangar");
+			EngineHost.Step();
+			Click("SwitchRight");
+			Assert.Equal(2u, profile.activeVehicle);
+			Assert.Equal("BOAT", Text("VehicleName"));
+			Assert.Equal("boat", Find<RawImage>("VehicleScreenshot").texture.name);
+			Assert.Equal("lightCannon", Find<Image>("PrimaryWeapon").sprite.name);
+			Click("SwitchLeft");
+			Click("SwitchLeft");
+			Assert.Equal("HELICOPTER", Text("VehicleName"));
+		}
+
+		[Fact]
+		public void GarageFullScreenSlidesTheBarsAwayAndBack()
+		{
+			RectTransform top = Find<RectTransform>("TopBar");
+			GameObject eventSystem = UIManager.Instance.eventSystem;
+			Click("GarageFullScreenBtn");
+			Assert.False(eventSystem.activeSelf);
+			EngineHost.Run(0.6f);
+			Assert.Equal(new Vector2(0f, 200f), top.anchoredPosition);
+			Assert.True(eventSystem.activeSelf);
+			Click("GarageBackBtn");
+			EngineHost.Run(0.6f);
+			Assert.Equal(Vector2.zero, top.anchoredPosition);
+		}
+
+		[Fact]
+		public void VehicleTesterShowsOneVehicleAtATime()
+		{
+			Click("TestVehicle2");
+			Transform garage = GameObject.Find("Garage").transform;
+			Assert.Equal(new[] { "Boat" }, garage.Cast<Transform>().Where(v => v.gameObject.activeSelf).Select(v => v.name).ToArray());
+			Assert.Equal("Boat", Text("DebugVehicle"));
+			Assert.NotNull(garage.Find("Boat").GetComponentInChildren<MeshRenderer>());
+			Assert.Null(garage.Find("Boat").GetComponentInChildren<BoxCollider>());
+			Assert.Equal(Color.green, Find<Image>("TestVehicle2").color);
+		}
+
+		// UILeaderboard.cs:266-267: the top division took its own lower border as its ceiling too, so
+		// only players at exactly that border were listed.
+		[Fact]
+		public void TopDivisionListsEveryoneAboveItsBorder()
+		{
+			profile.division = TitleData.division.Length - 1;
+			PlayFabClientAPI.RegisterCloudScript("getMyLeagueLeaderBoard", p => new MyLeagueLeaderBoard
+			{
+				myLeagueLeaderBoard = new[] { User("ann", 9000, 7000, profile.division), User("bob", 9000, 4600, profile.division), User("low", 90, 4400, 8) }
+			});
+			Click("LeaderboardBtn");
+			Assert.Equal("4,500 + ", Text("DivisionBorders"));
+			Assert.Equal(new[] { "1 ann 7,000", "2 bob 4,600" }, Rows("LeagueGrid"));
+		}
+
+		// UIHonorItem.Refresh: a slot that showed a finished honor kept "COMPLETED" and hid the reward
+		// when it was reused for an unfinished one.
+		[Fact]
+		public void ReusedHonorSlotDropsTheCompletedMark()
+		{
+			profile.honorItems["kills"] = 1000;
+			profile.honorCollected["kills"] = 3;
+			profile.honorItems["mas"] = 3;
+			Click("HonorBtn");
+			Assert.Equal("COMPLETED", Text("HonorDone1"));
+			Click("CloseHonor");
+			profile.honorCollected["mas"] = 1;
+			Click("HonorBtn");
+			Assert.Equal("Climb the Ranks", Text("HonorName1"));
+			Assert.Null(Find<Text>("HonorDone1"));
+			Assert.Equal("x 20", Text("HonorReward1"));
+			Assert.Equal("COMPLETED", Text("HonorDone0"));
+		}
+	}
+}

@@ -1,0 +1,310 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Example;
+using Xunit;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
+
+namespace Game.Tests
+{
+	public class MatchNetworkTests : SceneTest
+	{
+		public MatchNetworkTests() { NewProcess(); }
+
+		public override void Dispose()
+		{
+			NewProcess();
+			base.Dispose();
+		}
+
+		// The match flow's statics as a new process has them (the engine's reset does not reach them).
+		static void NewProcess()
+		{
+			NetworkManager.tutorial = false;
+			NetworkManager.mapType = MapType.Normal;
+			NetworkManager.eventId = -1;
+			NetworkManager.leader = null;
+			NetworkManager.isCreator = false;
+			NetworkManager.isFollowing = false;
+			NetworkManager.matchType = MatchType.freeForAll;
+			NetworkManager.team = Team.none;
+			NetworkManager.mapName = string.Empty;
+			NetworkManager.region = CloudRegionCode.us;
+			NetworkManager.quickMatchRoomName = null;
+			NetworkManager.isQuickMatch = false;
+			NetworkManager.joined = false;
+			NetworkManager.OnEnterMatch = null;
+			NetworkRoomManager.matchInfo.Clear();
+			MyAnalytics.tracked.Clear();
+		}
+
+		// The match scene, played until the player is in a room with a vehicle.
+		static void StartMatch(bool firstMatch = false)
+		{
+			Load("match");
+			MyProfile.Instance.firstMatch = firstMatch;
+			EngineHost.Step(4);
+		}
+
+		static void Command(params string[] words) { Example.Program.Command(words); }
+
+		static bool InHangar() { return Find<ShineAnimation>("StoreShine") != null; }
+
+		static Hashtable ListedRoom(string map, int strength)
+		{
+			return new Hashtable
+			{
+				{ RoomProperties.map, map }, { RoomProperties.mode, (int)MatchType.freeForAll }, { RoomProperties.skillLevel, 0 },
+				{ RoomProperties.strength, strength }, { RoomProperties.legion, "false" }, { RoomProperties.TeamRed, "false" },
+				{ RoomProperties.TeamBlue, "false" }, { RoomProperties.type, (int)MapType.Normal }, { RoomProperties.eventId, -1 },
+				{ RoomProperties.npcNamesSeed, 7 }
+			};
+		}
+
+		static RoomOptions Options(Hashtable properties)
+		{
+			return new RoomOptions
+			{
+				MaxPlayers = 8, PlayerTtl = 10000, CustomRoomProperties = properties,
+				CustomRoomPropertiesForLobby = new[] { RoomProperties.map, RoomProperties.mode, RoomProperties.skillLevel, RoomProperties.legion,
+					RoomProperties.TeamRed, RoomProperties.TeamBlue, RoomProperties.type, RoomProperties.eventId, RoomProperties.strength }
+			};
+		}
+
+		[Fact]
+		public void ConnectsAndCreatesARoomWhenNoneMatches()
+		{
+			StartMatch();
+			Assert.True(PhotonNetwork.isMasterClient);
+			Assert.True(PhotonNetwork.room.IsVisible);
+			Assert.Equal(MyProfile.Instance.profile.GetStrongestVehicle(), PhotonNetwork.room.CustomProperties[RoomProperties.strength]);
+			Assert.NotNull(NetworkRoomManager.Instance);
+			Assert.NotNull(NetworkManager.Instance.currentVehicle);
+		}
+
+		[Fact]
+		public void JoinsAListedRoomThatTheFilterMatches()
+		{
+			NetworkManager.mapName = "desert";
+			Load("match");
+			MyProfile.Instance.firstMatch = false;
+			int strength = MyProfile.Instance.profile.GetStrongestVehicle();
+			var lobby = new TypedLobby("SqlLobby", LobbyType.SqlLobby);
+			PhotonNetwork.AddRoom("arctic room", Options(ListedRoom("arctic", strength)), lobby, "Ann");
+			PhotonNetwork.AddRoom("desert room", Options(ListedRoom("desert", strength)), lobby, "Bob");
+			EngineHost.Step(4);
+			Assert.Equal("desert room", PhotonNetwork.room.Name);
+			Assert.False(PhotonNetwork.isMasterClient);
+		}
+
+		[Fact]
+		public void TriesTheNextRegionWhenOneFails()
+		{
+			PhotonNetwork.failingRegions.Add(CloudRegionCode.us);
+			StartMatch();
+			Assert.Equal(CloudRegionCode.asia, NetworkManager.region);
+			Assert.True(PhotonNetwork.inRoom);
+		}
+
+		[Fact]
+		public void BotsFillTheRoomToEight()
+		{
+			StartMatch();
+			EngineHost.Run(20f);
+			Assert.Equal(8, GamePool.Instance.vehicles.Count);
+			Assert.Equal(8, NetworkRoomManager.matchInfo.Count);
+			EngineHost.Run(4f);
+			Assert.Equal(8, GamePool.Instance.vehicles.Count);
+		}
+
+		[Fact]
+		public void TheTopBarShowsTheClockAndTheConnection()
+		{
+			PhotonNetwork.ping = 200;
+			StartMatch();
+			EngineHost.Run(2.5f);
+			Assert.Equal("04:57", Find<Text>("MatchTimer").text);
+			Assert.Equal(200, NetworkRoomManager.matchInfo[PhotonNetwork.player.ID].ping);
+			Assert.True(new Color(1f, 1f, 0f) == Find<Image>("Connection").color);
+		}
+
+		[Fact]
+		public void WhenTheClockRunsOutTheResultScreenShowsTheMatch()
+		{
+			StartMatch();
+			EngineHost.Run(11f);
+			for (int i = 0; i < 4; i++)
+				NetworkRoomManager.Instance.AddKillDead((byte)PhotonNetwork.player.ID, GamePool.Instance.npcIds[0], (byte)WeaponType.cannon);
+			NetworkRoomManager.Instance.photonView.RPC("ForceEnd", PhotonTargets.All);
+			EngineHost.Run(32f);
+			Assert.Contains("VICTORY", Find<Text>("ResultTitle").text);
+			Assert.Contains("You finished 1st", Find<Text>("ResultTitle").text);
+			Assert.Equal("4", Find<Text>("ResultRaw_kills").text);
+			Assert.Equal("+40", Find<Text>("ResultXp_total").text);
+			Command("click", "ResultContinue");
+			Assert.True(InHangar());
+		}
+
+		[Fact]
+		public void PauseHidesTheRoomAndResumeOpensIt()
+		{
+			StartMatch();
+			Command("pause");
+			Assert.False(PhotonNetwork.room.IsOpen);
+			Command("resume");
+			Assert.True(PhotonNetwork.room.IsOpen);
+			Assert.Equal(2, PhotonNetwork.sentRpcs.Count(r => r.methodName == "UserPaused"));
+		}
+
+		[Fact]
+		public void LeavingFromTheMenuGoesToTheHangar()
+		{
+			StartMatch();
+			Command("click", "HomeButton");
+			Command("click", "LeaveYes");
+			Assert.True(InHangar());
+			Assert.False(PhotonNetwork.connected);
+			Assert.StartsWith("battle: playerLeaveGame", MyAnalytics.tracked.Last());
+		}
+
+		[Fact]
+		public void QuickMatchPicksAMapAndLoadsItsMatch()
+		{
+			Load("quickmatch");
+			EngineHost.Run(1f);
+			Assert.Contains(NetworkManager.mapName, AssetsDownloader.Instance.mapsData.Select(m => m.name));
+			Assert.NotNull(NetworkManager.Instance);
+			Assert.Equal(NetworkManager.mapName, PhotonNetwork.room.CustomProperties[RoomProperties.map]);
+		}
+
+		[Fact]
+		public void KillsCountWithStreaksAndPaybacks()
+		{
+			StartMatch();
+			EngineHost.Run(5f);
+			byte me = (byte)PhotonNetwork.player.ID, a = GamePool.Instance.npcIds[0], b = GamePool.Instance.npcIds[1];
+			NetworkRoomManager room = NetworkRoomManager.Instance;
+			room.AddKillDead(me, a, (byte)WeaponType.cannon);
+			room.AddKillDead(me, b, (byte)WeaponType.cannon);
+			room.AddKillDead(a, me, (byte)WeaponType.cannon);
+			room.AddKillDead(me, a, (byte)WeaponType.cannon);
+			Player mine = NetworkRoomManager.matchInfo[me];
+			Assert.Equal(3, (int)mine.kills);
+			Assert.Equal(1, (int)mine.deads);
+			Assert.Equal(10 + 15 + 15, (int)mine.xp);
+			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[a].kills);
+			Assert.Equal(mine.name + " [Cannon] " + NetworkRoomManager.matchInfo[a].name, Find<Text>("FeedLine0").text);
+		}
+
+		[Fact]
+		public void AJoinerTakesABotsPlaceAndGetsTheScores()
+		{
+			StartMatch();
+			EngineHost.Run(17f);
+			Assert.Equal(8, GamePool.Instance.vehicles.Count);
+			PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob");
+			EngineHost.Step(2);
+			Assert.Equal(7, GamePool.Instance.vehicles.Count);
+			Assert.Contains(PhotonNetwork.sentRpcs, r => r.methodName == "UpdateInfo" && r.player == bob);
+		}
+
+		[Fact]
+		public void TheDominationBarsShowAHeldFlag()
+		{
+			NetworkManager.matchType = MatchType.domination;
+			Load("match");
+			MyProfile.Instance.firstMatch = false;
+			// A room without bots, so that only the player stands on the flag.
+			((GameObject)Resources.Load("NetworkRoomManager", typeof(GameObject))).GetComponent<NetworkRoomManager>().Set("maxNpcCount", 1);
+			EngineHost.Step(4);
+			NetworkManager.Instance.currentVehicle.transform.position = MapSettings.Instance.dominationPoints[1].transform.position;
+			EngineHost.Run(6.5f);
+			Assert.Equal(-DominationManager.captureTime, MapSettings.Instance.dominationPoints[1].scoring);
+			Assert.True(DominationManager.redScore > 0);
+			Assert.True(Find<Image>("FlagFill1").fillAmount > 0.9f);
+			Assert.True(Find<Image>("DominationBarFill").fillAmount > 0.9f);
+		}
+
+		// The rules the jobs rest on.
+
+		[Fact]
+		public void TheFirstMatchIsAClosedRoomOfOne()
+		{
+			StartMatch(firstMatch: true);
+			Assert.False(PhotonNetwork.room.IsVisible);
+			Assert.False(PhotonNetwork.room.IsOpen);
+			Assert.Equal(1, PhotonNetwork.room.MaxPlayers);
+		}
+
+		[Fact]
+		public void TeammatesGetNoCreditForEachOther()
+		{
+			NetworkManager.matchType = MatchType.teamDeathMatch;
+			StartMatch();
+			EngineHost.Run(7f);
+			int me = PhotonNetwork.player.ID;
+			int ally = NetworkRoomManager.matchInfo.First(p => p.Key != me && p.Value.team == NetworkManager.team).Key;
+			NetworkRoomManager.Instance.AddKillDead((byte)me, (byte)ally, (byte)WeaponType.cannon);
+			Assert.Equal(0, (int)NetworkRoomManager.matchInfo[me].kills);
+			Assert.Equal(0, (int)NetworkRoomManager.matchInfo[me].xp);
+			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[ally].deads);
+		}
+
+		[Fact]
+		public void APauseLongerThanTheTimeoutEndsTheMatch()
+		{
+			StartMatch();
+			Command("pause");
+			EngineHost.Run(NetworkManager.timeOut + 1f);
+			Command("resume");
+			Assert.True(InHangar());
+			Assert.Equal(DisconectReason.pauseTimeout, NetworkSetup.Instance.disconnectReason);
+		}
+
+		[Fact]
+		public void AFailedQuickMatchRejoinIsForgotten()
+		{
+			NetworkManager.quickMatchRoomName = "gone";
+			StartMatch();
+			EngineHost.Step();
+			Assert.True(InHangar());
+			Assert.Equal(DisconectReason.joinRoomFail, NetworkSetup.Instance.disconnectReason);
+			UnityEngine.SceneManagement.SceneManager.LoadScene("match");
+			EngineHost.Step(5);
+			Assert.True(PhotonNetwork.inRoom);
+		}
+
+		[Fact]
+		public void AnInviteThatTimesOutSendsNoMoreJoins()
+		{
+			NetworkManager.leader = "BossUS";
+			NetworkManager.isFollowing = true;
+			TextWriter stdout = Console.Out;
+			var log = new StringWriter();
+			Console.SetOut(log);
+			try
+			{
+				Load("match");
+				EngineHost.Run(21f);
+			}
+			finally { Console.SetOut(stdout); }
+			Assert.True(InHangar());
+			Assert.Equal(DisconectReason.legionInviteTimeout, NetworkSetup.Instance.disconnectReason);
+			Assert.DoesNotContain("JoinRandomRoom failed", log.ToString());
+		}
+
+		[Fact]
+		public void RestartingTheBotLoopKeepsItsPace()
+		{
+			StartMatch();
+			EngineHost.Run(3f);
+			int before = GamePool.Instance.vehicles.Count;
+			NetworkRoomManager.Instance.RestartNPC();
+			NetworkRoomManager.Instance.RestartNPC();
+			EngineHost.Run(4.5f);
+			Assert.Equal(before + 2, GamePool.Instance.vehicles.Count);
+		}
+	}
+}
