@@ -12,7 +12,11 @@ namespace Example
 			Object("Catalog", null, typeof(Catalog), typeof(VehicleUpgradeTransform));
 			Object("MyProfile", null, typeof(MyProfile));
 			Object("WeaponsData", null, typeof(WeaponsData));
-			Object("AssetsDownloader", null, typeof(AssetsDownloader));
+			Object("AssetsDownloader", null, typeof(AssetsDownloader)).GetComponent<AssetsDownloader>().mapsData = new[]
+			{
+				new MapData { name = "desert", tier = 1, chance = 1f, loaded = true },
+				new MapData { name = "arctic", tier = 1, chance = 1f, loaded = true }
+			};
 		}
 	}
 }

@@ -50,13 +50,13 @@ namespace Example
 		{
 			GameObject go = Object("TutorialManager", null, typeof(PhotonView), typeof(TutorialManager));
 			TutorialManager manager = go.GetComponent<TutorialManager>();
-			manager.playerSpawnPoint = HudPoint("PlayerSpawn", go.transform, new Vector3(0f, 0f, -20f));
+			manager.playerSpawnPoint = HudPoint("PlayerSpawn", go.transform, new Vector3(-30f, 0f, -30f));
 			manager.npcSpawnPoint = new Transform[5];
 			for (int i = 0; i < manager.npcSpawnPoint.Length; i++)
-				manager.npcSpawnPoint[i] = HudPoint("NpcSpawn" + (i + 1), go.transform, new Vector3(-20f + 10f * i, 0f, 20f));
+				manager.npcSpawnPoint[i] = HudPoint("NpcSpawn" + (i + 1), go.transform, new Vector3(-20f + 10f * i, 0f, 35f));
 			var supplies = new Transform[3];
 			for (int i = 0; i < supplies.Length; i++)
-				supplies[i] = HudPoint("Supply" + (i + 1), go.transform, new Vector3(-6f + 6f * i, 0f, -12f));
+				supplies[i] = HudPoint("Supply" + (i + 1), go.transform, new Vector3(-30f, 0f, -25f + 5f * i));
 			manager.Set("supplyPoints", supplies);
 			GameObject heli = Object("HeliCrashCamera", go.transform, typeof(Animator), typeof(HeliCrashCamera));
 			heli.GetComponent<Animator>().enabled = false;
@@ -120,16 +120,22 @@ namespace Example
 			manager.GetComponent<EmojiManager>().emojiPreview = previews;
 			manager.GetComponent<EmojiManager>().Set("emojis", emojis);
 
+			// The fan opens to the left, a button each 45 degrees from up, as the pick reads the drag.
 			Vector3 centre = new Vector3(1800f, 700f, 0f);
 			GameObject bar = HudImage("EmojiBar", hud, centre).gameObject;
 			bar.AddComponent<EmojiButtons>();
 			var buttons = new Button[previews.Length];
 			for (int i = 0; i < buttons.Length; i++)
-				buttons[i] = HudImage("EmojiButton" + i, bar.transform, centre).gameObject.AddComponent<Button>();
+			{
+				Image image = HudImage("EmojiButton" + i, bar.transform, centre);
+				buttons[i] = image.gameObject.AddComponent<Button>();
+				buttons[i].targetGraphic = image;
+			}
 			bar.GetComponent<EmojiButtons>().Set("btns", buttons).Set("bg", HudImage("EmojiFan", bar.transform, centre))
 				.Set("center", Object("EmojiCenter", bar.transform, typeof(RectTransform)).transform)
 				.Set("startPoint", HudImage("EmojiStart", bar.transform, centre + Vector3.up * 150f).rectTransform)
-				.Set("speedCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.25f, 1f)));
+				.Set("speedCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.25f, 1f)))
+				.Set("dist", -45f);
 			bar.transform.Find("EmojiCenter").position = centre;
 		}
 

@@ -3,6 +3,8 @@
 // the aim markers, the pools of projectiles and effects, the sounds, the layers, and the map's
 // water, shore ramps, bridge and sand.
 using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -56,7 +58,9 @@ namespace Example
 		// snap points, the placeholder shown until the model loads, and the trails.
 		static GameObject VehiclePrefab(VehicleType type, int layer, params Action<GameObject>[] weapons)
 		{
-			GameObject go = Object(type.ToString(), null, typeof(PhotonView), typeof(NetworkTank), typeof(TankController), typeof(WeaponsController),
+			// TankController goes first, so that when the vehicle goes it leaves the pool while its
+			// NetworkTank is still there to be found.
+			GameObject go = Object(type.ToString(), null, typeof(PhotonView), typeof(TankController), typeof(NetworkTank), typeof(WeaponsController),
 				typeof(Rigidbody), typeof(BoxCollider), typeof(VehicleSnap));
 			go.tag = "tank";
 			go.layer = layer;
@@ -199,7 +203,18 @@ namespace Example
 			weaponButtons.defensiveBtn = VehTechButton("DefensiveTech", buttons.transform);
 			weaponButtons.superWeaponBtn = VehTechButton("SuperWeapon", buttons.transform);
 
+			// The paints of the vehicles' models, by catalog index, kept with the UI's sprites.
+			JObject catalog = JObject.Parse(Resources.Load<TextAsset>("Catalog").text);
+			UISpriteManager.UISprites paints = UnityEngine.Object.FindObjectOfType<UISpriteManager>().sprites;
+			paints.patterns = VehPaints(catalog["patterns"]);
+			paints.decals = VehPaints(catalog["decals"]);
+
 			VehMapParts(world);
+		}
+
+		static Texture[] VehPaints(JToken items)
+		{
+			return items.Select(item => new Texture { name = (string)item["bName"] }).ToArray();
 		}
 
 		static void VehPool(string poolName, GameObject prefab, Transform pools)

@@ -50,6 +50,7 @@ namespace Example
 		static partial void ProjectilePrefabs();
 		static partial void PickupPrefabs();
 		static partial void HangarScreens(Transform canvas);
+		static partial void HangarChatArmory(Transform canvas);
 		static partial void TutorialParts(Transform canvas);
 		static partial void QuickMatchParts();
 		static partial void MatchNetwork(string map, Transform world, Transform hud);
@@ -64,6 +65,7 @@ namespace Example
 			Object("StoreShine", canvas, typeof(RectTransform), typeof(ShineAnimation))
 				.GetComponent<ShineAnimation>().Set("frames", new[] { Sprite.Create("shine0"), Sprite.Create("shine1"), Sprite.Create("shine2") });
 			HangarScreens(canvas);
+			HangarChatArmory(canvas);
 		}
 
 		static void Tutorial()

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -21,5 +22,14 @@ public class FlagsManager : MonoBehaviour
     if (country != null)
       FlagsDictionary.Instance.flags.TryGetValue(country, out flag);
     return flag;
+  }
+
+  /// <summary>
+  /// A country that has a flag, for a bot.
+  /// </summary>
+  public static string GetRandomCountryCode()
+  {
+    List<string> codes = new List<string>(FlagsDictionary.Instance.flags.Keys);
+    return codes[Random.Range(0, codes.Count)];
   }
 }

@@ -160,7 +160,19 @@ public class MyProfile : MonoBehaviour
 
 	public bool VIPEnabled;
 
-	public bool waiting;
+	bool isWaiting;
+
+	// Set while a server call holds the waiting overlay; clearing it releases the overlay.
+	public bool waiting
+	{
+		get { return isWaiting; }
+		set
+		{
+			isWaiting = value;
+			if (!value && UIManager.Instance != null)
+				UIManager.Instance.HideWaitingOverlay();
+		}
+	}
 
 	public bool queueActionIsActive;
 

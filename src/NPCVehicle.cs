@@ -4,7 +4,7 @@ using UnityEngine;
 /// A bot's driver, added to bot vehicles at spawn; only the owner of the bot (the master client)
 /// drives it. It heads for the nearest enemy, or for a distant spawn point when there is none,
 /// and fires at an enemy within its weapon's reach that it can see. While the active weapon
-/// cools down it takes the other one.
+/// cools down it takes the other one. The tutorial's bots are targets and stay where they are.
 /// </summary>
 public class NPCVehicle : MonoBehaviour {
 
@@ -34,7 +34,7 @@ public class NPCVehicle : MonoBehaviour {
 	}
 
 	void Update(){
-		if(NetworkManager.matchOver || networkTank.dead || !networkTank.photonView.isMine) return;
+		if(NetworkManager.matchOver || NetworkManager.tutorial || networkTank.dead || !networkTank.photonView.isMine) return;
 
 		thinkTimer -= Time.deltaTime;
 		if(thinkTimer <= 0f){

@@ -64,10 +64,14 @@ public class NetworkTank : Photon.MonoBehaviour {
 		if(myLifeBar){
 			Player p = NetworkRoomManager.GetPlayer(MyId());
 			myLifeBar.player = transform;
-			myLifeBar.SetPosition(transform.position, countryCode, p.name, p.legionName, playerHp, team, IsMineAndNotNpc);
+			myLifeBar.SetPosition(transform.position, countryCode, tankController.npc ? p.name : photonView.owner.NickName, p.legionName, playerHp, team, IsMineAndNotNpc);
 			myLifeBar.Hp = hp;
 			myLifeBar.gameObject.SetActive(true);
 		}
+
+		// A player back after a death starts under a short shield, on every client alike.
+		if(!tankController.npc && NetworkRoomManager.matchInfo.ContainsKey(MyId()) && NetworkRoomManager.matchInfo[MyId()].deads > 0)
+			tankController.ShieldPicked(true);
 	}
 
 	void OnDestroy(){
@@ -194,6 +198,21 @@ public class NetworkTank : Photon.MonoBehaviour {
 			myLifeBar.gameObject.SetActive(false);
 			myLifeBar = null;
 		}
+	}
+
+	/// <summary>
+	/// The emoji that the player picks shows over the player's vehicle on every client.
+	/// </summary>
+	void Update(){
+		if(IsMineAndNotNpc && EmojiButtons.Instance && EmojiButtons.Instance.chatPress){
+			EmojiButtons.Instance.chatPress = false;
+			photonView.RPC("PlayEmoji", PhotonTargets.All, (byte)EmojiButtons.Instance.emojiId);
+		}
+	}
+
+	[PunRPC]
+	void PlayEmoji(byte id){
+		EmojiManager.Instance.PlayEmoji(id, transform);
 	}
 
 	/// <summary>

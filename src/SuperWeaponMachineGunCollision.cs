@@ -34,8 +34,13 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour {
 		timer = 0f;
 
 		RaycastHit hit;
-		if(!gun.photonView.isMine || !Physics.Raycast(transform.position, transform.forward, out hit, gun.weapon.speed * gun.weapon.lifeTime, collisionLayers) || !hit.collider.CompareTag("tank"))
+		if(!gun.photonView.isMine || !Physics.Raycast(transform.position, transform.forward, out hit, gun.weapon.speed * gun.weapon.lifeTime, collisionLayers))
 			return;
+		if(!hit.collider.CompareTag("tank")){
+			HitSpark.Instance.Emit(hit.point, hit.normal);
+			return;
+		}
+		HitSparkVehicle.Instance.Emit(hit.point);
 		NetworkTank nt = hit.collider.GetComponent<NetworkTank>();
 		if(!nt.dead && !NetworkRoomManager.Instance.SameTeam(gun.owner, nt.MyId())){
 			// A turret's damage is a percentage of the target's hp, given as a negative amount.

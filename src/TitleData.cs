@@ -166,6 +166,21 @@ public static class TitleData
 	static DamageBonusMatrix damageBonus;
 	static GameEvent[] events;
 
+	/// <summary>
+	/// The reward for winning the match's event; none outside an event.
+	/// </summary>
+	public static int GetEventReward(out RewardType t)
+	{
+		foreach (GameEvent e in events)
+			if (e.id == NetworkManager.eventId)
+			{
+				t = e.rewardType;
+				return e.reward;
+			}
+		t = RewardType.Diamonds;
+		return 0;
+	}
+
 	public static void Load()
 	{
 		Json j = JsonUtility.FromJson<Json>(Resources.Load<TextAsset>("TitleData").text);

@@ -26,6 +26,9 @@ public class TutorialManager : MonoBehaviour
 	IEnumerator Start()
 	{
 		TutorialCanvas canvas = TutorialCanvas.Instance;
+		// TutorialCanvas takes each press only in the step that asks for it.
+		WeaponButtons.Instance.switchBtn.onClick.AddListener(() => canvas.StopStateHud(TutorialHudState.secondarySelect));
+		WeaponButtons.Instance.superWeaponBtn.btn.onClick.AddListener(() => canvas.StopStateHud(TutorialHudState.superWeaponSelect));
 		while (CameraSmoothFollow.Instance.tankController == null)
 			yield return null;
 		yield return NpcSays(NpcText.Welcome);
@@ -37,12 +40,14 @@ public class TutorialManager : MonoBehaviour
 			yield return null;
 
 		canvas.SetState(TutorialState.primary);
-		while (NpcAlive(1))
+		while (NpcAlive(1) || canvas.animating)
 			yield return null;
+		canvas.StopStateHud(TutorialHudState.primaryShoot);
 
 		canvas.SetState(TutorialState.secondary);
-		while (NpcAlive(5))
+		while (NpcAlive(5) || canvas.animating)
 			yield return null;
+		canvas.StopStateHud(TutorialHudState.secondaryShoot);
 
 		canvas.SetState(TutorialState.superweapon);
 		canvas.AnimateThis(new GameObject[] { WeaponButtons.Instance.superWeaponBtn.gameObject });

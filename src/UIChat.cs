@@ -857,7 +857,7 @@ public class UIChat : UIBaseMultiScreen, IChatClientListener
                 {
                     if (helpRequests[i].chat.id == chatContent.id && helpRequests[i].chat.vehicleId == chatContent.vehicleId && helpRequests[i].chat.upgrade == chatContent.upgrade)
                     {
-                        helpRequests[i].ob.GetComponent<UIHelpRequest>().ReceiveHelp(helpRequests[i].chat.msg);
+                        helpRequests[i].ob.GetComponent<UIHelpRequest>().ReceiveHelp(chatContent.msg);
                         if (MyProfile.Instance.profile.id == chatContent.id && chatContent.updateVehicle)
                         {
                             MyProfile.Instance.GetUpdatedVehicleData(chatContent.vehicleId);

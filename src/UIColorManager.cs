@@ -11,6 +11,8 @@ public class UIColorManager : MonoBehaviour
   {
     public Color languageBgSelected;
     public Color languageBgUnselected;
+    public Color memberJoin;
+    public Color memberLeave;
   }
 
   public static UIColorManager Instance;

@@ -19,6 +19,10 @@ public class UISpriteManager : MonoBehaviour
     public Sprite[] divisions;
     public Sprite[] weapons;
 
+    // The vehicles' paints, by catalog pattern and decal index.
+    public Texture[] patterns;
+    public Texture[] decals;
+
     public Sprite GetRank(int rank)
     {
       return ranks[rank];
@@ -32,6 +36,16 @@ public class UISpriteManager : MonoBehaviour
     public Sprite GetWeapon(WeaponType weapon)
     {
       return weapons[(int)weapon];
+    }
+
+    public Texture GetPattern(int pattern)
+    {
+      return patterns[pattern];
+    }
+
+    public Texture GetDecal(int decal)
+    {
+      return decals[decal];
     }
   }
 

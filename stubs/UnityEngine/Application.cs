@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's application services (not Unity): Input from state that the host
 // sets, Screen, Application, SystemInfo, PlayerPrefs in memory, Debug to standard output,
 // Resources (assets the host registered, or files under Resources/), scene loading through the
-// host, and NavMeshObstacle.
+// host, NavMeshObstacle, and WWW's URL escaping.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,6 +51,13 @@ namespace UnityEngine
 		public static bool runInBackground;
 		public static readonly List<string> openedURLs = new List<string>();
 		public static void OpenURL(string url) { openedURLs.Add(url); Debug.Log("OpenURL " + url); }
+	}
+
+	// URL escaping as WWW does it: UTF-8, %XX, and a space as '+'.
+	public static class WWW
+	{
+		public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }
+		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s.Replace('+', ' ')); }
 	}
 
 	public static class SystemInfo

@@ -234,6 +234,7 @@ namespace UnityEngine
 			Time.time = Time.realtimeSinceStartup = 0f;
 			Time.frameCount = 0;
 			Time.timeScale = 1f;
+			Random.InitState(0);
 			Input.Reset();
 			Physics.Reset();
 			PlayerPrefs.DeleteAll();

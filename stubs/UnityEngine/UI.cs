@@ -12,9 +12,19 @@ namespace UnityEngine.Events
 	public class UnityEvent
 	{
 		[NonSerialized] readonly List<UnityAction> listeners = new List<UnityAction>();
+		// Calls wired in the editor: a method by name on an object; Instantiate points them at the clone.
+		[SerializeField] List<Object> targets = new List<Object>();
+		[SerializeField] List<string> methods = new List<string>();
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveAllListeners() { listeners.Clear(); }
-		public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
+		public void Invoke()
+		{
+			foreach (UnityAction a in listeners.ToArray()) a();
+			for (int i = 0; i < targets.Count; i++) targets[i].GetType().GetMethod(methods[i]).Invoke(targets[i], null);
+		}
+
+		// The host's part: a call as the editor saves it.
+		public void AddPersistentListener(Object target, string methodName) { targets.Add(target); methods.Add(methodName); }
 	}
 }
 
@@ -61,6 +71,8 @@ namespace UnityEngine.UI
 	public class Selectable : MonoBehaviour
 	{
 		public bool interactable = true;
+		public Graphic targetGraphic;
+		public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
 	}
 
 	public class Button : Selectable

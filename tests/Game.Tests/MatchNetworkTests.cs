@@ -11,35 +11,6 @@ namespace Game.Tests
 {
 	public class MatchNetworkTests : SceneTest
 	{
-		public MatchNetworkTests() { NewProcess(); }
-
-		public override void Dispose()
-		{
-			NewProcess();
-			base.Dispose();
-		}
-
-		// The match flow's statics as a new process has them (the engine's reset does not reach them).
-		static void NewProcess()
-		{
-			NetworkManager.tutorial = false;
-			NetworkManager.mapType = MapType.Normal;
-			NetworkManager.eventId = -1;
-			NetworkManager.leader = null;
-			NetworkManager.isCreator = false;
-			NetworkManager.isFollowing = false;
-			NetworkManager.matchType = MatchType.freeForAll;
-			NetworkManager.team = Team.none;
-			NetworkManager.mapName = string.Empty;
-			NetworkManager.region = CloudRegionCode.us;
-			NetworkManager.quickMatchRoomName = null;
-			NetworkManager.isQuickMatch = false;
-			NetworkManager.joined = false;
-			NetworkManager.OnEnterMatch = null;
-			NetworkRoomManager.matchInfo.Clear();
-			MyAnalytics.tracked.Clear();
-		}
-
 		// The match scene, played until the player is in a room with a vehicle.
 		static void StartMatch(bool firstMatch = false)
 		{

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+/// <summary>
+/// Local notifications (an upgrade is done). The device is asked for permission once, or again
+/// when forced.
+/// </summary>
+public class NotificationMgr : MonoBehaviour
+{
+    public static NotificationMgr Instance;
+
+    void Awake()
+    {
+        Instance = this;
+    }
+
+    public void AskPermission(bool force)
+    {
+        if (PlayerPrefs.GetInt("notificationsAsked") == 1 && !force)
+        {
+            return;
+        }
+
+        PlayerPrefs.SetInt("notificationsAsked", 1);
+        Debug.Log("Notifications: permission asked");
+    }
+}

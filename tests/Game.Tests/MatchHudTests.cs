@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PlayFab;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class MatchHudTests : SceneTest
+	{
+		const string Tasks = "{\"success\":true,\"task\":{\"type\":[\"kill\",\"goldCollector\"],\"target\":[1,3],\"id\":7,\"reward\":\"t5\"}}";
+		const string Turret = "{\"itemId\":\"t5\",\"amount\":2,\"instanceId\":\"i7\",\"expiration\":0}";
+
+		public override void Dispose()
+		{
+			foreach (string function in new[] { "enterMatch", "taskCompleted", "equipItem" })
+				PlayFabClientAPI.RegisterCloudScript(function, null);
+			base.Dispose();
+		}
+
+		[Fact]
+		public void MasterSpawnsPickupsAtFreePointsAndAVehicleCollectsThem()
+		{
+			Load("match");
+			PickUpScript pickup = null;
+			Assert.True(RunUntil(() => (pickup = UnityEngine.Object.FindObjectsOfType<PickUpScript>().FirstOrDefault(p => p.enabled)) != null, 20f));
+			PickupSpawnPoint point = PickupsManager.Instance.GetClosestSpawnPoint(pickup.transform.position);
+			Assert.False(point.available);
+
+			Player().transform.position = pickup.transform.position;
+			EngineHost.Step(2);
+			Assert.False(pickup.gameObject.activeSelf);
+			Assert.True(point.available);
+		}
+
+		[Fact]
+		public void DiamondCounterAddsTheMatchGainToTheProfilesDiamonds()
+		{
+			Load("match");
+			string profile = MyProfile.Instance.profile.diamond.ToString("N0");
+			Assert.Equal(profile + "(+0)", Find<Text>("DiamondTotal").text);
+			DiamondCounter.Instance.Add(3);
+			Assert.Equal("+3", Find<Text>("DiamondAdded").text);
+			EngineHost.Run(3f);
+			Assert.Equal(profile + "(+3)", Find<Text>("DiamondTotal").text);
+		}
+
+		[Fact]
+		public void TasksCountProgressShowTheListAndClaimTheReward()
+		{
+			var equipped = new List<string>();
+			PlayFabClientAPI.RegisterCloudScript("enterMatch", p => Tasks);
+			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => Turret);
+			PlayFabClientAPI.RegisterCloudScript("equipItem", p => { equipped.Add(((Dictionary<string, string>)p)["id"]); return null; });
+			Load("match");
+			EngineHost.Run(1f);
+			Assert.Equal("COMPLETE THE TASKS TO WIN: TURRET", Find<Text>("TaskTitle").text);
+			Assert.Equal(new[] { "Destroy enemies 0/1", "Collect diamonds 0/3" }, TaskRows());
+
+			InGameTask.Instance.AddProgress(IGTask.kill);
+			Assert.Equal("1/2", Find<Text>("TaskCount").text);
+			DiamondCounter.Instance.Add(3);
+			Assert.Equal(new[] { "Destroy enemies 1/1", "Collect diamonds 3/3" }, TaskRows());
+			Assert.Equal("2/2", Find<Text>("TaskCount").text);
+			Assert.Equal(new[] { "t5" }, equipped);
+			Assert.Equal(5, MyProfile.Instance.profile.activeOffensive);
+			Assert.Equal(2, MyProfile.Instance.profile.techs[5]);
+			Assert.True(WeaponButtons.Instance.superWeaponBtn.gameObject.activeSelf);
+
+			EngineHost.Run(7f);
+			Assert.Null(Find<Text>("TaskCount"));
+		}
+
+		[Fact]
+		public void PickedEmojiShowsOverThePlayersVehicleForEveryone()
+		{
+			Load("match");
+			Assert.True(RunUntil(() => Player() != null, 5f));
+			EmojiButtons bar = EmojiButtons.Instance;
+			Vector2 centre = bar.transform.position;
+			var press = new PointerEventData { position = centre, pressPosition = centre };
+			bar.OnPointerDown(press);
+			EngineHost.Run(0.5f);
+			Assert.True(Find<Button>("EmojiButton1").gameObject.activeSelf);
+
+			// 63 degrees left of up: the second emoji.
+			bar.OnPointerUp(new PointerEventData { position = centre + new Vector2(-100f, 50f), pressPosition = centre });
+			EngineHost.Step();
+			Transform emoji = Player().transform.Find("Emoji1(Clone)");
+			Assert.NotNull(emoji);
+			Assert.True(emoji.gameObject.activeSelf);
+			Assert.Contains(PhotonNetwork.sentRpcs, r => r.methodName == "PlayEmoji" && r.target == PhotonTargets.All);
+		}
+
+		[Fact]
+		public void CannonShotFlashesAtTheMuzzleBriefly()
+		{
+			Load("match");
+			Assert.True(RunUntil(() => Player() != null, 5f));
+			EngineHost.Run(1f);
+			Input.Press("Fire3");
+			EngineHost.Step();
+			Transform muzzle = Player().weaponsController.activeWeapon.muzzleFire;
+			Transform flash = muzzle.Find("MuzzleFlash(Clone)");
+			Assert.True(flash.gameObject.activeSelf);
+			EngineHost.Run(0.1f);
+			Assert.False(flash.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void PowerUpEffectFollowsTheVehicleUntilItsTimeRunsOut()
+		{
+			Load("match");
+			Assert.True(RunUntil(() => Player() != null, 5f));
+			EngineHost.Run(1f);
+			TankController player = Player();
+			player.SpeedBoostPicked(1.5f, 2f);
+			EngineHost.Step();
+			GameObject vfx = UnityEngine.Object.FindObjectsOfType<ParticleSystem>().Select(p => p.gameObject).Single(g => g.name == "VFX_playerSpeedMulti(Clone)");
+			Transform pivot = player.GetComponent<NetworkTank>().effectPivots;
+			player.transform.position += Vector3.right * 3f;
+			EngineHost.Step();
+			Assert.True(pivot.position == vfx.transform.position);
+			EngineHost.Run(PickUps.pickups[PickUpList.playerSpeedMulti].time);
+			Assert.False(vfx.activeSelf);
+		}
+
+		[Fact]
+		public void MapEffectsAndTheirBurstsFollowTheEffectsSetting()
+		{
+			Load("match");
+			AnimationEmitter geyser = Find<AnimationEmitter>("Geyser");
+			geyser.Emit();
+			Assert.Equal(2, geyser.GetComponent<ParticleSystem>().emitted);
+
+			MyProfile.Instance.Effects = false;
+			UnityEngine.SceneManagement.SceneManager.LoadScene("match");
+			EngineHost.Step();
+			Assert.Null(Find<ParticleSystem>("Smoke"));
+			geyser = EffectManager.Instance.GetComponentInChildren<AnimationEmitter>(true);
+			geyser.Emit();
+			Assert.Equal(0, geyser.GetComponent<ParticleSystem>().emitted);
+		}
+
+		[Fact]
+		public void TutorialWalksThroughMovingBothWeaponsAndTheSuperWeaponOffline()
+		{
+			Load("tutorial");
+			Assert.True(RunUntil(() => Find<Text>("NpcText") != null, 5f));
+			Assert.True(PhotonNetwork.offlineMode);
+			Assert.Equal("Welcome commander! Drive with the left stick and pick up the supply crates.", Find<Text>("NpcText").text);
+			Click("NpcGotIt");
+			Assert.Equal("Collect the supply crates", Find<Text>("Centered").text);
+			Assert.True(Find<Image>("LeftStickArea").gameObject.activeSelf);
+
+			Input.SetAxis("Vertical", 1f);
+			EngineHost.Run(0.5f);
+			Input.SetAxis("Vertical", 0f);
+			foreach (PickUpScript crate in UnityEngine.Object.FindObjectsOfType<PickUpScript>())
+			{
+				Player().transform.position = crate.transform.position;
+				EngineHost.Step(2);
+			}
+			Assert.Equal("Well done!", Find<Text>("Left").text);
+
+			// The helicopter crash brings the primary weapon; then the control mode is asked.
+			Assert.True(RunUntil(() => Find<Button>("ManualButton") != null, 15f));
+			Assert.True(Find<Image>("RightStickArea").gameObject.activeSelf);
+			Assert.Equal("Destroy " + GamePool.NpcName(1), Find<Text>("Centered").text);
+			Click("ManualButton");
+			Kill(101);
+
+			Assert.True(RunUntil(() => Find<Text>("Centered") != null && Find<Text>("Centered").text == "Destroy " + GamePool.NpcName(5), 10f));
+			Click("SwitchWeapon");
+			Assert.False(WeaponButtons.Instance.switchBtn.interactable);
+			Kill(105);
+			Assert.True(WeaponButtons.Instance.switchBtn.interactable);
+
+			Assert.True(RunUntil(() => Find<Text>("Left") != null && Find<Text>("Left").text == "Launch the super weapon", 10f));
+			Assert.True(WeaponButtons.Instance.superWeaponBtn.gameObject.activeSelf);
+			Click("SuperWeapon");
+			foreach (int bot in new[] { 102, 103, 104 }) Kill(bot);
+
+			Assert.True(RunUntil(() => Find<Text>("NpcText") != null, 5f));
+			Assert.Equal("The area is clear. Well fought commander!", Find<Text>("NpcText").text);
+			Click("NpcGotIt");
+			Assert.True(RunUntil(() => FlagsDictionary.Instance != null, 5f));
+		}
+
+		// The rules the jobs rest on.
+
+		[Fact]
+		public void DeathResetsEveryUnfinishedStreakTaskButNotAFinishedOne()
+		{
+			Load("match");
+			InGameTask.Instance.Set(new ServerTask { type = new[] { "megaKillRow", "megaKillRow" }, target = new[] { 1, 2 }, id = 3, reward = "d2" });
+			InGameTask.Instance.AddProgress(IGTask.megaKillRow);
+			InGameTask.Instance.ResetProgress(IGTask.megaKillRow);
+			Assert.Equal(1, (int)InGameTask.Instance.activeTask[0].count);
+			Assert.Equal(0, (int)InGameTask.Instance.activeTask[1].count);
+		}
+
+		[Fact]
+		public void AFailedRewardClaimIsRetriedOnTheNextProgress()
+		{
+			bool down = true;
+			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => { if (down) throw new Exception("timeout"); return Turret; });
+			Load("match");
+			InGameTask.Instance.Set(new ServerTask { type = new[] { "kill" }, target = new[] { 1 }, id = 4, reward = "t5" });
+			InGameTask.Instance.AddProgress(IGTask.kill);
+			Assert.False(MyProfile.Instance.profile.techs.ContainsKey(5));
+			down = false;
+			InGameTask.Instance.AddProgress(IGTask.kill);
+			Assert.Equal(2, MyProfile.Instance.profile.techs[5]);
+		}
+
+		[Fact]
+		public void SpreadBombFiresItsShellsEvenlyRoundTheVehicle()
+		{
+			Load("match");
+			Assert.True(RunUntil(() => Player() != null, 5f));
+			PickupsManager.SpreadBombExplode(1, Player());
+			int[] angles = UnityEngine.Object.FindObjectsOfType<BulletScript>().Where(b => b.type == WeaponType.spreadBomb)
+				.Select(b => Mathf.RoundToInt(b.transform.eulerAngles.y) % 360).OrderBy(a => a).ToArray();
+			int shells = (int)PickUps.pickups[PickUpList.spreadBomb].time;
+			Assert.Equal(Enumerable.Range(0, shells).Select(i => 360 / shells * i).ToArray(), angles);
+		}
+
+		static TankController Player()
+		{
+			return CameraSmoothFollow.Instance ? CameraSmoothFollow.Instance.tankController : null;
+		}
+
+		static bool RunUntil(Func<bool> done, float seconds)
+		{
+			for (float t = 0f; t < seconds; t += EngineHost.frameDelta)
+			{
+				if (done()) return true;
+				EngineHost.Step();
+			}
+			return done();
+		}
+
+		static void Click(string button)
+		{
+			Assert.True(Example.Program.Command(new[] { "click", button }));
+		}
+
+		static string[] TaskRows()
+		{
+			return UnityEngine.Object.FindObjectsOfType<GUIInGameTaskItem>().Select(i => i.txt.text).ToArray();
+		}
+
+		// Damage from the player that destroys the bot, as a hit of any weapon sends it.
+		static void Kill(int bot)
+		{
+			NetworkTank tank = GamePool.Instance.networkTank.Single(t => t.tankController.npc && t.npcId == bot);
+			tank.photonView.RPC("AddDamage", PhotonTargets.All, (short)30000, (byte)Player().GetComponent<NetworkTank>().MyId(), (byte)WeaponType.cannon, (byte)0);
+			EngineHost.Step();
+		}
+	}
+}

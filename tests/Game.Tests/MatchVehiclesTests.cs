@@ -1,0 +1,281 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class MatchVehiclesTests : SceneTest
+	{
+		// A match with the player in a vehicle of the catalog, played until its model is on; the
+		// vehicle is then moved to a point of its kind of ground away from the map's moving hazards.
+		static NetworkTank StartMatch(int vehicle = 1, Action before = null)
+		{
+			Load("match");
+			MyProfile.Instance.firstMatch = false;
+			MyProfile.Instance.profile.UpdateVehicleData(new PlayerVehicle { id = (uint)vehicle });
+			MyProfile.Instance.profile.activeVehicle = (uint)vehicle;
+			if (before != null) before();
+			EngineHost.Step(6);
+			NetworkTank tank = NetworkManager.Instance.currentVehicle.GetComponent<NetworkTank>();
+			tank.transform.position = tank.tankController.vehicleType == VehicleType.water ? new Vector3(-70f, 0f, 0f) : new Vector3(-40f, 0f, 0f);
+			return tank;
+		}
+
+		// A bot that stands still at a point.
+		static NetworkTank Bot(Vector3 at)
+		{
+			NetworkManager.Instance.AddNpc();
+			NPCVehicle npc = GamePool.Instance.npcs[GamePool.Instance.npcs.Count - 1];
+			npc.enabled = false;
+			npc.transform.position = at;
+			EngineHost.Step();
+			return npc.GetComponent<NetworkTank>();
+		}
+
+		static void Command(params string[] words) { Example.Program.Command(words); }
+
+		static void Hit(NetworkTank tank, int damage, int shooter)
+		{
+			tank.photonView.RPC("AddDamage", PhotonTargets.All, (short)damage, (byte)shooter, (byte)WeaponType.cannon, (byte)127);
+		}
+
+		static void UseTech(string button, int id, bool offensive = false)
+		{
+			if (offensive) MyProfile.Instance.profile.activeOffensive = id;
+			else MyProfile.Instance.profile.activeDefensive = id;
+			MyProfile.Instance.profile.techs[id] = 1;
+			WeaponButtons.Instance.RefreshSuperWeaponBtn(false);
+			Command("click", button);
+		}
+
+		static T Pooled<T>(string pool) where T : Component
+		{
+			foreach (T c in Find<ObjectPooler>(pool).GetComponentsInChildren<T>()) return c;
+			return null;
+		}
+
+		static bool Sent(string rpc) { return PhotonNetwork.sentRpcs.Exists(r => r.methodName == rpc); }
+
+		[Fact]
+		public void SpawnsFromItsInstantiationData()
+		{
+			NetworkTank tank = StartMatch();
+			VehicleStat stat = VehicleUpgradeTransform.Instance.GetTransformedStats(tank.tankController.stats);
+			Assert.Equal(VehicleType.ground, tank.tankController.vehicleType);
+			Assert.Equal((int)(stat.hp * (1 + 0.01f * TitleData.GetHPBonus(0))), (int)tank.hp);
+			Assert.Equal((int)tank.playerHp, (int)tank.hp);
+			Assert.Equal(NetworkManager.countryCode, NetworkRoomManager.matchInfo[tank.MyId()].countryCode);
+			Assert.False(tank.GetComponentInChildren<InGameVehicleData>().isPlaceHolder);
+			Assert.IsType<CannonWeapon>(tank.tankController.weaponsController.activeWeapon);
+			Assert.Same(tank.transform, tank.myLifeBar.player);
+			Assert.Same(tank.tankController, CameraSmoothFollow.Instance.tankController);
+		}
+
+		[Fact]
+		public void DrivesWithTheAxis()
+		{
+			NetworkTank tank = StartMatch();
+			Vector3 start = tank.transform.position;
+			Input.SetAxis("Vertical", 1f);
+			EngineHost.Run(1f);
+			Assert.True(tank.transform.position.z > start.z + 2f);
+			Assert.True(tank.GetComponent<AudioSource>().isPlaying);
+		}
+
+		[Fact]
+		public void CannonFiresPooledShellsThroughItsRpcThenCoolsDown()
+		{
+			CannonWeapon cannon = StartMatch().GetComponent<CannonWeapon>();
+			Input.Press("Fire3");
+			EngineHost.Step();
+			Assert.True(Sent("CannonShoot"));
+			Assert.NotNull(Pooled<BulletScript>("bullets"));
+			Assert.False(cannon.canShoot);
+			Assert.True(WeaponButtons.Instance.secondayCoolDownBar.coolingDown);
+			EngineHost.Run(cannon.weapon.wait + 0.1f);
+			Assert.True(cannon.canShoot);
+			Assert.False(WeaponButtons.Instance.secondayCoolDownBar.coolingDown);
+		}
+
+		[Fact]
+		public void SwitchedToTheMissileItFiresOneThatStartsAtItsMinimumSpeed()
+		{
+			NetworkTank tank = StartMatch();
+			Command("click", "SwitchWeapon");
+			MissileWeapon launcher = tank.GetComponent<MissileWeapon>();
+			Assert.Same(launcher, tank.tankController.weaponsController.activeWeapon);
+			Input.Press("Fire3");
+			EngineHost.Step();
+			Assert.True(Sent("MissileShoot"));
+			Assert.Equal(launcher.weapon.minSpeed, Pooled<MissileScript>("missiles").speed);
+		}
+
+		[Fact]
+		public void HomingMissileSteersAtItsShotsRateFromTheFirstFlight()
+		{
+			NetworkTank boat = StartMatch(2);
+			NetworkTank bot = Bot(boat.transform.position + Quaternion.Euler(0f, 30f, 0f) * Vector3.forward * 10f);
+			Command("click", "SwitchWeapon");
+			boat.GetComponent<HomingMissileWeapon>().weapon.minError = 2f;
+			Input.Press("Fire3");
+			EngineHost.Step();
+			Transform missile = Pooled<HomingMissile>("homingMissile").transform;
+			Vector3 toBot = bot.transform.position - missile.position;
+			toBot.y = 0f;
+			Vector3 before = missile.forward;
+			float expected = Vector3.Angle(before, toBot) * 2f * 0.02f;
+			EngineHost.Step();
+			Assert.InRange(Vector3.Angle(before, missile.forward), expected * 0.8f, expected * 1.2f);
+		}
+
+		[Fact]
+		public void GrenadeLauncherFiresPooledGrenadesThroughItsRpc()
+		{
+			GrenadeLauncherWeapon launcher = StartMatch(4).GetComponent<GrenadeLauncherWeapon>();
+			Input.Press("Fire3");
+			EngineHost.Step();
+			Assert.True(Sent("GrenadeShoot"));
+			Assert.NotNull(Pooled<GrenadeScript>("grenade"));
+			Assert.False(launcher.canShoot);
+		}
+
+		[Fact]
+		public void GrenadeLauncherDropsItsPendingCoolDownAtDeath()
+		{
+			NetworkTank hover = StartMatch(4);
+			GrenadeLauncherWeapon launcher = hover.GetComponent<GrenadeLauncherWeapon>();
+			Input.Press("Fire3");
+			EngineHost.Step();
+			Hit(hover, -100, hover.MyId());
+			Assert.True(launcher.canShoot);
+			Assert.False(launcher.IsInvoking("CoolDown"));
+		}
+
+		[Fact]
+		public void ShieldDashHitsTheEnemyInFrontThenReloads()
+		{
+			NetworkTank tank = StartMatch(1, () => Catalog.Instance.GetVehicle(1).secondaryWeapon = WeaponType.shield);
+			NetworkTank bot = Bot(tank.transform.position + Vector3.forward * 1.5f);
+			Command("click", "SwitchWeapon");
+			Input.Press("Fire3");
+			EngineHost.Step(3);
+			Assert.True(Sent("ShieldDash"));
+			Assert.True((int)bot.hp < (int)bot.playerHp);
+			EngineHost.Run(0.6f);
+			Assert.True(tank.tankController.enabled);
+			Assert.True(WeaponButtons.Instance.primaryCoolDownBar.coolingDown);
+		}
+
+		[Fact]
+		public void LethalDamageCreditsTheKillerAndThePlayerComesBackShielded()
+		{
+			NetworkTank tank = StartMatch();
+			NetworkTank bot = Bot(tank.transform.position + Vector3.forward * 20f);
+			Hit(tank, tank.playerHp + 10, bot.MyId());
+			Assert.True(tank.dead);
+			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[bot.MyId()].kills);
+			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[tank.MyId()].deads);
+			Assert.Same(bot.transform, CameraSmoothFollow.Instance.killer);
+			Assert.True(GameOverScript.Instance.gameOverScreen.activeSelf);
+			EngineHost.Run(3.5f);
+			Assert.True(tank == null);
+			TankController back = NetworkManager.Instance.currentVehicle.GetComponent<TankController>();
+			Assert.False(back.GetComponent<NetworkTank>().dead);
+			Assert.True(back.shieldMulti < 1f);
+			Assert.False(GameOverScript.Instance.gameOverScreen.activeSelf);
+		}
+
+		[Fact]
+		public void StrandedOnWaterAGroundVehicleIsDestroyedAsItsOwnKill()
+		{
+			NetworkTank tank = StartMatch();
+			tank.transform.position = new Vector3(0f, 0f, 75f);
+			EngineHost.Run(1.6f);
+			Assert.True(tank.dead);
+			Player me = NetworkRoomManager.matchInfo[tank.MyId()];
+			Assert.Equal(1, (int)me.deads);
+			Assert.Equal(0, (int)me.kills);
+			Assert.Equal((int)TitleData.xpMulti.suicide, (int)me.xp);
+		}
+
+		[Fact]
+		public void MedkitTechHealsThroughTheDefensiveButton()
+		{
+			NetworkTank tank = StartMatch();
+			Hit(tank, 100, Const.EnviromentPhotonId);
+			int hurt = tank.hp;
+			UseTech("DefensiveTech", 4);
+			Assert.True(PhotonNetwork.sentRpcs.Exists(r => r.methodName == "ActiveTech" && (byte)r.args[0] == (byte)Tech.medkit));
+			Assert.Equal(hurt + (int)Catalog.Instance.GetTech(4).armor, (int)tank.hp);
+			Assert.Equal(0, MyProfile.Instance.profile.techs[4]);
+		}
+
+		[Fact]
+		public void ShieldTechCutsTheDamageTaken()
+		{
+			NetworkTank tank = StartMatch();
+			UseTech("DefensiveTech", 3);
+			Hit(tank, 100, Const.EnviromentPhotonId);
+			Assert.Equal((int)tank.playerHp - 30, (int)tank.hp);
+		}
+
+		[Fact]
+		public void EmpSlowsTheFireOfEnemiesInRangeForItsTime()
+		{
+			NetworkTank tank = StartMatch();
+			WeaponsController enemy = Bot(tank.transform.position + Vector3.right * 5f).tankController.weaponsController;
+			UseTech("DefensiveTech", 6);
+			Assert.Equal(5f, (float)enemy.bulletDelayMod, 3);
+			EngineHost.Run(3.1f);
+			Assert.Equal(1f, (float)enemy.bulletDelayMod, 3);
+		}
+
+		[Fact]
+		public void SuperWeaponButtonThrowsTheMineAsThePlayers()
+		{
+			NetworkTank tank = StartMatch();
+			UseTech("SuperWeapon", 9, true);
+			Assert.Equal(tank.MyId(), (int)(byte)UnityEngine.Object.FindObjectOfType<MineScript>().shooterId);
+			Assert.Equal(0, MyProfile.Instance.profile.techs[9]);
+		}
+
+		[Fact]
+		public void AmphibianTakesToTheWaterAndBack()
+		{
+			NetworkTank hover = StartMatch(4);
+			hover.transform.position = new Vector3(0f, 0f, 57f);
+			EngineHost.Step(2);
+			Assert.Equal(VehicleType.water, hover.tankController.vehicleType);
+			Assert.Equal(-0.5f, hover.transform.position.y);
+			hover.transform.position = new Vector3(0f, 0f, 53f);
+			EngineHost.Step(2);
+			Assert.Equal(VehicleType.ground, hover.tankController.vehicleType);
+		}
+
+		[Fact]
+		public void BotDrivesToItsEnemy()
+		{
+			NetworkTank tank = StartMatch();
+			NetworkManager.Instance.AddNpc();
+			Transform bot = GamePool.Instance.npcs[GamePool.Instance.npcs.Count - 1].transform;
+			bot.position = tank.transform.position + Vector3.forward * 20f;
+			bot.rotation = Quaternion.LookRotation(Vector3.back);
+			EngineHost.Run(1f);
+			Assert.True(Vector3.Distance(bot.position, tank.transform.position) < 17f);
+		}
+
+		[Fact]
+		public void AutoAimTurnsToACloserEnemyWhileFireIsNotHeld()
+		{
+			NetworkTank tank = StartMatch();
+			MyProfile.autoTarget = true;
+			CannonWeapon cannon = tank.GetComponent<CannonWeapon>();
+			NetworkTank far = Bot(tank.transform.position + Vector3.forward * 12f);
+			EngineHost.Run(1f);
+			Assert.Same(far.transform, cannon.lockedTarget);
+			NetworkTank near = Bot(tank.transform.position + Vector3.right * 4f);
+			EngineHost.Run(1f);
+			Assert.Same(near.transform, cannon.lockedTarget);
+		}
+	}
+}
