@@ -28,18 +28,26 @@ namespace Example
 		{
 			switch (w[0])
 			{
-				case "wait": EngineHost.Run(float.Parse(w[1], CultureInfo.InvariantCulture)); return true;
+				case "wait": Wait(float.Parse(w[1], CultureInfo.InvariantCulture)); return true;
 				case "click": Find(w[1]).GetComponent<Button>().onClick.Invoke(); break;
 				case "key": Input.Press(w[1]); break;
 				case "axis": Input.SetAxis(w[1], float.Parse(w[2], CultureInfo.InvariantCulture)); break;
 				case "type": Find(w[1]).GetComponent<InputField>().text = w.Length > 2 ? w[2] : ""; break;
-				case "pause": EngineHost.Broadcast("OnApplicationPause", true); break;
-				case "resume": EngineHost.Broadcast("OnApplicationPause", false); break;
+				case "pause": EngineHost.Broadcast("OnApplicationPause", true); paused = true; return true;
+				case "resume": paused = false; EngineHost.Broadcast("OnApplicationPause", false); break;
 				case "screen": Console.Write(ScreenText()); return true;
 				default: return false;
 			}
 			EngineHost.Step();
 			return true;
+		}
+
+		// A paused application runs no frames; only the clock goes on.
+		static bool paused;
+
+		static void Wait(float seconds)
+		{
+			if (paused) EngineHost.Sleep(seconds); else EngineHost.Run(seconds);
 		}
 
 		static GameObject Find(string name)

@@ -29,6 +29,8 @@ namespace Example
 			Console.WriteLine("scene " + scene);
 			switch (scene)
 			{
+				// The login and loading scenes are not part of this build: they lead to the hangar.
+				case "login": case "loading": SceneManager.LoadScene("hangar"); break;
 				case "hangar": Hangar(); break;
 				case "tutorial": Tutorial(); break;
 				case "quickmatch": QuickMatch(); break;

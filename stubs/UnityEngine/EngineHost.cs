@@ -85,6 +85,9 @@ namespace UnityEngine
 			Step(Mathf.Max(1, Mathf.RoundToInt(seconds / frameDelta)));
 		}
 
+		// Time passes with no frame run, as while the application is suspended.
+		public static void Sleep(float seconds) { Time.realtimeSinceStartup += seconds; }
+
 		static void Frame()
 		{
 			Time.frameCount++;

@@ -228,7 +228,7 @@ namespace Game.Tests
 		{
 			StartMatch();
 			Command("pause");
-			EngineHost.Run(NetworkManager.timeOut + 1f);
+			Command("wait", (NetworkManager.timeOut + 1f).ToString(System.Globalization.CultureInfo.InvariantCulture));
 			Command("resume");
 			Assert.True(InHangar());
 			Assert.Equal(DisconectReason.pauseTimeout, NetworkSetup.Instance.disconnectReason);

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -30,7 +31,7 @@ namespace Game.Tests
 		static List<KeyValuePair<FieldInfo, object>> Snapshot()
 		{
 			var found = new List<KeyValuePair<FieldInfo, object>>();
-			foreach (Type t in typeof(MyProfile).Assembly.GetTypes())
+			foreach (Type t in typeof(MyProfile).Assembly.GetTypes().Concat(typeof(Example.Program).Assembly.GetTypes()))
 			{
 				if (t.Namespace != null || t.IsGenericTypeDefinition) continue;
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
