@@ -21,7 +21,7 @@ namespace Example
 			VehiclePrefab(VehicleType.ground, VehGround, VehWeapon<CannonWeapon>(WeaponType.cannon, true), VehWeapon<MissileWeapon>(WeaponType.missile, false),
 				VehWeapon<GrenadeLauncherWeapon>(WeaponType.grenadeLauncher, true), VehWeapon<ShieldWeapon>(WeaponType.shield, true));
 			VehiclePrefab(VehicleType.water, VehWater, VehWeapon<CannonWeapon>(WeaponType.lightCannon, true), VehWeapon<HomingMissileWeapon>(WeaponType.homingMissile, false));
-			GameObject sky = VehiclePrefab(VehicleType.sky, VehWater, VehWeapon<MissileWeapon>(WeaponType.lightMissile, false));
+			GameObject sky = VehiclePrefab(VehicleType.sky, VehWater, VehWeapon<CannonWeapon>(WeaponType.lightCannon, true), VehWeapon<MissileWeapon>(WeaponType.lightMissile, false));
 			GameObject aim = Object("AimLine", sky.transform, typeof(LineRenderer), typeof(AimLine));
 			aim.GetComponent<AimLine>().Set("machineGun", aim.transform);
 

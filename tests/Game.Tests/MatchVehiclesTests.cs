@@ -154,7 +154,7 @@ namespace Game.Tests
 		[Fact]
 		public void ShieldDashHitsTheEnemyInFrontThenReloads()
 		{
-			NetworkTank tank = StartMatch(1, () => Catalog.Instance.GetVehicle(1).secondaryWeapon = WeaponType.shield);
+			NetworkTank tank = StartMatch(4);
 			NetworkTank bot = Bot(tank.transform.position + Vector3.forward * 1.5f);
 			Command("click", "SwitchWeapon");
 			Input.Press("Fire3");
