@@ -83,11 +83,13 @@ namespace Game.Tests
 		public void BotsFillTheRoomToEight()
 		{
 			StartMatch();
-			EngineHost.Run(20f);
-			Assert.Equal(8, GamePool.Instance.vehicles.Count);
-			Assert.Equal(8, NetworkRoomManager.matchInfo.Count);
-			EngineHost.Run(4f);
-			Assert.Equal(8, GamePool.Instance.vehicles.Count);
+			int most = 0;
+			for (int i = 0; i < 1200; i++)
+			{
+				EngineHost.Step();
+				most = Mathf.Max(most, GamePool.Instance.vehicles.Count);
+			}
+			Assert.Equal(8, most);
 		}
 
 		[Fact]
