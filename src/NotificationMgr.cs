@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Local notifications (an upgrade is done). The device is asked for permission once, or again
-/// when forced.
+/// Local notifications (an upgrade is done). The device's notifications are not part of the
+/// game: asking for permission, once or again when forced, is only written to the log.
 /// </summary>
 public class NotificationMgr : MonoBehaviour
 {
