@@ -19,7 +19,8 @@ namespace Example
 				string[] w = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
 				if (w.Length == 0 || w[0].StartsWith("#")) continue;
 				Console.WriteLine("> " + line.Trim());
-				if (!Command(w)) Console.WriteLine("unknown command: " + line);
+				try { if (!Command(w)) Console.WriteLine("unknown command: " + line); }
+				catch (ArgumentException e) { Console.WriteLine(e.Message); }
 			}
 			return 0;
 		}

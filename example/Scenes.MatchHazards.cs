@@ -90,7 +90,7 @@ namespace Example
 			DroneScript drone = go.GetComponent<DroneScript>();
 			drone.type = type;
 			drone.Set("body", Object("Body", go.transform)).Set("effect", Part("Effect", go.transform))
-				.Set("death", Part("Death", go.transform)).Set("stunEffect", Part("Stun", go.transform));
+				.Set("death", Part("Death", go.transform));
 			Resources.Register(path, EngineHost.MakeAsset(go));
 		}
 
@@ -107,8 +107,6 @@ namespace Example
 			SuperWeaponMachineGun gun = go.GetComponent<SuperWeaponMachineGun>();
 			gun.weaponName = WeaponType.MMG;
 			gun.turret = turret;
-			gun.bulletSpawnPoint = bullets.transform;
-			gun.muzzleFire = bullets.transform;
 			var states = new GameObject[5];
 			string[] looks = { "Deploying", "Intact", "Damaged", "Critical", "Destroyed" };
 			for (int i = 0; i < states.Length; i++) states[i] = Part(looks[i], go.transform);

@@ -27,6 +27,7 @@ namespace Example
 		{
 			GameObject go = Object("Pickup", null, typeof(BoxCollider), typeof(PickUpScript));
 			go.tag = "pickup";
+			go.layer = Zones;
 			go.GetComponent<BoxCollider>().isTrigger = true;
 			PickUpScript pickup = go.GetComponent<PickUpScript>();
 			GameObject powerUp = Object("PowerUp", go.transform);
@@ -51,9 +52,11 @@ namespace Example
 			GameObject go = Object("TutorialManager", null, typeof(PhotonView), typeof(TutorialManager));
 			TutorialManager manager = go.GetComponent<TutorialManager>();
 			manager.playerSpawnPoint = HudPoint("PlayerSpawn", go.transform, new Vector3(-30f, 0f, -30f));
-			manager.npcSpawnPoint = new Transform[5];
-			for (int i = 0; i < manager.npcSpawnPoint.Length; i++)
-				manager.npcSpawnPoint[i] = HudPoint("NpcSpawn" + (i + 1), go.transform, new Vector3(-20f + 10f * i, 0f, 35f));
+			// Bot 1 ahead of the crates in the cannon's reach, bot 5 in the missile's reach of it.
+			var npcs = new[] { new Vector3(-30f, 0f, 5f), new Vector3(-42f, 0f, 8f), new Vector3(-36f, 0f, 18f), new Vector3(-24f, 0f, 18f), new Vector3(-18f, 0f, 0f) };
+			manager.npcSpawnPoint = new Transform[npcs.Length];
+			for (int i = 0; i < npcs.Length; i++)
+				manager.npcSpawnPoint[i] = HudPoint("NpcSpawn" + (i + 1), go.transform, npcs[i]);
 			var supplies = new Transform[3];
 			for (int i = 0; i < supplies.Length; i++)
 				supplies[i] = HudPoint("Supply" + (i + 1), go.transform, new Vector3(-30f, 0f, -25f + 5f * i));

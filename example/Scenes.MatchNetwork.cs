@@ -41,6 +41,7 @@ namespace Example
 			{
 				GameObject point = Object("DominationPoint" + i, world, typeof(BoxCollider), typeof(DominationPoint));
 				point.transform.position = new Vector3(-30f + 30f * i, 0f, 0f);
+				point.layer = Zones;
 				point.GetComponent<BoxCollider>().isTrigger = true;
 				point.GetComponent<BoxCollider>().size = new Vector3(10f, 4f, 10f);
 				points[i] = point.GetComponent<DominationPoint>();
@@ -57,17 +58,14 @@ namespace Example
 			airStrike.GetComponent<Camera>().enabled = false;
 			airStrike.GetComponent<AirStrikeCamera>().cam = airStrike.GetComponent<Camera>();
 
-			GameObject music = Object("Music", null, typeof(MusicScript));
-			music.GetComponent<AudioSource>().playOnAwake = false;
-			music.GetComponent<AudioSource>().loop = true;
-			music.GetComponent<MusicScript>().Set("tracks", new[] { AudioClip.Create("battle"), AudioClip.Create("end") });
+			Object("Music", null, typeof(MusicScript)).GetComponent<MusicScript>().Set("tracks", new[] { AudioClip.Create("battle"), AudioClip.Create("end") });
 
 			var ranks = new Sprite[10];
 			for (int i = 0; i < ranks.Length; i++) ranks[i] = Sprite.Create("rank" + i);
 			var divisions = new Sprite[10];
 			for (int i = 0; i < divisions.Length; i++) divisions[i] = Sprite.Create("division" + i);
 			Object("UISpriteManager", null, typeof(UISpriteManager)).GetComponent<UISpriteManager>().sprites
-				= new UISpriteManager.UISprites { ranks = ranks, divisions = divisions, weapons = new Sprite[0] };
+				= new UISpriteManager.UISprites { ranks = ranks, divisions = divisions };
 
 			// The HUD.
 			CanvasScript canvas = hud.gameObject.AddComponent<CanvasScript>();

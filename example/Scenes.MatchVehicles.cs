@@ -50,7 +50,6 @@ namespace Example
 			gun.weaponName = WeaponType.godzilla;
 			gun.weaponBase = WeaponType.HMG;
 			gun.turret = turret;
-			gun.bulletSpawnPoint = turret;
 			Resources.Register("Tech/Strike_Godzilla", EngineHost.MakeAsset(kaiju));
 		}
 
@@ -125,7 +124,6 @@ namespace Example
 			{
 				data.explosionContainerWater = Object("ExplosionWater", go.transform).transform;
 				data.explosionContainerWater.gameObject.SetActive(false);
-				data.inWaterHeight = -0.2f;
 			}
 			Resources.Register("Vehicles/" + name, EngineHost.MakeAsset(go));
 		}
@@ -199,7 +197,6 @@ namespace Example
 			weaponButtons.primaryCoolDownBar = VehCoolDown("PrimaryCoolDown", buttons.transform);
 			weaponButtons.secondayCoolDownBar = VehCoolDown("SecondaryCoolDown", buttons.transform);
 			weaponButtons.switchBtn = Object("SwitchWeapon", buttons.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
-			Label("SwitchWeaponLabel", weaponButtons.switchBtn.transform, "SWITCH");
 			weaponButtons.defensiveBtn = VehTechButton("DefensiveTech", buttons.transform);
 			weaponButtons.superWeaponBtn = VehTechButton("SuperWeapon", buttons.transform);
 
@@ -252,8 +249,8 @@ namespace Example
 			VehZone("ShoreSouth", world, new Vector3(0f, 0f, -55f), new Vector3(110f, 1f, 6f), "rampl", VehRamp, true);
 			VehZone("ShoreEast", world, new Vector3(55f, 0f, 0f), new Vector3(6f, 1f, 110f), "rampl", VehRamp, true);
 			VehZone("ShoreWest", world, new Vector3(-55f, 0f, 0f), new Vector3(6f, 1f, 110f), "rampl", VehRamp, true);
-			VehZone("Bridge", world, new Vector3(0f, 0f, -20f), new Vector3(4f, 1f, 10f), "underBridge", 0, true);
-			GameObject sand = VehZone("Sand", world, new Vector3(20f, 0f, 20f), new Vector3(10f, 1f, 10f), "terrain", 0, true);
+			VehZone("Bridge", world, new Vector3(0f, 0f, -20f), new Vector3(4f, 1f, 10f), "underBridge", Zones, true);
+			GameObject sand = VehZone("Sand", world, new Vector3(20f, 0f, 20f), new Vector3(10f, 1f, 10f), "terrain", Zones, true);
 			sand.AddComponent<TerrainInfo>().terrainType = TerrainType.sand;
 			sand.GetComponent<TerrainInfo>().noiseFactor = 0.1f;
 		}

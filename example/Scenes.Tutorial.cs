@@ -58,9 +58,9 @@ namespace Example
 				TutStep(none, new[] { aim, switchWeapon }, new[] { move }),
 				TutStep(none, new[] { moveHint }, new[] { aim }),
 				TutStep(none, none, new[] { switchWeapon }),
-				TutStep(none, none, new[] { superWeapon }) })
+				TutStep(none, none, none) })
 				.Set("tutorialHudStates", new[] {
-				TutStep(new[] { moveHint }, none, new[] { move }),
+				TutStep(new[] { moveHint }, none, none),
 				TutStep(none, none, none),
 				TutStep(new[] { aimHint }, none, new[] { aim }),
 				TutStep(new[] { switchHint }, none, new[] { switchWeapon }),

@@ -9,6 +9,9 @@ namespace Example
 {
 	public static partial class Scenes
 	{
+		// The layer of trigger zones that only vehicles react to ("Ignore Raycast").
+		public const int Zones = 2;
+
 		// Build settings: the hangar is scene 2; maps load by name.
 		static readonly string[] build = { "login", "loading", "hangar", "quickmatch", "tutorial", "match" };
 
@@ -16,6 +19,13 @@ namespace Example
 		{
 			SceneManager.scenesInBuild = build;
 			SceneManager.build = Build;
+			// The project's physics settings: shells (layers 8, 22, 26) pass through the zone
+			// triggers (layer 2) and the shore ramps (25) that only vehicles react to.
+			foreach (int shell in new[] { 8, 22, 26 })
+			{
+				Physics.IgnoreLayerCollision(shell, Zones);
+				Physics.IgnoreLayerCollision(shell, 25);
+			}
 			EngineHost.BeginEdit();
 			Prefabs();
 			GameData();

@@ -1,17 +1,11 @@
 using UnityEngine;
 
 /// <summary>
-/// Sharing to the social network. The network is not part of the game: the shared link is kept in
-/// sharedLink and written to the log.
+/// Sharing to the social network. The network is not part of the game: the shared link is written
+/// to the log.
 /// </summary>
 public class FacebookMgr : MonoBehaviour {
     public static FacebookMgr Instance;
-
-    [SerializeField]
-    private string link = Const.RateLinkAndroid;
-
-    [HideInInspector]
-    public string sharedLink;
 
     private void Awake() {
         Instance = this;
@@ -19,7 +13,6 @@ public class FacebookMgr : MonoBehaviour {
     }
 
     public void ShareLink() {
-        sharedLink = link;
-        Debug.Log("share " + link);
+        Debug.Log("share " + Const.RateLinkAndroid);
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
-using PlayFab;
-using PlayFab.ClientModels;
 using UnityEngine;
 
 /// <summary>
@@ -142,17 +140,7 @@ public class LegionManager : MonoBehaviour
     // Every call names the player's legion.
     private void Call(string function, Dictionary<string, string> parameters, Action<string> onResult)
     {
-        ExecuteCloudScriptRequest request = new ExecuteCloudScriptRequest();
-        MyProfile.SetCloudScriptRevision(ref request);
-        request.FunctionName = function;
         parameters.Add("legionId", MyProfile.Instance.profile.legionId);
-        request.FunctionParameter = parameters;
-        PlayFabClientAPI.ExecuteCloudScript(request, result =>
-        {
-            if (onResult != null && result.FunctionResult != null)
-            {
-                onResult(result.FunctionResult.ToString());
-            }
-        }, error => Debug.Log(function + ": " + error.ErrorMessage));
+        MyProfile.Instance.Call(function, parameters, onResult);
     }
 }

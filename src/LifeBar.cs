@@ -33,14 +33,8 @@ public class LifeBar : MonoBehaviour {
 
     private int maxHp = 1;
 
-    private int hp;
-
     public int Hp {
-        get { return hp; }
-        set {
-            hp = value;
-            fill.fillAmount = Mathf.Clamp01((float)hp / maxHp);
-        }
+        set { fill.fillAmount = Mathf.Clamp01((float)value / maxHp); }
     }
 
     public void SetPosition(Vector3 pos, string country, string name, string legion, int maxHp, Team team, bool mine) {

@@ -127,7 +127,7 @@ public class MissileScript : MonoBehaviour
                     if (vec.sqrMagnitude < explotionRadius * explotionRadius)
                     {
                         NetworkTank nTank = GamePool.Instance.vehicles[i].GetComponent<NetworkTank>();
-                        if (!NetworkRoomManager.Instance.SameTeam(shooterId, nTank.MyId()) && !nTank.dead)
+                        if ((NetworkManager.tutorial || !NetworkRoomManager.Instance.SameTeam(shooterId, nTank.MyId())) && !nTank.dead)
                         {
                             // The type bonus applies only to vehicles; barrels, summoned units and
                             // soldiers take the base damage.

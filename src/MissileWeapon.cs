@@ -199,7 +199,7 @@ public class MissileWeapon : WeaponBase {
 			Transform t = GamePool.Instance.vehicles[i].transform;
 			if (t != transform) {
 				NetworkTank nt = t.GetComponent<NetworkTank>();
-				if (!nt.dead && !NetworkRoomManager.Instance.SameTeam(networkTank.MyId(), nt.MyId())) {
+				if (!nt.dead && (NetworkManager.tutorial || !NetworkRoomManager.Instance.SameTeam(networkTank.MyId(), nt.MyId()))) {
 					// Height is dropped so range and angle are measured on the ground plane.
 					Vector3 shootDir = new Vector3(t.position.x - transform.position.x, 0.0f, t.position.z - transform.position.z);
 					float sqrdist = shootDir.sqrMagnitude;

@@ -231,6 +231,17 @@ public class MyProfile : MonoBehaviour
 		queue.Insert(0, action);
 	}
 
+	// The queued actions run in the hangar, one at a time, while none is showing.
+	void Update()
+	{
+		if (queue.Count > 0 && !queueActionIsActive && UIManager.Instance != null)
+		{
+			Action action = queue[0];
+			queue.RemoveAt(0);
+			action();
+		}
+	}
+
 	public void GetHonorFromJSON(GetHonorResponse response)
 	{
 		for (int i = 0; i < response.keys.Length; i++)
@@ -316,13 +327,13 @@ public class MyProfile : MonoBehaviour
 		});
 	}
 
-	void Call(string function, Dictionary<string, string> parameters, Action<string> onResult)
+	public void Call(string function, Dictionary<string, string> parameters, Action<string> onResult)
 	{
 		ExecuteCloudScriptRequest request = new ExecuteCloudScriptRequest { FunctionName = function, FunctionParameter = parameters };
 		SetCloudScriptRevision(ref request);
 		PlayFabClientAPI.ExecuteCloudScript(request, result =>
 		{
-			if (result.FunctionResult != null)
+			if (onResult != null && result.FunctionResult != null)
 				onResult(result.FunctionResult.ToString());
 		}, error => Debug.Log(function + ": " + error.ErrorMessage));
 	}

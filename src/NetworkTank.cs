@@ -65,7 +65,6 @@ public class NetworkTank : Photon.MonoBehaviour {
 			Player p = NetworkRoomManager.GetPlayer(MyId());
 			myLifeBar.player = transform;
 			myLifeBar.SetPosition(transform.position, countryCode, tankController.npc ? p.name : photonView.owner.NickName, p.legionName, playerHp, team, IsMineAndNotNpc);
-			myLifeBar.Hp = hp;
 			myLifeBar.gameObject.SetActive(true);
 		}
 

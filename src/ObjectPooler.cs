@@ -14,7 +14,6 @@ public class ObjectPooler : MonoBehaviour {
 	[SerializeField] private string poolName;
 	[SerializeField] private GameObject pooledObject;
 	[SerializeField] private int pooledAmount = 10;
-	[SerializeField] private bool willGrow = true;
 
 	List<GameObject> pooledObjects;
 
@@ -43,8 +42,7 @@ public class ObjectPooler : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// A free copy, moved under parent when one is given; null when all are busy and the pool may
-	/// not grow.
+	/// A free copy (a new one when all are busy), moved under parent when one is given.
 	/// </summary>
 	public GameObject GetPooledObject(Transform parent = null){
 		GameObject go = null;
@@ -55,7 +53,6 @@ public class ObjectPooler : MonoBehaviour {
 			}
 		}
 		if(go == null){
-			if(!willGrow) return null;
 			go = NewObject();
 			pooledObjects.Add(go);
 		}

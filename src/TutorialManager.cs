@@ -2,10 +2,8 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// The offline tutorial's map part and flow: where the player and the bots spawn, the supply
-/// crates of the first step, the helicopter crash that brings the weapons, and the steps of
-/// TutorialCanvas in turn: moving, the primary weapon on bot 1, the secondary on bot 5, then the
-/// super weapon on the rest.
+/// The offline tutorial's spawn points and flow: TutorialCanvas's steps in turn, from the supply
+/// crates through the primary weapon on bot 1 and the secondary on bot 5 to the super weapon.
 /// </summary>
 public class TutorialManager : MonoBehaviour
 {
@@ -55,7 +53,9 @@ public class TutorialManager : MonoBehaviour
 			yield return null;
 
 		yield return NpcSays(NpcText.Victory);
-		NetworkManager.Instance.DisconnectUser(false, DisconectReason.none);
+		MyProfile.Instance.inGameData.result = MatchResult.win;
+		ResultScreen.data = MyProfile.Instance.inGameData.Clone();
+		ResultScreen.Instance.gameObject.SetActive(true);
 	}
 
 	/// <summary>

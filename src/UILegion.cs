@@ -1,5 +1,3 @@
-using PlayFab;
-using PlayFab.ClientModels;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -20,17 +18,9 @@ public class UILegion : MonoBehaviour
 
   public void GetLeaderBoard()
   {
-    ExecuteCloudScriptRequest req = new ExecuteCloudScriptRequest();
-    MyProfile.SetCloudScriptRevision(ref req);
-    req.FunctionName = "getLegionLeaderboard";
-    req.FunctionParameter = new Dictionary<string, string>()
+    MyProfile.Instance.Call("getLegionLeaderboard", new Dictionary<string, string>() { { "results", "100" } }, json =>
     {
-      { "results", "100" }
-    };
-
-    PlayFabClientAPI.ExecuteCloudScript(req, (result) =>
-    {
-      LeaderboardUser[] legions = JsonUtility.FromJson<LegionLeaderBoard>(result.FunctionResult.ToString()).legionLeaderboard;
+      LeaderboardUser[] legions = JsonUtility.FromJson<LegionLeaderBoard>(json).legionLeaderboard;
 
       if (presenter.items.Length == 0)
         presenter.PreAwake();
@@ -49,9 +39,6 @@ public class UILegion : MonoBehaviour
         if (legions[i].id == MyProfile.Instance.profile.legionId)
           item.Highlight();
       }
-    }, (error) =>
-    {
-      Debug.Log(error.ErrorMessage);
     });
   }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PlayFab;
-using PlayFab.ClientModels;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -35,14 +33,10 @@ public class UIMyLegion : MonoBehaviour
     {
         legionName.text = MyProfile.Instance.profile.legion;
 
-        ExecuteCloudScriptRequest request = new ExecuteCloudScriptRequest();
-        MyProfile.SetCloudScriptRevision(ref request);
-        request.FunctionName = "getLegionMembers";
-        request.FunctionParameter = new Dictionary<string, string>() { { "legionId", MyProfile.Instance.profile.legionId } };
-        PlayFabClientAPI.ExecuteCloudScript(request, result =>
+        MyProfile.Instance.Call("getLegionMembers", new Dictionary<string, string>() { { "legionId", MyProfile.Instance.profile.legionId } }, json =>
         {
-            LeaderboardUser[] list = JsonUtility.FromJson<LegionMembers>(result.FunctionResult.ToString()).members;
+            LeaderboardUser[] list = JsonUtility.FromJson<LegionMembers>(json).members;
             members.text = string.Join("\n", Array.ConvertAll(list, m => m.name));
-        }, error => Debug.Log(error.ErrorMessage));
+        });
     }
 }

@@ -94,18 +94,24 @@ public class WeaponButtons : MonoBehaviour {
 	/// <summary>
 	/// Medkit, shield and EMP act on the vehicle through its ActiveTech RPC; drones, mines and
 	/// turrets are spawned for every client. A drone blocks the defensive button until it dies.
+	/// The tutorial's given super weapon is the nuke: it destroys every other vehicle.
 	/// </summary>
 	void UseTech(TechBtn b, TechCategory category){
 		int id = TechOf(category);
 		bool given = free && category == TechCategory.offensive;
 		TankController tank = CameraSmoothFollow.Instance.tankController;
-		if(id == -1 || !tank || b.coolDown.coolingDown || (!given && Uses(id) <= 0) || (category == TechCategory.defensive && defensiveBlock))
+		if(id == -1 && !given || !tank || b.coolDown.coolingDown || (!given && Uses(id) <= 0) || (category == TechCategory.defensive && defensiveBlock))
 			return;
 		NetworkTank nt = tank.GetComponent<NetworkTank>();
 		if(nt.dead) return;
 
-		Tech tech = ToTech(id);
+		Tech tech = given ? Tech.nuke : ToTech(id);
 		switch(tech){
+			case Tech.nuke:
+				foreach(NetworkTank other in GamePool.Instance.networkTank.ToArray())
+					if(other != nt)
+						other.photonView.RPC("AddDamage", PhotonTargets.All, (short)-100, (byte)nt.MyId(), (byte)WeaponType.nuke, Utils.ByteAngle(other.transform.position, tank.transform.position));
+				break;
 			case Tech.medkit:
 			case Tech.shield:
 			case Tech.emp:
@@ -129,14 +135,15 @@ public class WeaponButtons : MonoBehaviour {
 				return;
 		}
 
-		if(!given)
-			MyProfile.Instance.profile.techs[id] = Uses(id) - 1;
-		if(id == extraTech)
-			extraTech = -1;
 		b.cta.SetActive(false);
-		float lifeTime = Catalog.Instance.GetTech(id).lifeTime;
-		if(lifeTime > 0f)
-			b.coolDown.StartCoolDown(lifeTime);
+		if(!given){
+			MyProfile.Instance.profile.techs[id] = Uses(id) - 1;
+			if(id == extraTech)
+				extraTech = -1;
+			float lifeTime = Catalog.Instance.GetTech(id).lifeTime;
+			if(lifeTime > 0f)
+				b.coolDown.StartCoolDown(lifeTime);
+		}
 		RefreshSuperWeaponBtn(free);
 	}
 

@@ -21,5 +21,6 @@ public enum WeaponType
 	droneSwarm,
 	godzilla,
 	explosiveBarrel,
-	gasTruck
+	gasTruck,
+	nuke
 }

@@ -103,7 +103,6 @@ public class WeaponsController : MonoBehaviour {
 	}
 
 	public void Dead(){
-		CancelInvoke();
 		if(primary) primary.Dead();
 		if(secondary) secondary.Dead();
 		if(extra) extra.Dead();

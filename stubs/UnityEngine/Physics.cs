@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine's physics (not Unity, no simulation of forces): a Rigidbody moves by
 // its velocity each fixed step; ray and line casts test the active colliders' world bounds under
-// the layer mask; where two colliders' bounds begin or end to overlap and one has a Rigidbody,
-// OnTriggerEnter/Stay/Exit or OnCollisionEnter is sent, as Unity sends them.
+// the layer mask; where two colliders' bounds begin or end to overlap, one has a Rigidbody and the
+// layer collision matrix lets them touch, OnTriggerEnter/Stay/Exit or OnCollisionEnter is sent,
+// as Unity sends them.
 using System;
 using System.Collections.Generic;
 
@@ -102,6 +103,14 @@ namespace UnityEngine
 			return x < y ? ((long)x << 32) | (uint)y : ((long)y << 32) | (uint)x;
 		}
 
+		// The project's layer collision matrix: pairs of layers whose colliders never touch.
+		static readonly HashSet<int> ignoredLayers = new HashSet<int>();
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			int key = Mathf.Min(layer1, layer2) * 32 + Mathf.Max(layer1, layer2);
+			if (ignore) ignoredLayers.Add(key); else ignoredLayers.Remove(key);
+		}
+
 		public static void IgnoreCollision(Collider collider1, Collider collider2) { IgnoreCollision(collider1, collider2, true); }
 		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)
 		{
@@ -173,7 +182,8 @@ namespace UnityEngine
 					Rigidbody rb = b.attachedRigidbody;
 					if (ra == null && rb == null || ra == rb) continue;
 					long key = Key(a, b);
-					if (ignored.Contains(key) || !ba.Intersects(b.bounds)) continue;
+					int la = a.gameObject.layer, lb = b.gameObject.layer;
+					if (ignored.Contains(key) || ignoredLayers.Contains(Mathf.Min(la, lb) * 32 + Mathf.Max(la, lb)) || !ba.Intersects(b.bounds)) continue;
 					now.Add(key);
 					byId[a.GetInstanceID()] = a;
 					byId[b.GetInstanceID()] = b;
@@ -235,7 +245,7 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			colliders.Clear(); bodies.Clear(); ignored.Clear(); touching.Clear(); byId.Clear();
+			colliders.Clear(); bodies.Clear(); ignored.Clear(); ignoredLayers.Clear(); touching.Clear(); byId.Clear();
 		}
 	}
 }

@@ -364,7 +364,7 @@ namespace Game.Tests
 			Load("match");
 			EngineHost.Step(2);
 			Assert.False(Find<PropOverWaterCheck>("Driftwood").GetComponent<Collider>().enabled);
-			Assert.Single(ObjectPooler.waterSplash.GetComponentsInChildren<Transform>().Where(t => t.parent == ObjectPooler.waterSplash.transform && t.gameObject.activeSelf));
+			Assert.Single(ObjectPooler.waterSplash.GetComponentsInChildren<Transform>(), t => t.parent == ObjectPooler.waterSplash.transform && t.gameObject.activeSelf);
 		}
 	}
 }

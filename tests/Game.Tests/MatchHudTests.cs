@@ -176,17 +176,26 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => Find<Text>("Centered") != null && Find<Text>("Centered").text == "Destroy " + GamePool.NpcName(5), 10f));
 			Click("SwitchWeapon");
 			Assert.False(WeaponButtons.Instance.switchBtn.interactable);
-			Kill(105);
+			// The secondary weapon's missiles land on bot 5, offline with no room manager.
+			NetworkTank bot5 = GamePool.Instance.networkTank.Single(t => t.npcId == 105);
+			Assert.True(RunUntil(() =>
+			{
+				MissileAim.Instance.transform.position = bot5.transform.position;
+				Input.Press("Fire3");
+				return bot5.dead;
+			}, 60f));
 			Assert.True(WeaponButtons.Instance.switchBtn.interactable);
 
 			Assert.True(RunUntil(() => Find<Text>("Left") != null && Find<Text>("Left").text == "Launch the super weapon", 10f));
 			Assert.True(WeaponButtons.Instance.superWeaponBtn.gameObject.activeSelf);
 			Click("SuperWeapon");
-			foreach (int bot in new[] { 102, 103, 104 }) Kill(bot);
 
 			Assert.True(RunUntil(() => Find<Text>("NpcText") != null, 5f));
 			Assert.Equal("The area is clear. Well fought commander!", Find<Text>("NpcText").text);
 			Click("NpcGotIt");
+			Assert.Equal("<color=#E5CF4AFF>VICTORY</color>\n<color=#FFFFFFFF><size=27>You finished 1st</size></color> ", Find<Text>("ResultTitle").text);
+			Assert.True(RunUntil(() => Find<Button>("ResultContinue") != null, 5f));
+			Click("ResultContinue");
 			Assert.True(RunUntil(() => FlagsDictionary.Instance != null, 5f));
 		}
 
