@@ -1,6 +1,7 @@
-// The data the game keeps across scenes, as login leaves it: the catalog, the player's profile
-// (which loads the title data), the weapon settings and the assets. Each keeps itself with
-// DontDestroyOnLoad, so they are built once, in this order.
+// The data and services the game keeps across scenes, as login leaves them: the catalog, the
+// player's profile (which loads the title data), the weapon settings, the assets, the loader and
+// the connection state. Each keeps itself with DontDestroyOnLoad, so they are built once, in
+// this order.
 using UnityEngine;
 
 namespace Example
@@ -17,6 +18,9 @@ namespace Example
 				new MapData { name = "desert", tier = 1, chance = 1f, loaded = true },
 				new MapData { name = "arctic", tier = 1, chance = 1f, loaded = true }
 			};
+			Object("LoaderScreen", null, typeof(LoaderScreen));
+			Object("NetworkSetup", null, typeof(NetworkSetup), typeof(ConnectionStatus));
+			Object("FacebookMgr", null, typeof(FacebookMgr));
 		}
 	}
 }

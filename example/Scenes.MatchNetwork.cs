@@ -1,5 +1,5 @@
-// The match's connection, match flow and the HUD that the flow drives: the network prefabs, the
-// services that login leaves across scenes, and the scene objects of a match and of quick match.
+// The match's connection, match flow and the HUD that the flow drives: the network prefabs and
+// the scene objects of a match and of quick match.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -14,11 +14,6 @@ namespace Example
 			NetPrefab("NetworkRoomManager", typeof(NetworkRoomManager));
 			NetPrefab("DominationManager", typeof(DominationManager));
 			NetPrefab("WinnerVehicle", typeof(MatchEndedPlayer));
-
-			// Left by the login and kept across scenes.
-			Object("LoaderScreen", null, typeof(LoaderScreen));
-			Object("NetworkSetup", null, typeof(NetworkSetup), typeof(ConnectionStatus));
-			Object("FacebookMgr", null, typeof(FacebookMgr));
 		}
 
 		static partial void QuickMatchParts()
