@@ -27,8 +27,8 @@ namespace Example
 			UIAnimationManager bars = Object("UIAnimationManager", canvas, typeof(UIAnimationManager)).GetComponent<UIAnimationManager>();
 			bars.Set("panelTopBar", topBar.transform).Set("tbTarget", new Vector2(0f, 200f))
 				.Set("panelBottomBar", bottomBar.transform).Set("bbTarget", new Vector2(0f, -200f)).Set("animationSpeed", 2f);
-			Button(bottomBar.transform, "GarageFullScreenBtn").onClick.AddListener(bars.StartGarageFullScreen);
-			Button(canvas, "GarageBackBtn").onClick.AddListener(bars.StopGarageFullScreen);
+			Button("GarageFullScreenBtn", bottomBar.transform).onClick.AddListener(bars.StartGarageFullScreen);
+			Button("GarageBackBtn", canvas).onClick.AddListener(bars.StopGarageFullScreen);
 
 			SwitchVehicle(bottomBar.transform);
 			Opens(bottomBar.transform, "LeaderboardBtn", Leaderboard(canvas));
@@ -60,7 +60,7 @@ namespace Example
 			GameObject go = Object("SwitchVehicle", parent, typeof(RectTransform), typeof(SwitchVehicleBtn));
 			go.GetComponent<SwitchVehicleBtn>().Set("vehicleImage", Object("VehicleScreenshot", go.transform, typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>())
 				.Set("primaryWeapon", Img("PrimaryWeapon", go.transform)).Set("secondaryWeapon", Img("SecondaryWeapon", go.transform))
-				.Set("leftBtn", Button(go.transform, "SwitchLeft")).Set("rightBtn", Button(go.transform, "SwitchRight"))
+				.Set("leftBtn", Button("SwitchLeft", go.transform)).Set("rightBtn", Button("SwitchRight", go.transform))
 				.Set("vehicleName", Label("VehicleName", go.transform));
 		}
 
@@ -77,7 +77,7 @@ namespace Example
 			UILeaderboardPresenter[] presenters = new UILeaderboardPresenter[3];
 			for (int i = 0; i < names.Length; i++)
 			{
-				UILeaderboardCategory tab = Button(tabs.transform, "Tab" + names[i]).gameObject.AddComponent<UILeaderboardCategory>().Set("category", (LeaderboardCategory)i);
+				UILeaderboardCategory tab = Button("Tab" + names[i], tabs.transform).gameObject.AddComponent<UILeaderboardCategory>().Set("category", (LeaderboardCategory)i);
 				tab.GetComponent<Button>().onClick.AddListener(tab.OnClickCategory);
 				screens[i] = Object(names[i] + "Screen", t, typeof(RectTransform));
 				GameObject grid = Object(names[i] + "Grid", screens[i].transform, typeof(RectTransform), typeof(UILeaderboardPresenter));
@@ -146,7 +146,7 @@ namespace Example
 				Transform bar = Object("HonorProgressBar" + i, t, typeof(RectTransform)).transform;
 				item.fillProgress = Img("HonorFill" + i, bar);
 				item.textProgress = Label("HonorProgress" + i, t);
-				item.btnCollect = Button(t, "HonorCollect" + i);
+				item.btnCollect = Button("HonorCollect" + i, t);
 				item.btnCollect.gameObject.SetActive(false);
 				item.textDone = Label("HonorDone" + i, t, "COMPLETED").gameObject;
 				item.textDone.SetActive(false);
@@ -166,7 +166,7 @@ namespace Example
 				Img("PopupStarOn" + s, Object("PopupStar" + s, stars, typeof(RectTransform)).transform);
 			go.GetComponent<UIHonorPopup>().Set("title", Label("PopupTitle", t)).Set("description", Label("PopupDescription", t))
 				.Set("rewardIcon", Img("PopupRewardIcon", t)).Set("rewardText", Label("PopupReward", t)).Set("pointsText", Label("PopupPoints", t))
-				.Set("stars", stars).Set("collectBtn", Button(t, "PopupCollect"));
+				.Set("stars", stars).Set("collectBtn", Button("PopupCollect", t));
 		}
 
 		static GameObject Languages(Transform canvas)
@@ -206,8 +206,7 @@ namespace Example
 			for (int i = 0; i < vehicles.Length; i++)
 			{
 				int id = i;
-				Button b = Button(tester.transform, "TestVehicle" + catalog[i].id);
-				b.gameObject.AddComponent<Image>();
+				Button b = Button("TestVehicle" + catalog[i].id, tester.transform);
 				Label("TestVehicleName" + catalog[i].id, b.transform);
 				b.onClick.AddListener(() => tester.ToggleVehicle(id));
 			}
@@ -221,33 +220,15 @@ namespace Example
 			return vehicles.ToArray();
 		}
 
-		static Sprite[] Sprites(string name, int count)
-		{
-			Sprite[] sprites = new Sprite[count];
-			for (int i = 0; i < count; i++)
-				sprites[i] = Sprite.Create(name + i);
-			return sprites;
-		}
-
-		static Image Img(string name, Transform parent)
-		{
-			return Object(name, parent, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
-		}
-
-		static Button Button(Transform parent, string name)
-		{
-			return Object(name, parent, typeof(RectTransform), typeof(Button)).GetComponent<Button>();
-		}
-
 		// A button that the editor wired to GameObject.SetActive(true) of a screen, or (false).
 		static void Opens(Transform parent, string name, GameObject screen)
 		{
-			Button(parent, name).onClick.AddListener(() => screen.SetActive(true));
+			Button(name, parent).onClick.AddListener(() => screen.SetActive(true));
 		}
 
 		static void Closes(Transform parent, string name, GameObject screen)
 		{
-			Button(parent, name).onClick.AddListener(() => screen.SetActive(false));
+			Button(name, parent).onClick.AddListener(() => screen.SetActive(false));
 		}
 	}
 }

@@ -32,7 +32,7 @@ namespace Example
 			lobby.GetComponent<UILobby>().Set("lastGlobal", Label("LobbyGlobal", lobby.transform)).Set("lastLegion", Label("LobbyLegion", lobby.transform));
 
 			Transform bottomBar = canvas.Find("BottomBar");
-			Button armoryBtn = Button(bottomBar, "ArmoryBtn");
+			Button armoryBtn = Button("ArmoryBtn", bottomBar);
 			GameObject armory = Armory(canvas);
 			armoryBtn.onClick.AddListener(() => armory.SetActive(true));
 			UIAlertBox armoryAlert = Alert("ArmoryAlert", armoryBtn.transform);
@@ -45,7 +45,7 @@ namespace Example
 			UIRewardPopup rewardPopup = reward.GetComponent<UIRewardPopup>();
 			rewardPopup.Set("icon", Img("RewardIcon", reward.transform)).Set("text", Label("RewardText", reward.transform))
 				.Set("icons", Array.ConvertAll(Enum.GetNames(typeof(RewardType)), Sprite.Create));
-			Button(reward.transform, "RewardContinue").onClick.AddListener(rewardPopup.ShowNext);
+			Button("RewardContinue", reward.transform).onClick.AddListener(rewardPopup.ShowNext);
 			Object("UITutorialManager", canvas, typeof(UITutorialManager)).GetComponent<UITutorialManager>().Set("rewardPopup", reward);
 		}
 
@@ -81,7 +81,7 @@ namespace Example
 			for (int i = 0; i < names.Length; i++)
 			{
 				int n = i;
-				Button(tabs.transform, "StoreTab" + names[i]).onClick.AddListener(() => store.ShowScreen(n));
+				Button("StoreTab" + names[i], tabs.transform).onClick.AddListener(() => store.ShowScreen(n));
 				screens[i] = Object(names[i] + "Store", go.transform, typeof(RectTransform));
 				Label(names[i] + "StoreTitle", screens[i].transform, names[i]);
 			}
@@ -97,8 +97,8 @@ namespace Example
 			Transform t = go.transform;
 			UIChat chat = go.GetComponent<UIChat>();
 			GameObject tabs = Object("ChatTabs", t, typeof(RectTransform));
-			Button(tabs.transform, "TabGlobal").onClick.AddListener(() => chat.ShowScreen((int)ChatChannel.global));
-			Button tabLegion = Button(tabs.transform, "TabLegion");
+			Button("TabGlobal", tabs.transform).onClick.AddListener(() => chat.ShowScreen((int)ChatChannel.global));
+			Button tabLegion = Button("TabLegion", tabs.transform);
 			tabLegion.onClick.AddListener(() => chat.ShowScreen((int)ChatChannel.legion));
 			GameObject global = Object("GlobalScreen", t, typeof(RectTransform));
 			GameObject legion = Object("LegionScreen", t, typeof(RectTransform));
@@ -108,7 +108,7 @@ namespace Example
 			chat.globalChatGrid = Object("GlobalGrid", global.transform, typeof(RectTransform), typeof(UIChatGrid)).transform;
 			chat.legionChatGrid = Object("LegionGrid", legion.transform, typeof(RectTransform), typeof(UIChatGrid)).transform;
 			chat.inputField = Object("ChatInput", t, typeof(RectTransform), typeof(InputField), typeof(UIChatInputMobile)).GetComponent<InputField>();
-			Button(t, "ChatSend").onClick.AddListener(() => chat.SendMessage(chat.inputField));
+			Button("ChatSend", t).onClick.AddListener(() => chat.SendMessage(chat.inputField));
 			chat.loadingIcon = Img("ChatLoading", t).gameObject;
 			chat.defaultChannel = ChatChannel.global;
 			chat.Set("buttons", tabs).Set("rewardInfo", benefits).Set("legionAlerts", new[] { Alert("LegionAlert", tabLegion.transform), bottomAlert })
@@ -140,7 +140,7 @@ namespace Example
 		{
 			GameObject go = ChatText("JoinRequest");
 			UIJoinRequestButton request = go.AddComponent<UIJoinRequestButton>();
-			Button accept = Button(go.transform, "AcceptJoin"), cancel = Button(go.transform, "CancelJoin");
+			Button accept = Button("AcceptJoin", go.transform), cancel = Button("CancelJoin", go.transform);
 			accept.onClick.AddPersistentListener(request, "AcceptRequest");
 			cancel.onClick.AddPersistentListener(request, "CancelRequest");
 			request.Set("buttons", new[] { accept.gameObject, cancel.gameObject });
@@ -150,7 +150,7 @@ namespace Example
 		static GameObject LegionMatch()
 		{
 			GameObject go = ChatText("LegionMatch");
-			go.AddComponent<UILegionMatchButton>().Set("button", Button(go.transform, "JoinLegionMatch").gameObject);
+			go.AddComponent<UILegionMatchButton>().Set("button", Button("JoinLegionMatch", go.transform).gameObject);
 			return EngineHost.MakeAsset(go);
 		}
 
@@ -158,7 +158,7 @@ namespace Example
 		{
 			GameObject go = ChatText("HelpRequest");
 			UIHelpRequest help = go.AddComponent<UIHelpRequest>();
-			Button send = Button(go.transform, "SendHelp"), info = Button(go.transform, "HelpRequestInfo");
+			Button send = Button("SendHelp", go.transform), info = Button("HelpRequestInfo", go.transform);
 			send.onClick.AddPersistentListener(help, "OnClick");
 			info.onClick.AddPersistentListener(help, "OnClickInfo");
 			help.Set("button", send.gameObject).Set("infoButton", info.gameObject).Set("text", go.GetComponent<UIAutoSizeChat>().text)
@@ -180,7 +180,7 @@ namespace Example
 			}
 			for (UpgradeType u = UpgradeType.firePower; u < UpgradeType.none; u++)
 			{
-				Button tab = Button(t, "Upgrade" + u);
+				Button tab = Button("Upgrade" + u, t);
 				UIUpgradeInfo info = tab.gameObject.AddComponent<UIUpgradeInfo>();
 				info.type = u;
 				info.Set("selected", Img("Upgrade" + u + "Selected", tab.transform).gameObject);
@@ -190,12 +190,12 @@ namespace Example
 
 			UIArmoryButtons buttons = Object("ArmoryButtons", t, typeof(RectTransform), typeof(UIArmoryButtons)).GetComponent<UIArmoryButtons>();
 			Transform b = buttons.transform;
-			Button buy = Button(b, "BuyUpgrade"), accelerate = Button(b, "AccelerateUpgrade"), deliver = Button(b, "DeliverUpgrade");
+			Button buy = Button("BuyUpgrade", b), accelerate = Button("AccelerateUpgrade", b), deliver = Button("DeliverUpgrade", b);
 			buy.onClick.AddListener(armory.OnBuyUpgrade);
 			accelerate.onClick.AddListener(armory.OnBuyUpgrade);
 			deliver.onClick.AddListener(armory.OnDeliverUpgrade);
 			GameObject maxLevel = Label("MaxLevel", b, "MAX").gameObject;
-			Button requestHelp = Button(b, "RequestHelp"), helpInfo = Button(b, "RequestHelpInfo");
+			Button requestHelp = Button("RequestHelp", b), helpInfo = Button("RequestHelpInfo", b);
 			requestHelp.onClick.AddListener(buttons.OnRequestHelp);
 			buttons.Set("buttons", new[] { buy.gameObject, accelerate.gameObject, deliver.gameObject, maxLevel })
 				.Set("upgradeName", Label("UpgradeName", b)).Set("level", Label("UpgradeLevel", b))

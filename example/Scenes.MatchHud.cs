@@ -89,12 +89,12 @@ namespace Example
 		static void HudJoysticks(Transform hud)
 		{
 			GameObject go = Object("Joysticks", hud, typeof(RectTransform), typeof(TouchJoystick));
-			Image left = HudImage("LeftStickArea", go.transform, new Vector3(300f, 300f, 0f));
-			Image right = HudImage("RightStickArea", go.transform, new Vector3(1620f, 300f, 0f));
-			GameObject autoFire = HudImage("AutoFireButton", go.transform, new Vector3(1620f, 300f, 0f)).gameObject;
+			Image left = Img("LeftStickArea", go.transform, new Vector3(300f, 300f, 0f));
+			Image right = Img("RightStickArea", go.transform, new Vector3(1620f, 300f, 0f));
+			GameObject autoFire = Img("AutoFireButton", go.transform, new Vector3(1620f, 300f, 0f)).gameObject;
 			autoFire.AddComponent<AutoTargetButton>();
-			go.GetComponent<TouchJoystick>().Set("centerLeftImage", left).Set("joystickLeftImage", HudImage("LeftStick", left.transform, left.transform.position))
-				.Set("centerRightImage", right).Set("joystickRightImage", HudImage("RightStick", right.transform, right.transform.position))
+			go.GetComponent<TouchJoystick>().Set("centerLeftImage", left).Set("joystickLeftImage", Img("LeftStick", left.transform))
+				.Set("centerRightImage", right).Set("joystickRightImage", Img("RightStick", right.transform))
 				.Set("autoFireButton", autoFire);
 		}
 
@@ -103,7 +103,7 @@ namespace Example
 			GameObject go = Object("Tasks", hud, typeof(RectTransform), typeof(GUIInGameTask));
 			Transform grid = Object("TaskList", go.transform, typeof(RectTransform)).transform;
 			GameObject row = Object("TaskRow", null, typeof(RectTransform), typeof(GUIInGameTaskItem));
-			GameObject tick = HudImage("TaskTick", row.transform, Vector3.zero).gameObject;
+			GameObject tick = Img("TaskTick", row.transform).gameObject;
 			tick.SetActive(false);
 			row.GetComponent<GUIInGameTaskItem>().Set("txt", Label("TaskText", row.transform)).Set("checkBoxTicket", tick);
 			go.GetComponent<GUIInGameTask>().Set("title", Label("TaskTitle", grid)).Set("taskCount", Label("TaskCount", grid))
@@ -112,31 +112,24 @@ namespace Example
 
 		static void HudEmojis(Transform hud)
 		{
-			var previews = new Sprite[4];
+			Sprite[] previews = Sprites("emoji", 4);
 			var emojis = new GameObject[previews.Length];
 			for (int i = 0; i < previews.Length; i++)
-			{
-				previews[i] = Sprite.Create("emoji" + i);
 				emojis[i] = EngineHost.MakeAsset(Object("Emoji" + i, null, typeof(MeshRenderer)));
-			}
 			GameObject manager = Object("EmojiManager", null, typeof(EmojiManager));
 			manager.GetComponent<EmojiManager>().emojiPreview = previews;
 			manager.GetComponent<EmojiManager>().Set("emojis", emojis);
 
 			// The fan opens to the left, a button each 45 degrees from up, as the pick reads the drag.
 			Vector3 centre = new Vector3(1800f, 700f, 0f);
-			GameObject bar = HudImage("EmojiBar", hud, centre).gameObject;
+			GameObject bar = Img("EmojiBar", hud, centre).gameObject;
 			bar.AddComponent<EmojiButtons>();
 			var buttons = new Button[previews.Length];
 			for (int i = 0; i < buttons.Length; i++)
-			{
-				Image image = HudImage("EmojiButton" + i, bar.transform, centre);
-				buttons[i] = image.gameObject.AddComponent<Button>();
-				buttons[i].targetGraphic = image;
-			}
-			bar.GetComponent<EmojiButtons>().Set("btns", buttons).Set("bg", HudImage("EmojiFan", bar.transform, centre))
+				buttons[i] = Button("EmojiButton" + i, bar.transform);
+			bar.GetComponent<EmojiButtons>().Set("btns", buttons).Set("bg", Img("EmojiFan", bar.transform))
 				.Set("center", Object("EmojiCenter", bar.transform, typeof(RectTransform)).transform)
-				.Set("startPoint", HudImage("EmojiStart", bar.transform, centre + Vector3.up * 150f).rectTransform)
+				.Set("startPoint", Img("EmojiStart", bar.transform, centre + Vector3.up * 150f).rectTransform)
 				.Set("speedCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.25f, 1f)))
 				.Set("dist", -45f);
 			bar.transform.Find("EmojiCenter").position = centre;
@@ -191,13 +184,6 @@ namespace Example
 			Transform t = Object(name, parent).transform;
 			t.position = position;
 			return t;
-		}
-
-		static Image HudImage(string name, Transform parent, Vector3 position)
-		{
-			Image image = Object(name, parent, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
-			image.transform.position = position;
-			return image;
 		}
 	}
 }

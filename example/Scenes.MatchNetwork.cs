@@ -2,7 +2,6 @@
 // the scene objects of a match and of quick match.
 using System;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace Example
@@ -55,12 +54,8 @@ namespace Example
 
 			Object("Music", null, typeof(MusicScript)).GetComponent<MusicScript>().Set("tracks", new[] { AudioClip.Create("battle"), AudioClip.Create("end") });
 
-			var ranks = new Sprite[10];
-			for (int i = 0; i < ranks.Length; i++) ranks[i] = Sprite.Create("rank" + i);
-			var divisions = new Sprite[10];
-			for (int i = 0; i < divisions.Length; i++) divisions[i] = Sprite.Create("division" + i);
 			Object("UISpriteManager", null, typeof(UISpriteManager)).GetComponent<UISpriteManager>().sprites
-				= new UISpriteManager.UISprites { ranks = ranks, divisions = divisions };
+				= new UISpriteManager.UISprites { ranks = Sprites("rank", 10), divisions = Sprites("division", 10) };
 
 			// The HUD.
 			CanvasScript canvas = hud.gameObject.AddComponent<CanvasScript>();
@@ -71,8 +66,8 @@ namespace Example
 			for (int i = 0; i < bars.Length; i++)
 			{
 				GameObject bar = NetObject("LifeBar" + i, hud, typeof(LifeBar));
-				bars[i] = bar.GetComponent<LifeBar>().Set("fill", NetImage("LifeBarFill" + i, bar.transform))
-					.Set("flag", NetImage("LifeBarFlag" + i, bar.transform)).Set("playerName", Label("LifeBarName" + i, bar.transform));
+				bars[i] = bar.GetComponent<LifeBar>().Set("fill", Img("LifeBarFill" + i, bar.transform))
+					.Set("flag", Img("LifeBarFlag" + i, bar.transform)).Set("playerName", Label("LifeBarName" + i, bar.transform));
 				bar.SetActive(false);
 			}
 			Object("GamePool", null, typeof(GamePool)).GetComponent<GamePool>().lifeBars = bars;
@@ -80,17 +75,17 @@ namespace Example
 			TopBar topBar = NetTopBar(hud);
 
 			GameObject flags = NetObject("DominationFlags", hud, typeof(DominationFlags));
-			Image barBackground = NetImage("DominationBar", hud);
-			flags.GetComponent<DominationFlags>().Set("barBackGround", barBackground).Set("barFill", NetImage("DominationBarFill", barBackground.transform));
+			Image barBackground = Img("DominationBar", hud);
+			flags.GetComponent<DominationFlags>().Set("barBackGround", barBackground).Set("barFill", Img("DominationBarFill", barBackground.transform));
 			for (int i = 0; i < points.Length; i++)
-				NetImage("FlagFill" + i, NetObject("Flag" + i, flags.transform).transform);
+				Img("FlagFill" + i, NetObject("Flag" + i, flags.transform).transform);
 
 			GameObject leaderboard = NetObject("Leaderboard", hud, typeof(GameLeaderboard));
 			var rows = new Text[8];
 			for (int i = 0; i < rows.Length; i++) rows[i] = Label("LeaderboardRow" + i, leaderboard.transform);
 			leaderboard.GetComponent<GameLeaderboard>().Set("rows", rows);
-			NetButton("LeaderboardClose", leaderboard.transform, "CLOSE", topBar.Hide);
-			Button hurry = NetButton("HurryButton", leaderboard.transform, "SKIP", null);
+			Button("LeaderboardClose", leaderboard.transform, "CLOSE", topBar.Hide);
+			Button hurry = Button("HurryButton", leaderboard.transform, "SKIP");
 			hurry.gameObject.AddComponent<HurryButton>();
 			hurry.onClick.AddListener(hurry.GetComponent<HurryButton>().OnClickHurry);
 			hurry.gameObject.SetActive(false);
@@ -128,15 +123,15 @@ namespace Example
 			GameObject countDown = NetObject("CountDown", go.transform, typeof(MatchEndCountDown));
 			countDown.GetComponent<MatchEndCountDown>().Set("count", Label("CountDownText", countDown.transform));
 			countDown.SetActive(false);
-			Button controlMode = NetButton("ControlModeButton", go.transform, null, topBar.SwitchControlMode);
+			Button controlMode = Button("ControlModeButton", go.transform, null, topBar.SwitchControlMode);
 			Text title = Label("MatchTypeTitle", go.transform);
 			title.gameObject.AddComponent<GlitchText>();
-			topBar.Set("leaderBtn", NetButton("LeaderboardButton", go.transform, "RANKING", () => topBar.Show()))
-				.Set("quality", NetImage("Connection", go.transform))
+			topBar.Set("leaderBtn", Button("LeaderboardButton", go.transform, "RANKING", () => topBar.Show()))
+				.Set("quality", Img("Connection", go.transform))
 				.Set("menu", menu)
-				.Set("yesBtn", NetButton("LeaveYes", menu.transform, "YES", null))
-				.Set("noBtn", NetButton("LeaveNo", menu.transform, "NO", null))
-				.Set("homeBtn", NetButton("HomeButton", go.transform, "MENU", null))
+				.Set("yesBtn", Button("LeaveYes", menu.transform, "YES"))
+				.Set("noBtn", Button("LeaveNo", menu.transform, "NO"))
+				.Set("homeBtn", Button("HomeButton", go.transform, "MENU"))
 				.Set("matchEndCountDown", countDown.GetComponent<MatchEndCountDown>())
 				.Set("controlModeText", Label("ControlModeText", controlMode.transform));
 			topBar.matchTimer = Label("MatchTimer", go.transform);
@@ -170,24 +165,24 @@ namespace Example
 			GameObject league = NetObject("RewardLeagueItem", rewardPanel.transform);
 			GameObject level = NetObject("RewardLevelItem", rewardPanel.transform);
 			GameObject medal = NetObject("DivisionMedal", league.transform, typeof(UIMedalItem));
-			medal.GetComponent<UIMedalItem>().Set("medal", NetImage("DivisionMedalImage", medal.transform))
+			medal.GetComponent<UIMedalItem>().Set("medal", Img("DivisionMedalImage", medal.transform))
 				.Set("title", Label("DivisionMedalTitle", medal.transform)).Set("description", Label("DivisionName", medal.transform));
 			GameObject rank = NetObject("RankIcon", level.transform, typeof(UIRankIcon));
-			rank.GetComponent<UIRankIcon>().Set("icon", NetImage("RankIconImage", rank.transform))
+			rank.GetComponent<UIRankIcon>().Set("icon", Img("RankIconImage", rank.transform))
 				.Set("rankText", Label("RankNumber", rank.transform)).Set("xpText", Label("RankXp", rank.transform));
 
 			GameObject vip = NetObject("VipOffer", go.transform);
 			GameObject buttons = NetObject("ResultButtons", go.transform);
-			NetButton("ResultContinue", buttons.transform, "CONTINUE", screen.OnClickContinue);
-			NetButton("ResultShare", buttons.transform, "SHARE", screen.OnClickShare);
-			NetButton("ResultVip", vip.transform, "GET VIP", screen.OnClickVIP);
+			Button("ResultContinue", buttons.transform, "CONTINUE", screen.OnClickContinue);
+			Button("ResultShare", buttons.transform, "SHARE", screen.OnClickShare);
+			Button("ResultVip", vip.transform, "GET VIP", screen.OnClickVIP);
 
 			screen.Set("rightGridRows", rows).Set("rewardsGrid", new[] { money, diamonds, fuel, league, level })
 				.Set("vipGos", new[] { vip }).Set("title", title).Set("rewardPanel", rewardPanel).Set("buttonPanel", buttons)
 				.Set("rewardDiamonds", Label("RewardDiamonds", diamonds.transform)).Set("rewardMoney", Label("RewardMoney", money.transform))
 				.Set("rewardFuel", Label("RewardFuel", fuel.transform)).Set("rewardDivision", Label("RewardDivision", league.transform))
-				.Set("divisionIcon", medal.GetComponent<UIMedalItem>()).Set("myLeagueBar", NetImage("LeagueBar", league.transform))
-				.Set("myLevelBar", NetImage("LevelBar", level.transform)).Set("rankIcon", rank.GetComponent<UIRankIcon>())
+				.Set("divisionIcon", medal.GetComponent<UIMedalItem>()).Set("myLeagueBar", Img("LeagueBar", league.transform))
+				.Set("myLevelBar", Img("LevelBar", level.transform)).Set("rankIcon", rank.GetComponent<UIRankIcon>())
 				.Set("rewardMoneyVip", Label("VipMoney", vip.transform)).Set("rewardDiamondsVip", Label("VipDiamonds", vip.transform))
 				.Set("resultTitle", Label("ResultTitle", title.transform)).Set("leagueTitle", Label("LeagueTitle", league.transform));
 		}
@@ -215,20 +210,6 @@ namespace Example
 			types[0] = typeof(RectTransform);
 			components.CopyTo(types, 1);
 			return Object(name, parent, types);
-		}
-
-		static Image NetImage(string name, Transform parent)
-		{
-			return NetObject(name, parent, typeof(Image)).GetComponent<Image>();
-		}
-
-		// A button with its label; the click is wired as the inspector would.
-		static Button NetButton(string name, Transform parent, string label, UnityAction click)
-		{
-			Button button = NetObject(name, parent, typeof(Image), typeof(Button)).GetComponent<Button>();
-			if (label != null) Label(name + "Label", button.transform, label);
-			if (click != null) button.onClick.AddListener(click);
-			return button;
 		}
 	}
 }

@@ -2,7 +2,6 @@
 // new-weapon banner and the centre it shows the new buttons at, the control-mode popup), the
 // companion's panel, and the HUD objects that each tutorial step turns on, off or animates.
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -36,14 +35,14 @@ namespace Example
 			banner.SetActive(false);
 
 			GameObject popup = Object("ControllerPopup", overlay.transform, typeof(RectTransform));
-			TutButton("ManualButton", popup.transform, "MANUAL AIM", tutorial.OnClickManual);
-			TutButton("AutoButton", popup.transform, "AUTO AIM", tutorial.OnClickAuto);
+			Button("ManualButton", popup.transform, "MANUAL AIM", tutorial.OnClickManual);
+			Button("AutoButton", popup.transform, "AUTO AIM", tutorial.OnClickAuto);
 			popup.SetActive(false);
 
 			// The companion speaks over the HUD, also while the overlay is hidden.
 			GameObject npc = Object("NpcPanel", canvas, typeof(RectTransform), typeof(Image), typeof(FadeScript));
 			Text npcText = Label("NpcText", npc.transform);
-			TutButton("NpcGotIt", npc.transform, "GOT IT", tutorial.OnClickGoIt);
+			Button("NpcGotIt", npc.transform, "GOT IT", tutorial.OnClickGoIt);
 			npc.SetActive(false);
 
 			GameObject moveHint = TutHint("MoveHint", move.transform);
@@ -87,14 +86,6 @@ namespace Example
 			GameObject hint = Object(name, over, typeof(RectTransform), typeof(Image));
 			hint.SetActive(false);
 			return hint;
-		}
-
-		static Button TutButton(string name, Transform parent, string label, UnityAction click)
-		{
-			Button button = Object(name, parent, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
-			Label(name + "Label", button.transform, label);
-			button.onClick.AddListener(click);
-			return button;
 		}
 	}
 }

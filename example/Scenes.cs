@@ -2,6 +2,7 @@
 // GameObjects, their components and the serialized fields wired. Only what the scripts look up.
 using System;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -75,7 +76,7 @@ namespace Example
 			new GameObject("FlagsDictionary", typeof(FlagsDictionary));
 			Transform canvas = Object("Canvas", null, typeof(RectTransform), typeof(Canvas)).transform;
 			Object("StoreShine", canvas, typeof(RectTransform), typeof(ShineAnimation))
-				.GetComponent<ShineAnimation>().Set("frames", new[] { Sprite.Create("shine0"), Sprite.Create("shine1"), Sprite.Create("shine2") });
+				.GetComponent<ShineAnimation>().Set("frames", Sprites("shine", 3));
 			HangarScreens(canvas);
 			HangarChatArmory(canvas);
 		}
@@ -135,6 +136,31 @@ namespace Example
 				if (f != null) { f.SetValue(component, value); return component; }
 			}
 			throw new MissingFieldException(component.GetType().Name, field);
+		}
+
+		public static Image Img(string name, Transform parent, Vector3? position = null)
+		{
+			Image image = Object(name, parent, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+			if (position != null) image.transform.position = position.Value;
+			return image;
+		}
+
+		// A button as the editor makes one: an Image that it tints, a label, the click wired as the inspector would.
+		public static Button Button(string name, Transform parent, string label = null, UnityAction click = null)
+		{
+			Image image = Img(name, parent);
+			Button button = image.gameObject.AddComponent<Button>();
+			button.targetGraphic = image;
+			if (label != null) Label(name + "Label", button.transform, label);
+			if (click != null) button.onClick.AddListener(click);
+			return button;
+		}
+
+		public static Sprite[] Sprites(string name, int count)
+		{
+			var sprites = new Sprite[count];
+			for (int i = 0; i < count; i++) sprites[i] = Sprite.Create(name + i);
+			return sprites;
 		}
 
 		public static Text Label(string name, Transform parent, string text = "")
