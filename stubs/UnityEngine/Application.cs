@@ -24,21 +24,35 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		static readonly HashSet<string> pending = new HashSet<string>(), down = new HashSet<string>();
-		public static readonly List<Touch> touches = new List<Touch>();
+		static readonly List<Touch> fingers = new List<Touch>();
 
 		public static float GetAxis(string axisName) { float v; return axes.TryGetValue(axisName, out v) ? v : 0f; }
 		public static bool GetButtonDown(string buttonName) { return down.Contains(buttonName); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key.ToString()); }
-		public static int touchCount { get { return touches.Count; } }
-		public static Touch GetTouch(int index) { return touches[index]; }
+		public static Touch[] touches { get { return fingers.ToArray(); } }
+		public static int touchCount { get { return fingers.Count; } }
+		public static Touch GetTouch(int index) { return fingers[index]; }
 
 		// The host's part: an axis held at a value, and a key or button pressed for the next frame.
 		public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
 		public static void Press(string keyOrButton) { pending.Add(keyOrButton); }
+		// A finger put down (Began), moved (Moved) or lifted (Ended) for the next frame; after that
+		// frame it rests (Stationary) or, lifted, is gone.
+		public static void SetTouch(int fingerId, Vector2 position, TouchPhase phase)
+		{
+			int i = fingers.FindIndex(t => t.fingerId == fingerId);
+			var touch = new Touch { fingerId = fingerId, position = position, phase = phase };
+			if (i < 0) fingers.Add(touch); else fingers[i] = touch;
+		}
 
 		internal static void BeginFrame() { down.UnionWith(pending); pending.Clear(); }
-		internal static void EndFrame() { down.Clear(); }
-		internal static void Reset() { axes.Clear(); pending.Clear(); down.Clear(); touches.Clear(); }
+		internal static void EndFrame()
+		{
+			down.Clear();
+			fingers.RemoveAll(t => t.phase == TouchPhase.Ended);
+			for (int i = 0; i < fingers.Count; i++) fingers[i] = new Touch { fingerId = fingers[i].fingerId, position = fingers[i].position, phase = TouchPhase.Stationary };
+		}
+		internal static void Reset() { axes.Clear(); pending.Clear(); down.Clear(); fingers.Clear(); }
 	}
 
 	public static class Screen

@@ -239,6 +239,7 @@ namespace UnityEngine
 			Time.timeScale = 1f;
 			Random.InitState(0);
 			Input.Reset();
+			EventSystems.EventSystem.Reset();
 			Physics.Reset();
 			PlayerPrefs.DeleteAll();
 			SceneManagement.SceneManager.Reset();

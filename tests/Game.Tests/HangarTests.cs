@@ -52,6 +52,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheGarageCameraTurnsWithTheMouseAxisAndABadValueIsRefused()
+		{
+			Assert.Throws<System.ArgumentException>(() => Example.Program.Command(new[] { "axis", "Mouse", "X", "fast" }));
+			Example.Program.Command(new[] { "axis", "Mouse", "X", "1" });
+			Assert.Equal(DragMouseOrbit.Instance.speed * EngineHost.frameDelta, DragMouseOrbit.Instance.transform.eulerAngles.y, 3);
+		}
+
+		[Fact]
 		public void LeagueLeaderboardListsTheDivisionAndMarksThePlayer()
 		{
 			profile.division = 1;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PlayFab;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -79,16 +78,13 @@ namespace Game.Tests
 		{
 			Load("match");
 			Assert.True(RunUntil(() => Player() != null, 5f));
-			EmojiButtons bar = EmojiButtons.Instance;
-			Vector2 centre = bar.transform.position;
-			var press = new PointerEventData { position = centre, pressPosition = centre };
-			bar.OnPointerDown(press);
+			Command("press", "EmojiBar");
 			EngineHost.Run(0.5f);
 			Assert.True(Find<Button>("EmojiButton1").gameObject.activeSelf);
 
 			// 63 degrees left of up: the second emoji.
-			bar.OnPointerUp(new PointerEventData { position = centre + new Vector2(-100f, 50f), pressPosition = centre });
-			EngineHost.Step();
+			Command("drag", "-100", "50");
+			Command("release");
 			Transform emoji = Player().transform.Find("Emoji1(Clone)");
 			Assert.NotNull(emoji);
 			Assert.True(emoji.gameObject.activeSelf);
@@ -173,6 +169,12 @@ namespace Game.Tests
 			Click("ManualButton");
 			Kill(101);
 
+			// The new weapon's banner turns the event system off: its button takes no click until it ends.
+			WeaponBase primary = Player().weaponsController.activeWeapon;
+			Assert.True(RunUntil(() => TutorialCanvas.Instance.animating && Find<Button>("SwitchWeapon") != null, 10f));
+			Assert.Throws<ArgumentException>(() => Click("SwitchWeapon"));
+			Assert.Same(primary, Player().weaponsController.activeWeapon);
+
 			Assert.True(RunUntil(() => Find<Text>("Centered") != null && Find<Text>("Centered").text == "Destroy " + GamePool.NpcName(5), 10f));
 			Click("SwitchWeapon");
 			Assert.False(WeaponButtons.Instance.switchBtn.interactable);
@@ -197,6 +199,33 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => Find<Button>("ResultContinue") != null, 5f));
 			Click("ResultContinue");
 			Assert.True(RunUntil(() => FlagsDictionary.Instance != null, 5f));
+		}
+
+		[Fact]
+		public void TouchSticksDriveAndAimAndLiftingTheAimStickFires()
+		{
+			Load("match");
+			Assert.True(RunUntil(() => Player() != null, 5f));
+			Vector3 start = Player().transform.position;
+			Command("touch", "0", "300", "300");
+			Command("move", "0", "300", "400");
+			EngineHost.Run(1f);
+			Assert.True(Player().transform.position.z > start.z + 2f);
+			Command("lift", "0");
+
+			Command("touch", "1", "1620", "300");
+			Command("move", "1", "1720", "300");
+			EngineHost.Run(0.5f);
+			Assert.Equal(90f, Player().weaponsController.activeWeapon.turret.eulerAngles.y, 0);
+			Command("lift", "1");
+			Assert.Contains(PhotonNetwork.sentRpcs, r => r.methodName == "CannonShoot");
+
+			// A tap on the UI (the emoji bar) is no aim point; one on the map is.
+			Command("touch", "2", "1800", "700");
+			Assert.Equal(Vector2.zero, TouchJoystick.touchPos);
+			Command("lift", "2");
+			Command("touch", "3", "1000", "700");
+			Assert.Equal(new Vector2(1000f, 700f), TouchJoystick.touchPos);
 		}
 
 		// The rules the jobs rest on.
@@ -257,6 +286,8 @@ namespace Game.Tests
 		{
 			Assert.True(Example.Program.Command(new[] { "click", button }));
 		}
+
+		static void Command(params string[] words) { Assert.True(Example.Program.Command(words)); }
 
 		static string[] TaskRows()
 		{

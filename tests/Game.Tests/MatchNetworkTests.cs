@@ -125,8 +125,10 @@ namespace Game.Tests
 		{
 			StartMatch();
 			Command("pause");
+			Assert.Throws<ArgumentException>(() => Command("pause"));
 			Assert.False(PhotonNetwork.room.IsOpen);
 			Command("resume");
+			Assert.Throws<ArgumentException>(() => Command("resume"));
 			Assert.True(PhotonNetwork.room.IsOpen);
 			Assert.Equal(2, PhotonNetwork.sentRpcs.Count(r => r.methodName == "UserPaused"));
 		}

@@ -98,6 +98,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void InAutoModeTheCannonFiresWhileTheFireButtonIsHeld()
+		{
+			CannonWeapon cannon = StartMatch().GetComponent<CannonWeapon>();
+			Command("click", "ControlModeButton");
+			Assert.True(MyProfile.autoTarget);
+			Command("press", "AutoFireButton");
+			Assert.True(Sent("CannonShoot"));
+			Command("release");
+			PhotonNetwork.sentRpcs.Clear();
+			EngineHost.Run(cannon.weapon.wait + 0.1f);
+			Assert.False(Sent("CannonShoot"));
+		}
+
+		[Fact]
 		public void SwitchedToTheMissileItFiresOneThatStartsAtItsMinimumSpeed()
 		{
 			NetworkTank tank = StartMatch();
