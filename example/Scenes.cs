@@ -79,6 +79,8 @@ namespace Example
 				.GetComponent<ShineAnimation>().Set("frames", Sprites("shine", 3));
 			HangarScreens(canvas);
 			HangarChatArmory(canvas);
+			// Play: the quick match (scene 3) finds a room and loads its map.
+			Button("PlayBtn", canvas.Find("BottomBar"), "PLAY").onClick.AddPersistentListener(LoaderScreen.Instance, "LoadScene", 3);
 		}
 
 		static void Tutorial()

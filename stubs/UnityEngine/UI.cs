@@ -14,19 +14,30 @@ namespace UnityEngine.Events
 	public class UnityEvent
 	{
 		[NonSerialized] readonly List<UnityAction> listeners = new List<UnityAction>();
-		// Calls wired in the editor: a method by name on an object; Instantiate points them at the clone.
+		// Calls wired in the editor: a method by name on an object, with its argument if it takes one;
+		// Instantiate points them at the clone.
 		[SerializeField] List<Object> targets = new List<Object>();
 		[SerializeField] List<string> methods = new List<string>();
+		[SerializeField] List<object> arguments = new List<object>();
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke()
 		{
 			foreach (UnityAction a in listeners.ToArray()) a();
-			for (int i = 0; i < targets.Count; i++) targets[i].GetType().GetMethod(methods[i]).Invoke(targets[i], null);
+			for (int i = 0; i < targets.Count; i++)
+			{
+				object[] argument = arguments[i] == null ? new object[0] : new[] { arguments[i] };
+				targets[i].GetType().GetMethod(methods[i], Array.ConvertAll(argument, a => a.GetType())).Invoke(targets[i], argument);
+			}
 		}
 
 		// The host's part: a call as the editor saves it.
-		public void AddPersistentListener(Object target, string methodName) { targets.Add(target); methods.Add(methodName); }
+		public void AddPersistentListener(Object target, string methodName, object argument = null)
+		{
+			targets.Add(target);
+			methods.Add(methodName);
+			arguments.Add(argument);
+		}
 	}
 }
 

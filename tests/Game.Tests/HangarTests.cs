@@ -60,6 +60,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void PlayLoadsAMapThroughTheQuickMatch()
+		{
+			Click("PlayBtn");
+			Assert.NotNull(Object.FindObjectOfType<QuickMatchManager>());
+			EngineHost.Run(3f);
+			Assert.Contains(NetworkManager.mapName, new[] { "desert", "arctic" });
+			Assert.NotNull(NetworkManager.Instance.currentVehicle);
+		}
+
+		[Fact]
 		public void LeagueLeaderboardListsTheDivisionAndMarksThePlayer()
 		{
 			profile.division = 1;
