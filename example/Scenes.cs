@@ -20,10 +20,13 @@ namespace Example
 		{
 			SceneManager.scenesInBuild = build;
 			SceneManager.build = Build;
-			// The project's physics settings: shells (layers 8, 22, 26) pass through the zone
-			// triggers (layer 2) and the shore ramps (25) that only vehicles react to.
-			foreach (int shell in new[] { 8, 22, 26 })
+			// The project's physics settings: shells (layers 8, 22, 26) pass through one another, the
+			// sea (17), the zone triggers (layer 2) and the shore ramps (25) that only vehicles react to.
+			int[] shells = { 8, 22, 26 };
+			foreach (int shell in shells)
 			{
+				foreach (int other in shells) Physics.IgnoreLayerCollision(shell, other);
+				Physics.IgnoreLayerCollision(shell, 17);
 				Physics.IgnoreLayerCollision(shell, Zones);
 				Physics.IgnoreLayerCollision(shell, 25);
 			}

@@ -112,6 +112,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void SpreadGunShellsFlyApartFromTheMuzzle()
+		{
+			NetworkTank tank = StartMatch();
+			tank.tankController.weaponsController.AddExtraWeapon(110);
+			Input.Press("Fire3");
+			EngineHost.Run(0.3f);
+			BulletScript[] shells = Find<ObjectPooler>("spreadGunBullet").GetComponentsInChildren<BulletScript>();
+			Assert.Equal(5, shells.Length);
+			Assert.All(shells, s => Assert.True(s.enabled && Vector3.Distance(s.transform.position, tank.transform.position) > 3f));
+		}
+
+		[Fact]
 		public void SwitchedToTheMissileItFiresOneThatStartsAtItsMinimumSpeed()
 		{
 			NetworkTank tank = StartMatch();
