@@ -64,6 +64,8 @@ namespace Example
 			go.tag = "tank";
 			go.layer = layer;
 			go.GetComponent<Rigidbody>().useGravity = false;
+			// The game keeps a vehicle's height: on the ground, sunk in the sea, in the sky.
+			go.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionY;
 			go.GetComponent<BoxCollider>().size = new Vector3(1f, 1f, 2f);
 			go.GetComponent<TankController>().Set("sAcceleration", 20f).Set("sDrag", 2f).Set("sInertia", 0.5f);
 			foreach (Action<GameObject> add in weapons) add(go);

@@ -21,7 +21,9 @@ namespace Example
 			SceneManager.scenesInBuild = build;
 			SceneManager.build = Build;
 			// The project's physics settings: shells (layers 8, 22, 26) pass through one another, the
-			// sea (17), the zone triggers (layer 2) and the shore ramps (25) that only vehicles react to.
+			// floor and sea (17), the zone triggers (layer 2) and the shore ramps (25) that only
+			// vehicles react to. Vehicles (9, 15, 21) keep the height that the game gives them, above
+			// the floor or sunk in the sea: the floor only answers their probes.
 			int[] shells = { 8, 22, 26 };
 			foreach (int shell in shells)
 			{
@@ -30,6 +32,8 @@ namespace Example
 				Physics.IgnoreLayerCollision(shell, Zones);
 				Physics.IgnoreLayerCollision(shell, 25);
 			}
+			foreach (int vehicle in new[] { 9, 15, 21 })
+				Physics.IgnoreLayerCollision(vehicle, 17);
 			EngineHost.BeginEdit();
 			Prefabs();
 			GameData();

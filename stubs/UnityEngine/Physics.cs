@@ -1,8 +1,9 @@
 // Stand-in for UnityEngine's physics (not Unity, no simulation of forces): a Rigidbody moves by
-// its velocity each fixed step; ray and line casts test the active colliders' world bounds under
-// the layer mask; where two colliders' bounds begin or end to overlap, one has a Rigidbody and the
-// layer collision matrix lets them touch, OnTriggerEnter/Stay/Exit or OnCollisionEnter is sent,
-// as Unity sends them.
+// its velocity each fixed step, and a dynamic one that has come into a solid collider, however it
+// moved, is put back out at the nearest face that its constraints let it reach; ray and line casts test the active colliders' world
+// bounds under the layer mask; where two colliders' bounds begin or end to overlap, one has a
+// Rigidbody and the layer collision matrix lets them touch, OnTriggerEnter/Stay/Exit or
+// OnCollisionEnter is sent, as Unity sends them.
 using System;
 using System.Collections.Generic;
 
@@ -51,12 +52,16 @@ namespace UnityEngine
 		}
 	}
 
+	[Flags]
+	public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8 }
+
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity;
 		public Vector3 angularVelocity;
 		public bool isKinematic;
 		public bool useGravity = true;
+		public RigidbodyConstraints constraints;
 
 		public Rigidbody() { Physics.bodies.Add(this); }
 	}
@@ -165,25 +170,38 @@ namespace UnityEngine
 			{
 				if (r.isKinematic || !r.gameObject.activeInHierarchy) continue;
 				if (r.useGravity) r.velocity += gravity * dt;
-				r.transform.position += r.velocity * dt;
+				r.transform.position += Free(r, r.velocity * dt);
 			}
 
 			var active = colliders.FindAll(c => c.active);
+			var body = active.ConvertAll(c => c.attachedRigidbody);
+			var box = active.ConvertAll(c => c.bounds);
+			for (int i = 0; i < active.Count; i++)
+			{
+				if (active[i].isTrigger || body[i] == null || body[i].isKinematic) continue;
+				for (int j = 0; j < active.Count; j++)
+				{
+					if (active[j].isTrigger || body[j] == body[i] || Ignored(active[i], active[j]) || !box[i].Intersects(box[j])) continue;
+					Vector3 push = Separation(box[i], box[j], body[i].constraints);
+					if (push == Vector3.zero) continue;
+					body[i].transform.position += push;
+					box = active.ConvertAll(c => c.bounds);
+				}
+			}
+
 			var now = new HashSet<long>();
 			var begun = new List<Collider[]>();
 			for (int i = 0; i < active.Count; i++)
 			{
 				Collider a = active[i];
-				Rigidbody ra = a.attachedRigidbody;
-				Bounds ba = a.bounds;
+				Rigidbody ra = body[i];
 				for (int j = i + 1; j < active.Count; j++)
 				{
 					Collider b = active[j];
-					Rigidbody rb = b.attachedRigidbody;
+					Rigidbody rb = body[j];
 					if (ra == null && rb == null || ra == rb) continue;
 					long key = Key(a, b);
-					int la = a.gameObject.layer, lb = b.gameObject.layer;
-					if (ignored.Contains(key) || ignoredLayers.Contains(Mathf.Min(la, lb) * 32 + Mathf.Max(la, lb)) || !ba.Intersects(b.bounds)) continue;
+					if (Ignored(a, b) || !box[i].Intersects(box[j])) continue;
 					now.Add(key);
 					byId[a.GetInstanceID()] = a;
 					byId[b.GetInstanceID()] = b;
@@ -206,6 +224,39 @@ namespace UnityEngine
 				if (a.isTrigger || b.isTrigger) Trigger("OnTriggerEnter", a, b);
 				else if (Dynamic(a) || Dynamic(b)) { Collide(a, b); Collide(b, a); }
 			}
+		}
+
+		static bool Ignored(Collider a, Collider b)
+		{
+			int la = a.gameObject.layer, lb = b.gameObject.layer;
+			return ignored.Contains(Key(a, b)) || ignoredLayers.Contains(Mathf.Min(la, lb) * 32 + Mathf.Max(la, lb));
+		}
+
+		// The shortest way out of b for a along an axis that a may move on, leaving them touching by
+		// a contact's skin; none where they only touch.
+		static Vector3 Separation(Bounds a, Bounds b, RigidbodyConstraints frozen)
+		{
+			const float skin = 0.001f;
+			Vector3 push = Vector3.zero;
+			float best = Mathf.Infinity, least = Mathf.Infinity;
+			for (int i = 0; i < 3; i++)
+			{
+				float down = a.max[i] - b.min[i], up = b.max[i] - a.min[i], depth = Mathf.Min(down, up);
+				least = Mathf.Min(least, depth);
+				if (depth >= best || (frozen & (RigidbodyConstraints)(2 << i)) != 0) continue;
+				best = depth;
+				push = Vector3.zero;
+				push[i] = up <= down ? up - skin : skin - down;
+			}
+			return least > skin ? push : Vector3.zero;
+		}
+
+		// A move without the axes that the body's constraints freeze.
+		static Vector3 Free(Rigidbody r, Vector3 move)
+		{
+			for (int i = 0; i < 3; i++)
+				if ((r.constraints & (RigidbodyConstraints)(2 << i)) != 0) move[i] = 0f;
+			return move;
 		}
 
 		static bool Dynamic(Collider c)

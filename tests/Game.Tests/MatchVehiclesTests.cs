@@ -83,6 +83,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ATankStopsAtTheShoreRampThatItMakesSolid()
+		{
+			NetworkTank tank = StartMatch();
+			tank.transform.position = new Vector3(-40f, 0f, 45f);
+			Input.SetAxis("Vertical", 1f);
+			EngineHost.Run(5f);
+			Assert.InRange(tank.transform.position.z, 50.9f, 51.2f);
+			Assert.False(tank.dead);
+		}
+
+		[Fact]
 		public void CannonFiresPooledShellsThroughItsRpcThenCoolsDown()
 		{
 			CannonWeapon cannon = StartMatch().GetComponent<CannonWeapon>();
