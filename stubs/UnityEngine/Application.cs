@@ -76,9 +76,10 @@ namespace UnityEngine
 
 	public static class SystemInfo
 	{
+		// The same from run to run on one machine and user, as a device's id is.
 		public static string deviceUniqueIdentifier
 		{
-			get { return Environment.MachineName.GetHashCode().ToString("x8") + Environment.UserName.GetHashCode().ToString("x8"); }
+			get { return Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName))).ToLowerInvariant(); }
 		}
 	}
 
