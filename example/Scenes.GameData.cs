@@ -1,6 +1,6 @@
 // The data and services the game keeps across scenes, as login leaves them: the catalog, the
-// player's profile (which loads the title data), the weapon settings, the assets, the loader and
-// the connection state. Each keeps itself with DontDestroyOnLoad, so they are built once, in
+// player's profile (which loads the title data), the weapon settings, the assets, the loader,
+// the connection state and the flags. Each keeps itself with DontDestroyOnLoad, so they are built once, in
 // this order.
 using UnityEngine;
 
@@ -21,6 +21,7 @@ namespace Example
 			Object("LoaderScreen", null, typeof(LoaderScreen));
 			Object("NetworkSetup", null, typeof(NetworkSetup), typeof(ConnectionStatus));
 			Object("FacebookMgr", null, typeof(FacebookMgr));
+			Object("FlagsDictionary", null, typeof(FlagsDictionary));
 		}
 	}
 }

@@ -77,7 +77,7 @@ namespace Example
 			UILeaderboardPresenter[] presenters = new UILeaderboardPresenter[3];
 			for (int i = 0; i < names.Length; i++)
 			{
-				UILeaderboardCategory tab = Button("Tab" + names[i], tabs.transform).gameObject.AddComponent<UILeaderboardCategory>().Set("category", (LeaderboardCategory)i);
+				UILeaderboardCategory tab = Button("LeaderboardTab" + names[i], tabs.transform).gameObject.AddComponent<UILeaderboardCategory>().Set("category", (LeaderboardCategory)i);
 				tab.GetComponent<Button>().onClick.AddListener(tab.OnClickCategory);
 				screens[i] = Object(names[i] + "Screen", t, typeof(RectTransform));
 				GameObject grid = Object(names[i] + "Grid", screens[i].transform, typeof(RectTransform), typeof(UILeaderboardPresenter));

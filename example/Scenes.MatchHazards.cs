@@ -144,7 +144,8 @@ namespace Example
 				.Set("marker", Object("Marker", zone.transform)).Set("effect", Object("Effect", zone.transform)).Set("waterEffect", Object("WaterEffect", zone.transform));
 
 			GameObject volcano = Object("Volcano", world, typeof(PhotonView), typeof(VolcanoBombs));
-			volcano.transform.localPosition = new Vector3(-15f, 0f, 15f);
+			// The crater is above the ground: the bombs start within a unit of it.
+			volcano.transform.localPosition = new Vector3(-15f, 3f, 15f);
 			volcano.GetComponent<PhotonView>().viewID = 982;
 			var bombs = new Bomb[4];
 			for (int i = 0; i < bombs.Length; i++)

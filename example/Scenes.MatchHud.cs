@@ -2,7 +2,6 @@
 // tutorial prefabs, the joysticks, the diamond counter, the task list, the emoji bar, the pickup
 // spawn points with their timers, a camouflage bush and the effect managers.
 using System;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -13,9 +12,6 @@ namespace Example
 	{
 		static partial void PickupPrefabs()
 		{
-			// The title data's pickup table, as login hands it to the game.
-			PickUps.Set(JObject.Parse(Resources.Load<TextAsset>("TitleData").text)["pickups"].ToString());
-
 			GameObject manager = Object("PickupsManager", null, typeof(PhotonView), typeof(PickupsManager));
 			manager.GetComponent<PickupsManager>().Set("pickupPrefab", HudPickup());
 			Resources.Register("PickupsManager", EngineHost.MakeAsset(manager));

@@ -89,7 +89,11 @@ namespace Example
 
 			GameObject trails = Object("Trails", go.transform, typeof(TrailsList));
 			var trail = new GameObject[Enum.GetValues(typeof(TerrainType)).Length];
-			for (int i = 0; i < trail.Length; i++) trail[i] = Object("Trail_" + (TerrainType)i, trails.transform);
+			for (int i = 0; i < trail.Length; i++)
+			{
+				trail[i] = Object("Trail_" + (TerrainType)i, trails.transform, typeof(ParticleSystem), typeof(TrailEmitter));
+				trail[i].GetComponent<TrailEmitter>().Set("rateOverDistance", 4);
+			}
 			trails.GetComponent<TrailsList>().Set("trails", trail);
 
 			Resources.Register(type.ToString(), EngineHost.MakeAsset(go));

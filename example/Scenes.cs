@@ -80,7 +80,6 @@ namespace Example
 
 		static void Hangar()
 		{
-			new GameObject("FlagsDictionary", typeof(FlagsDictionary));
 			Transform canvas = Object("Canvas", null, typeof(RectTransform), typeof(Canvas)).transform;
 			Object("StoreShine", canvas, typeof(RectTransform), typeof(ShineAnimation))
 				.GetComponent<ShineAnimation>().Set("frames", Sprites("shine", 3));

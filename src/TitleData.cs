@@ -128,6 +128,7 @@ public static class TitleData
 		public int minimumUpgradeTime;
 		public ulong helpRequestTimeGiven;
 		public uint startMoney, startDiamond;
+		public PickupsJson pickups;
 	}
 
 	public static bool loaded;
@@ -237,6 +238,7 @@ public static class TitleData
 		helpRequestTimeGiven = j.helpRequestTimeGiven;
 		startMoney = j.startMoney;
 		startDiamond = j.startDiamond;
+		PickUps.Set(JsonUtility.ToJson(j.pickups));
 		loaded = true;
 	}
 

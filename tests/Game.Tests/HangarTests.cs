@@ -94,13 +94,13 @@ namespace Game.Tests
 			PlayFabClientAPI.RegisterCloudScript("getWeeklyLeaderboard", p => new WeeklyLeaderBoard { weeklyLeaderboard = new[] { User("cid", 700) } });
 			PlayFabClientAPI.RegisterCloudScript("getLegionLeaderboard", p => new LegionLeaderBoard { legionLeaderboard = new[] { User("wolves", 12000) } });
 			Click("LeaderboardBtn");
-			Click("TabGlobal");
+			Click("LeaderboardTabGlobal");
 			Assert.Equal(new[] { "1 ann 90,000", "2 bob 800" }, Rows("GlobalGrid"));
-			Assert.False(Find<Button>("TabGlobal").interactable);
-			Click("TabWeekly");
+			Assert.False(Find<Button>("LeaderboardTabGlobal").interactable);
+			Click("LeaderboardTabWeekly");
 			Assert.Equal(new[] { "1 cid 700" }, Rows("WeeklyGrid"));
 			Assert.Null(Find<UILeaderboardPresenter>("GlobalGrid"));
-			Click("TabLegion");
+			Click("LeaderboardTabLegion");
 			Assert.Equal(new[] { "1 wolves 12,000" }, Rows("LegionGrid"));
 		}
 
@@ -109,7 +109,7 @@ namespace Game.Tests
 		{
 			Click("LeaderboardBtn");
 			Assert.Equal("0 - 100", Text("DivisionBorders"));
-			Click("TabGlobal");
+			Click("LeaderboardTabGlobal");
 			Assert.Empty(Rows("GlobalGrid"));
 			Assert.Null(Find<Image>("LeaderboardLoading"));
 		}

@@ -287,6 +287,15 @@ namespace Game.Tests
 				Run(0.02f, me);
 			}
 			Assert.Contains(Sent("AddDamage", me), r => (byte)r.args[1] == Const.EnviromentPhotonId && (short)r.args[0] == -20);
+
+			// No bomb bursts at the crater: each starts above the ground.
+			Vector2 far = new Vector2(volcano.transform.position.x + 20f, volcano.transform.position.z);
+			for (int volley = 0; volley < 5; volley++)
+			{
+				volcano.photonView.RPC("VolcanoExplode", PhotonTargets.All, new[] { far, far, far, far });
+				Run(0.02f, me);
+				Assert.All(bomb.parent.GetComponentsInChildren<Transform>().Where(b => b.name == "Land" || b.name == "Water"), b => Assert.False(b.gameObject.activeSelf));
+			}
 		}
 
 		[Fact]

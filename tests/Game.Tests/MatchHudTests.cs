@@ -198,7 +198,7 @@ namespace Game.Tests
 			Assert.Equal("<color=#E5CF4AFF>VICTORY</color>\n<color=#FFFFFFFF><size=27>You finished 1st</size></color> ", Find<Text>("ResultTitle").text);
 			Assert.True(RunUntil(() => Find<Button>("ResultContinue") != null, 5f));
 			Click("ResultContinue");
-			Assert.True(RunUntil(() => FlagsDictionary.Instance != null, 5f));
+			Assert.True(RunUntil(() => Find<ShineAnimation>("StoreShine") != null, 5f));
 		}
 
 		[Fact]

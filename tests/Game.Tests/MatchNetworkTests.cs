@@ -118,6 +118,7 @@ namespace Game.Tests
 			Assert.Equal("+40", Find<Text>("ResultXp_total").text);
 			Command("click", "ResultContinue");
 			Assert.True(InHangar());
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<FlagsDictionary>());
 		}
 
 		[Fact]

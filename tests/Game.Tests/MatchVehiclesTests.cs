@@ -80,6 +80,7 @@ namespace Game.Tests
 			EngineHost.Run(1f);
 			Assert.True(tank.transform.position.z > start.z + 2f);
 			Assert.True(tank.GetComponent<AudioSource>().isPlaying);
+			Assert.True(tank.GetComponentInChildren<TrailEmitter>().GetComponent<ParticleSystem>().emitted > 0);
 		}
 
 		[Fact]
