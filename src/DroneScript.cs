@@ -134,7 +134,7 @@ public class DroneScript : Photon.MonoBehaviour
     
     void OnCollisionEnter(Collision coll)
     {
-        if (coll.gameObject.CompareTag("tank") && photonView.isMine)
+        if (coll.gameObject.CompareTag("tank") && photonView.isMine && !dead)
         {
             NetworkTank enemyTank = coll.transform.GetComponent<NetworkTank>();
 
@@ -274,7 +274,7 @@ public class DroneScript : Photon.MonoBehaviour
 
             for (int i = 0; i < GamePool.Instance.superWeapons.Count; i++)
             {
-                if (GamePool.Instance.superWeapons[i])
+                if (GamePool.Instance.superWeapons[i] && GamePool.Instance.superWeapons[i] != gameObject)
                 {
                     Vector3 dir = _transform.position - GamePool.Instance.superWeapons[i].transform.position;
                     dir.y = 0;

@@ -3,7 +3,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The bar over a vehicle or turret: follows it (player), shows its flag, legion and name, and its
-/// hp as a fill coloured for the own vehicle, a teammate or an enemy.
+/// hp as a fill coloured for the own vehicle, a teammate or an enemy. A bar left with no vehicle
+/// hides.
 /// </summary>
 public class LifeBar : MonoBehaviour {
     [Header("Life Bar")]
@@ -67,7 +68,9 @@ public class LifeBar : MonoBehaviour {
     }
 
     private void LateUpdate() {
-        if (player != null) {
+        if (player == null) {
+            gameObject.SetActive(false);
+        } else {
             transform.position = player.position + offset;
         }
     }

@@ -2,9 +2,10 @@ using UnityEngine;
 
 /// <summary>
 /// A bot's driver, added to bot vehicles at spawn; only the owner of the bot (the master client)
-/// drives it. It heads for the nearest enemy, or for a distant spawn point when there is none,
-/// and fires at an enemy within its weapon's reach that it can see. While the active weapon
-/// cools down it takes the other one. The tutorial's bots are targets and stay where they are.
+/// drives it. It drives onto the nearest pickup within its vision range, else heads for the
+/// nearest enemy, or for a distant spawn point when there is none, and fires at an enemy within
+/// its weapon's reach that it can see. While the active weapon cools down it takes the other one.
+/// The tutorial's bots are targets and stay where they are.
 /// </summary>
 public class NPCVehicle : MonoBehaviour {
 
@@ -12,11 +13,12 @@ public class NPCVehicle : MonoBehaviour {
 	[SerializeField] private float thinkTime = 0.5f;
 	[SerializeField] private float stopDistance = 5f;
 	[SerializeField] private float turnSpeed = 4f;
+	[SerializeField] private float visionRange = 10f;
 
 	TankController tankController;
 	NetworkTank networkTank;
 	WeaponsController weaponsController;
-	float speed, thinkTimer;
+	float speed, thinkTimer, stop;
 	Vector3 destination;
 
 	void Awake(){
@@ -45,7 +47,10 @@ public class NPCVehicle : MonoBehaviour {
 	}
 
 	void Think(){
-		destination = GamePool.Instance.ClosestEnemy(transform);
+		Vector3 enemy = GamePool.Instance.ClosestEnemy(transform);
+		destination = PickupsManager.Instance.GetNearestPickup(tankController, visionRange);
+		stop = destination == Vector3.zero ? stopDistance : 0.5f;
+		if(destination == Vector3.zero) destination = enemy;
 		WeaponBase weapon = weaponsController.activeWeapon;
 		if(weapon == null || weapon.weapon == null) return;
 
@@ -53,7 +58,7 @@ public class NPCVehicle : MonoBehaviour {
 			SetWeapon(!weapon.primary);
 			return;
 		}
-		NetworkTank target = GamePool.Instance.ClosestPlayer(destination, 0.1f);
+		NetworkTank target = GamePool.Instance.ClosestPlayer(enemy, 0.1f);
 		if(target == null || target == networkTank) return;
 		Vector3 dir = target.transform.position - transform.position;
 		dir.y = 0f;
@@ -65,7 +70,7 @@ public class NPCVehicle : MonoBehaviour {
 		Vector3 dir = destination - transform.position;
 		dir.y = 0f;
 		Vector3 velocity = Vector3.zero;
-		if(dir.sqrMagnitude > stopDistance * stopDistance){
+		if(dir.sqrMagnitude > stop * stop){
 			transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(dir), turnSpeed * Time.deltaTime);
 			velocity = transform.forward * speed;
 			transform.position += velocity * Time.deltaTime;

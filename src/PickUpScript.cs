@@ -66,7 +66,7 @@ public class PickUpScript : MonoBehaviour {
 	private RaycastHit hit;
 	private PickupSpawnPoint spawnPoint;
 
-	private PickUpList nextPickup;
+	internal PickUpList nextPickup;
 	private Vector3 nextPosition;
 
 	#endregion

@@ -89,7 +89,7 @@ public class PickupsManager : Photon.MonoBehaviour {
 		for (int i = 0; i < pickups.Count; i++) {
 			ids [i] = pickups [i].id;
 			active [i] = pickups [i].gameObject.activeSelf;
-			types [i] = (byte)pickups [i].type;
+			types [i] = (byte)(pickups [i].enabled ? pickups [i].type : pickups [i].nextPickup);
 			xPosition [i] = pickups [i].transform.position.x;
 			yPosition [i] = pickups [i].transform.position.z;
 			enableTime [i] = pickups [i].enableTime;

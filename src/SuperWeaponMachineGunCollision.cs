@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// The bullets of a turret's or boss's machine gun, a particle system under the turret. While it
 /// emits, every shot interval the bullets hit the first collider in front of them on the
-/// collision layers, within their reach; the gun's owner sends the damage.
+/// collision layers, within their reach; the gun's owner sends the damage. A disabled gun (a
+/// destroyed turret) deals none.
 /// </summary>
 [RequireComponent(typeof(ParticleSystem))]
 public class SuperWeaponMachineGunCollision : MonoBehaviour {
@@ -28,7 +29,7 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour {
 	}
 
 	void Update(){
-		if(gun == null || !pSystemEmission.enabled) return;
+		if(gun == null || !gun.enabled || !pSystemEmission.enabled) return;
 		timer += Time.deltaTime;
 		if(timer < gun.weapon.delay) return;
 		timer = 0f;

@@ -87,7 +87,9 @@ public class SyncedPathFollow : MonoBehaviour {
 		// the same spot; long rooms make this loop long.
 		float timestamp = NetworkManager.Instance.roomTime.RoomTimestamp / 1000f;
 		float currentTime = 0;
-		Vector3 currentPos = _transform.position;
+		current = 0;
+		target = points [current];
+		Vector3 currentPos = target;
 
 		while (timestamp > currentTime) {
 			currentPos = Move (currentPos, interval);

@@ -399,6 +399,9 @@ public class TankController : Photon.MonoBehaviour {
 
 		StartCoroutine(WaitAndDisable());
 
+		if(PhotonNetwork.isMasterClient && !NetworkManager.matchOver)
+			PickupsManager.Instance.AddPickup(PickupsManager.CurrencyDrop, transform.position);
+
 		if(!NetworkManager.matchOver)
             if(!npc)
 		        shaking = true;

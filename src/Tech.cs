@@ -1,1 +1,1 @@
-public enum Tech { none, medkit, shield, emp, nuke, defenseTurret, godzilla, abaddon, ignis, mine, droneMedic, droneSuicide };
+public enum Tech { none, nuke, godzilla, shield, medkit, defenseTurret, emp, abaddon, ignis, mine, droneMedic, droneSuicide };

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The offline tutorial's spawn points and flow: TutorialCanvas's steps in turn, from the supply
-/// crates through the primary weapon on bot 1 and the secondary on bot 5 to the super weapon.
+/// crates through the primary weapon on bot 1 and the secondary on bot 5 to the super weapon,
+/// which leaves no bot; the result shows those kills and the money collected.
 /// </summary>
 public class TutorialManager : MonoBehaviour
 {
@@ -54,6 +55,8 @@ public class TutorialManager : MonoBehaviour
 
 		yield return NpcSays(NpcText.Victory);
 		MyProfile.Instance.inGameData.result = MatchResult.win;
+		MyProfile.Instance.inGameData.kill = npcSpawnPoint.Length;
+		MyProfile.Instance.inGameData.money = CashCounter.cash;
 		ResultScreen.data = MyProfile.Instance.inGameData.Clone();
 		ResultScreen.Instance.gameObject.SetActive(true);
 	}

@@ -68,7 +68,7 @@ public class WeaponButtons : MonoBehaviour {
 	}
 
 	int TechOf(TechCategory category){
-		if(extraTech != -1 && Enums.GetTechCategory(ToTech(extraTech)) == category)
+		if(extraTech != -1 && Enums.GetTechCategory((Tech)extraTech) == category)
 			return extraTech;
 		return category == TechCategory.offensive ? MyProfile.Instance.profile.activeOffensive : MyProfile.Instance.profile.activeDefensive;
 	}
@@ -76,19 +76,6 @@ public class WeaponButtons : MonoBehaviour {
 	static int Uses(int id){
 		int uses;
 		return MyProfile.Instance.profile.techs.TryGetValue(id, out uses) ? uses : 0;
-	}
-
-	/// <summary>
-	/// The catalog numbers shield, medkit and EMP apart from the Tech enum; the other techs share
-	/// their number.
-	/// </summary>
-	static Tech ToTech(int id){
-		switch(id){
-			case 3: return Tech.shield;
-			case 4: return Tech.medkit;
-			case 6: return Tech.emp;
-			default: return (Tech)id;
-		}
 	}
 
 	/// <summary>
@@ -105,7 +92,7 @@ public class WeaponButtons : MonoBehaviour {
 		NetworkTank nt = tank.GetComponent<NetworkTank>();
 		if(nt.dead) return;
 
-		Tech tech = given ? Tech.nuke : ToTech(id);
+		Tech tech = given ? Tech.nuke : (Tech)id;
 		switch(tech){
 			case Tech.nuke:
 				foreach(NetworkTank other in GamePool.Instance.networkTank.ToArray())

@@ -204,10 +204,11 @@ namespace Game.Tests
 			var blast = Sent("AddDamage", bot).Single(r => (byte)r.args[2] == (byte)WeaponType.droneSuicide);
 			Assert.Equal((byte)me.MyId(), blast.args[1]);
 			Assert.Equal((short)-Catalog.Instance.GetTech((int)Tech.droneSuicide).attack, blast.args[0]);
+			Assert.Empty(Sent("AddDroneDamage", go.transform));
 		}
 
 		[Fact]
-		public void TurretShootsAtAVisibleEnemy()
+		public void TurretShootsAtAVisibleEnemyUntilDestroyedThenItsBarGoes()
 		{
 			NetworkTank me = InMatch(1);
 			Vector3 at = new Vector3(-15f, 0f, -35f);
@@ -218,6 +219,15 @@ namespace Game.Tests
 			Assert.True(gun.shooting);
 			Assert.NotEmpty(Sent("StartSuperWeaponMachineGun", go.transform));
 			Assert.True(Vector3.Angle(gun.turret.forward, Vector3.right) < 5f);
+
+			LifeBar bar = GamePool.Instance.lifeBars.Single(b => b.player == go.transform);
+			go.GetPhotonView().RPC("AddTurretDamage", PhotonTargets.All, (short)-100, (byte)bot.MyId(), (byte)WeaponType.cannon);
+			int hits = Sent("AddDamage", bot).Count(r => (byte)r.args[2] == (byte)WeaponType.MMG);
+			Assert.NotEqual(0, hits);
+			EngineHost.Step();
+			Assert.False(bar.gameObject.activeSelf);
+			Run(3f, me);
+			Assert.Equal(hits, Sent("AddDamage", bot).Count(r => (byte)r.args[2] == (byte)WeaponType.MMG));
 		}
 
 		[Fact]
@@ -344,6 +354,17 @@ namespace Game.Tests
 			truck.photonView.RPC("PathData", PhotonTargets.All, (byte)2, new Vector3(35f, 0f, -30f), Vector3.back * 3f, 180f);
 			Assert.True(new Vector3(35f, 0f, -30f) == truck.transform.position);
 			Assert.Equal(2, truck.GetComponent<SyncedPathFollow>().current);
+		}
+
+		[Fact]
+		public void AfterAPauseThePatrolBoatIsWhereTheRoomTimePutsIt()
+		{
+			InMatch(0);
+			EngineHost.Run(10f);
+			foreach (string command in new[] { "pause", "wait 5", "resume" })
+				Example.Program.Command(command.Split(' '));
+			float x = -30f + 2f * NetworkManager.Instance.roomTime.RoomTimestamp / 1000f;
+			Assert.InRange(GameObject.Find("PatrolBoat").transform.position.x, x - 0.5f, x + 0.5f);
 		}
 
 		[Fact]

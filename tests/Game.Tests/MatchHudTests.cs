@@ -37,6 +37,66 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ADestroyedVehicleDropsACurrencyWhereItDied()
+		{
+			Load("match");
+			Assert.True(RunUntil(() => Player() != null, 5f));
+			NetworkManager.Instance.AddNpc();
+			EngineHost.Step();
+			NetworkTank bot = GamePool.Instance.npcs[GamePool.Instance.npcs.Count - 1].GetComponent<NetworkTank>();
+			Vector3 at = bot.transform.position;
+			bot.photonView.RPC("AddDamage", PhotonTargets.All, (short)-100, (byte)Player().GetComponent<NetworkTank>().MyId(), (byte)WeaponType.cannon, (byte)0);
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<PickUpScript>(), p => p.type >= PickUpList.money && Mathf.Abs(p.transform.position.x - at.x) + Mathf.Abs(p.transform.position.z - at.z) < 0.01f);
+		}
+
+		[Fact]
+		public void AJoinerGetsTheTypesOfPickupsStillWaitingToShow()
+		{
+			Load("match");
+			Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<PickUpScript>().Any(p => !p.enabled), 20f));
+			PhotonNetwork.AddRemotePlayer("Joiner");
+			EngineHost.Step(2);
+			object[] sent = PhotonNetwork.sentRpcs.Single(r => r.methodName == "GetPickupsData").args;
+			short[] ids = (short[])sent[0];
+			for (int i = 0; i < ids.Length; i++)
+				Assert.Equal(PhotonNetwork.sentRpcs.Last(r => r.methodName == "AddPickupInternal" && (short)r.args[0] == ids[i]).args[1], ((byte[])sent[2])[i]);
+		}
+
+		[Fact]
+		public void QuickMatchDrawsTheDominationEventOfItsMap()
+		{
+			Load("quickmatch");
+			MyProfile.Instance.firstMatch = false;
+			var properties = new ExitGames.Client.Photon.Hashtable
+			{
+				{ RoomProperties.map, "arctic" }, { RoomProperties.mode, (int)MatchType.domination }, { RoomProperties.skillLevel, 0 },
+				{ RoomProperties.strength, MyProfile.Instance.profile.GetStrongestVehicle() }, { RoomProperties.legion, "false" },
+				{ RoomProperties.type, (int)MapType.Event }, { RoomProperties.eventId, 2 }, { RoomProperties.npcNamesSeed, 7 }
+			};
+			PhotonNetwork.AddRoom("domination room", new RoomOptions { MaxPlayers = 8, PlayerTtl = 10000, CustomRoomProperties = properties,
+				CustomRoomPropertiesForLobby = properties.Keys.Cast<string>().ToArray() }, new TypedLobby("SqlLobby", LobbyType.SqlLobby), "Ann");
+			Assert.True(RunUntil(() => PhotonNetwork.room != null, 5f));
+			Assert.Equal("domination room", PhotonNetwork.room.Name);
+			Assert.Equal(MatchType.domination, NetworkManager.matchType);
+		}
+
+		[Fact]
+		public void AWonMedkitIsTitledAndPlacedAsAMedkit()
+		{
+			PlayFabClientAPI.RegisterCloudScript("enterMatch", p => Tasks.Replace("t5", "t4"));
+			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => Turret.Replace("t5", "t4"));
+			PlayFabClientAPI.RegisterCloudScript("equipItem", p => null);
+			Load("match");
+			EngineHost.Run(1f);
+			Assert.Equal("COMPLETE THE TASKS TO WIN: MEDKIT", Find<Text>("TaskTitle").text);
+			InGameTask.Instance.AddProgress(IGTask.kill);
+			DiamondCounter.Instance.Add(3);
+			Assert.Equal(4, MyProfile.Instance.profile.activeDefensive);
+			Assert.True(WeaponButtons.Instance.defensiveBtn.gameObject.activeSelf);
+			Assert.False(WeaponButtons.Instance.superWeaponBtn.gameObject.activeSelf);
+		}
+
+		[Fact]
 		public void DiamondCounterAddsTheMatchGainToTheProfilesDiamonds()
 		{
 			Load("match");
@@ -195,6 +255,8 @@ namespace Game.Tests
 			Click("NpcGotIt");
 			Assert.Equal("<color=#E5CF4AFF>VICTORY</color>\n<color=#FFFFFFFF><size=27>You finished 1st</size></color> ", Find<Text>("ResultTitle").text);
 			Assert.True(RunUntil(() => Find<Button>("ResultContinue") != null, 5f));
+			Assert.Equal("5", Find<Text>("ResultRaw_kills").text);
+			Assert.Equal("30", Find<Text>("RewardMoney").text);
 			Click("ResultContinue");
 			Assert.True(RunUntil(() => FlagsDictionary.Instance != null, 5f));
 		}

@@ -140,6 +140,30 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void HomingMissileWaitsItsCoolDownBeforeTheNextShot()
+		{
+			NetworkTank boat = StartMatch(2);
+			Command("click", "SwitchWeapon");
+			for (int i = 0; i < 6; i++)
+			{
+				Input.Press("Fire3");
+				EngineHost.Run(0.5f);
+			}
+			Assert.Single(PhotonNetwork.sentRpcs, r => r.methodName == "HomingMissileShoot" && r.view == boat.photonView);
+		}
+
+		[Fact]
+		public void GrenadeFliesToABotAheadAndHurtsIt()
+		{
+			NetworkTank hover = StartMatch(4);
+			NetworkTank bot = Bot(hover.transform.position + hover.GetComponent<GrenadeLauncherWeapon>().turret.forward * 10f);
+			int hp = bot.hp;
+			Input.Press("Fire3");
+			EngineHost.Run(1.6f);
+			Assert.True(bot.hp < hp);
+		}
+
+		[Fact]
 		public void GrenadeLauncherDropsItsPendingCoolDownAtDeath()
 		{
 			NetworkTank hover = StartMatch(4);
@@ -262,6 +286,17 @@ namespace Game.Tests
 			bot.rotation = Quaternion.LookRotation(Vector3.back);
 			EngineHost.Run(1f);
 			Assert.True(Vector3.Distance(bot.position, tank.transform.position) < 17f);
+		}
+
+		[Fact]
+		public void BotDrivesOntoAPickupInItsVisionRange()
+		{
+			NetworkTank tank = StartMatch();
+			NetworkTank bot = Bot(tank.transform.position + Vector3.forward * 20f);
+			bot.tankController.npcVehicle.enabled = true;
+			PickupsManager.Instance.AddPickup(PickUpList.money, bot.transform.position + Vector3.right * 6f);
+			EngineHost.Run(3f);
+			Assert.Contains(PhotonNetwork.sentRpcs, r => r.methodName == "PowerUpPicked" && r.view == bot.photonView && (byte)r.args[0] == (byte)PickUpList.money);
 		}
 
 		[Fact]
