@@ -105,9 +105,12 @@ namespace Example
 			canvas.hurryButton = hurry.gameObject;
 			canvas.tapOnScreen = tapOnScreen;
 
-			GameObject gameOver = NetObject("GameOver", hud, typeof(GameOverScript));
-			gameOver.GetComponent<GameOverScript>().gameOverScreen = NetObject("GameOverScreen", gameOver.transform);
-			gameOver.GetComponent<GameOverScript>().gameOverScreen.SetActive(false);
+			GameOverScript gameOver = NetObject("GameOver", hud, typeof(GameOverScript)).GetComponent<GameOverScript>();
+			gameOver.gameOverScreen = NetObject("GameOverScreen", gameOver.transform);
+			Label("GameOverTitle", gameOver.gameOverScreen.transform, "DESTROYED BY");
+			gameOver.killerName = Label("GameOverKiller", gameOver.gameOverScreen.transform);
+			gameOver.result = Label("GameOverResult", gameOver.gameOverScreen.transform);
+			gameOver.gameOverScreen.SetActive(false);
 			NetObject("KillMessage", hud, typeof(KillMessage));
 			GameObject powerUps = NetObject("PowerUps", hud, typeof(PowerUpUI));
 			powerUps.GetComponent<PowerUpUI>().Set("powerUps", Label("PowerUpList", powerUps.transform)).Set("message", Label("PowerUpMessage", powerUps.transform));

@@ -322,8 +322,8 @@ public class GamePool : MonoBehaviour
 
         int count = networkTank.Count;
         Vector3 lastPoint = point[point.Length - 1];
-        // With one vehicle or none, any shuffled point will do.
-        if (count <= 1)
+        // With no vehicle in, any shuffled point will do.
+        if (count == 0)
         {
             return lastPoint;
         }

@@ -156,7 +156,14 @@ public class MyProfile : MonoBehaviour
 
 	public bool Effects = true, Props = true;
 
-	public bool firstMatch = true;
+	// Only a player with no battle yet plays a first match, and only until a match ends or is left.
+	public bool firstMatch
+	{
+		get { return profile.battles == 0 && !matchPlayed; }
+		set { matchPlayed = !value; }
+	}
+
+	bool matchPlayed;
 
 	public bool VIPEnabled;
 

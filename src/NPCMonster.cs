@@ -37,6 +37,12 @@ public class NPCMonster : Photon.MonoBehaviour {
 		gun.Setup(stats);
 	}
 
+	// The boss kaiju is a player of the match of its own, so that its kills count.
+	void Start(){
+		if(photonView.isMine && owner == Const.KaijuId && NetworkRoomManager.Instance)
+			NetworkRoomManager.Instance.photonView.RPC("AddPlayer", PhotonTargets.AllBuffered, Const.KaijuId, string.Empty, (byte)Team.none, (byte)1);
+	}
+
 	void OnDestroy(){
 		GamePool.Instance.superWeapons.Remove(gameObject);
 	}

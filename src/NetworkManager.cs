@@ -813,6 +813,9 @@ public class NetworkManager : MonoBehaviour
             tutorial ? VehicleType.ground.ToString() : type.ToString(),
             tutorial ? TutorialManager.Instance.playerSpawnPoint.position : GamePool.Instance.RandomRevivePoint(type),
             Quaternion.identity, 0, data);
+
+        if (!tutorial)
+            TopBar.Instance.ShowMatchType();
     }
 
     /// <summary>

@@ -161,7 +161,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 				continue;
 			}
 
-			if (GamePool.Instance.vehicles.Count >= maxNpcCount - (NetworkManager.matchType == MatchType.boss ? 1 : 0))
+			if (NetworkManager.matchOver || GamePool.Instance.vehicles.Count >= maxNpcCount - (NetworkManager.matchType == MatchType.boss ? 1 : 0))
 				break;
 
 			if (PhotonNetwork.isMasterClient) {
@@ -509,8 +509,10 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 					xpEarned += (int)TitleData.xpMulti.paybacks;
 					matchInfo [enemy].lastKiller = 250;
 
-					if (isMy)
+					if (isMy) {
 						InGameTask.Instance.AddProgress (IGTask.payback, 1);
+						MyProfile.Instance.inGameData.payback++;
+					}
 				}
 				//bonus strikes
 				if (matchInfo [enemy].killStrikeCount >= 4) {
@@ -519,17 +521,22 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 					if (isMy) {
 						InGameTask.Instance.AddProgress (IGTask.megaKill, 1);
 						InGameTask.Instance.AddProgress (IGTask.megaKillRow, 1);
+						MyProfile.Instance.inGameData.megaKill++;
 					}
 				} else if (matchInfo [enemy].killStrikeCount == 3) {
 					xpEarned += (int)TitleData.xpMulti.tripleKill;
 
-					if (isMy)
+					if (isMy) {
 						InGameTask.Instance.AddProgress (IGTask.tripleKill, 1);
+						MyProfile.Instance.inGameData.tripleKill++;
+					}
 				} else if (matchInfo [enemy].killStrikeCount == 2) {
 					xpEarned += (int)TitleData.xpMulti.dobleKill;
 
-					if (isMy)
+					if (isMy) {
 						InGameTask.Instance.AddProgress (IGTask.doubleKill, 1);
+						MyProfile.Instance.inGameData.dobleKill++;
+					}
 				}
 
 				if (isMy) {
@@ -571,6 +578,9 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 				}
 			} else {
 				xpEarned += (int)TitleData.xpMulti.suicide;
+
+				if (isMy)
+					MyProfile.Instance.inGameData.suicide++;
 			}
 
 			matchInfo [enemy].xp += xpEarned;
@@ -831,6 +841,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 		CalculateRewards ();
 
 		ResultScreen.data = MyProfile.Instance.inGameData.Clone ();
+		MyProfile.Instance.firstMatch = false;
 
 		try {
 			MyProfile.Instance.MatchOverCall ();
@@ -878,7 +889,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 			if (barrels [i] == null)
 				continue;
 
-			if (barrels [i].GetPhotonView () != null && barrels [i].GetPhotonView ().isMine) {
+			if (barrels [i].GetPhotonView () != null && barrels [i].GetPhotonView ().isMine && barrels [i].GetPhotonView ().instantiationId > 0) {
 				PhotonNetwork.Destroy (barrels [i]);
 			} else {
 				barrels [i].SetActive (false);

@@ -61,6 +61,10 @@ public class NetworkTank : Photon.MonoBehaviour {
 				break;
 			}
 		}
+		// Bot ids are held while a bot of the id lives, one that came back included.
+		if(tankController.npc)
+			GamePool.Instance.AddNpcId((byte)npcId);
+
 		if(myLifeBar){
 			Player p = NetworkRoomManager.GetPlayer(MyId());
 			myLifeBar.player = transform;
@@ -132,7 +136,7 @@ public class NetworkTank : Photon.MonoBehaviour {
 					if(GamePool.Instance.networkTank[i].MyId() == shooter && GamePool.Instance.networkTank[i] != this)
 						CameraSmoothFollow.Instance.killer = GamePool.Instance.networkTank[i].transform;
 				if(GameOverScript.Instance)
-					GameOverScript.Instance.gameOverScreen.SetActive(true);
+					GameOverScript.Instance.Show();
 			}
 			Dead();
 		}
@@ -182,7 +186,13 @@ public class NetworkTank : Photon.MonoBehaviour {
 
 	void Remove(){
 		PhotonNetwork.Destroy(gameObject);
-		if(!IsMineAndNotNpc || NetworkManager.matchOver) return;
+		if(NetworkManager.matchOver || NetworkManager.tutorial && tankController.npc) return;
+		// A bot comes back elsewhere as it was, with its id, so its entry and name go on.
+		if(tankController.npc){
+			PhotonNetwork.InstantiateSceneObject(tankController.preferedType.ToString(), GamePool.Instance.RandomRevivePoint(tankController.preferedType),
+				Quaternion.Euler(0, Random.value * 360f, 0), 0, photonView.instantiationData);
+			return;
+		}
 		if(NetworkManager.tutorial)
 			NetworkManager.Instance.InstaTank();
 		else

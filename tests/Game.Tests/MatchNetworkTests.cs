@@ -11,11 +11,12 @@ namespace Game.Tests
 {
 	public class MatchNetworkTests : SceneTest
 	{
-		// The match scene, played until the player is in a room with a vehicle.
+		// The match scene, played until the player is in a room with a vehicle; a returning
+		// player's unless the player has no battle yet.
 		static void StartMatch(bool firstMatch = false)
 		{
 			Load("match");
-			MyProfile.Instance.firstMatch = firstMatch;
+			MyProfile.Instance.profile.battles = firstMatch ? 0 : 3;
 			EngineHost.Step(4);
 		}
 
@@ -45,14 +46,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ConnectsAndCreatesARoomWhenNoneMatches()
+		public void AReturningPlayerConnectsAndCreatesARoomWhenNoneMatches()
 		{
 			StartMatch();
 			Assert.True(PhotonNetwork.isMasterClient);
 			Assert.True(PhotonNetwork.room.IsVisible);
+			Assert.Equal(8, PhotonNetwork.room.MaxPlayers);
 			Assert.Equal(MyProfile.Instance.profile.GetStrongestVehicle(), PhotonNetwork.room.CustomProperties[RoomProperties.strength]);
 			Assert.NotNull(NetworkRoomManager.Instance);
 			Assert.NotNull(NetworkManager.Instance.currentVehicle);
+			Assert.Equal("FREE FOR ALL", Find<Text>("MatchTypeTitle").text);
+			Assert.Equal("Destroy the most enemies before time runs out", Find<Text>("MatchTypeDesc").text);
 		}
 
 		[Fact]
@@ -106,18 +110,83 @@ namespace Game.Tests
 		[Fact]
 		public void WhenTheClockRunsOutTheResultScreenShowsTheMatch()
 		{
-			StartMatch();
+			StartMatch(firstMatch: true);
 			EngineHost.Run(11f);
+			byte me = (byte)PhotonNetwork.player.ID, bot = GamePool.Instance.npcIds[0];
+			NetworkRoomManager.Instance.AddKillDead(me, me, (byte)WeaponType.cannon);
+			NetworkRoomManager.Instance.AddKillDead(bot, me, (byte)WeaponType.cannon);
 			for (int i = 0; i < 4; i++)
-				NetworkRoomManager.Instance.AddKillDead((byte)PhotonNetwork.player.ID, GamePool.Instance.npcIds[0], (byte)WeaponType.cannon);
+				NetworkRoomManager.Instance.AddKillDead(me, bot, (byte)WeaponType.cannon);
 			NetworkRoomManager.Instance.photonView.RPC("ForceEnd", PhotonTargets.All);
 			EngineHost.Run(32f);
 			Assert.Contains("VICTORY", Find<Text>("ResultTitle").text);
 			Assert.Contains("You finished 1st", Find<Text>("ResultTitle").text);
 			Assert.Equal("4", Find<Text>("ResultRaw_kills").text);
-			Assert.Equal("+40", Find<Text>("ResultXp_total").text);
+			Assert.Equal("3", Find<Text>("ResultRaw_streaks").text);
+			Assert.Equal("1", Find<Text>("ResultRaw_suicides").text);
+			Assert.Equal("1", Find<Text>("ResultRaw_paybacks").text);
+			Assert.Equal("+" + (int)NetworkRoomManager.matchInfo[me].xp, Find<Text>("ResultXp_total").text);
+			Assert.False(MyProfile.Instance.firstMatch);
 			Command("click", "ResultContinue");
 			Assert.True(InHangar());
+		}
+
+		[Fact]
+		public void AtTheEndNothingSpawnsAndTheMapsGasTruckOnlyHides()
+		{
+			TextWriter stdout = Console.Out;
+			var log = new StringWriter();
+			Console.SetOut(log);
+			try
+			{
+				StartMatch();
+				EngineHost.Run(17f);
+				NetworkRoomManager.Instance.photonView.RPC("ForceEnd", PhotonTargets.All);
+				EngineHost.Run(40f);
+			}
+			finally { Console.SetOut(stdout); }
+			Assert.Empty(GamePool.Instance.vehicles);
+			Assert.Null(GameObject.Find("GasTruck"));
+			Assert.DoesNotContain("network-remove", log.ToString());
+		}
+
+		[Fact]
+		public void ADestroyedBotComesBackWithItsIdAndPlace()
+		{
+			StartMatch();
+			EngineHost.Run(17f);
+			NetworkTank bot = GamePool.Instance.networkTank.First(t => t.tankController.npc);
+			int id = bot.npcId;
+			bot.photonView.RPC("AddDamage", PhotonTargets.All, (short)-100, (byte)PhotonNetwork.player.ID, (byte)WeaponType.cannon, (byte)0);
+			EngineHost.Run(3.5f);
+			Assert.True(bot == null);
+			Assert.Contains(GamePool.Instance.networkTank, t => t.npcId == id && !t.dead);
+			Assert.Contains((byte)id, GamePool.Instance.npcIds);
+			Assert.Equal(8, NetworkRoomManager.matchInfo.Count);
+			Assert.Equal(GamePool.NpcName(id % 100), NetworkRoomManager.matchInfo[id].name);
+		}
+
+		[Fact]
+		public void ANewVehicleDoesNotSpawnOnTheOneIn()
+		{
+			StartMatch();
+			Vector3 player = NetworkManager.Instance.currentVehicle.transform.position;
+			Assert.Single(GamePool.Instance.networkTank);
+			for (int i = 0; i < 20; i++)
+				Assert.True((GamePool.Instance.RandomRevivePoint(VehicleType.ground) - player).sqrMagnitude > 36f);
+		}
+
+		[Fact]
+		public void TheBossKaijuIsAPlayerWhoseKillsCount()
+		{
+			NetworkManager.matchType = MatchType.boss;
+			StartMatch();
+			byte me = (byte)PhotonNetwork.player.ID;
+			Assert.Equal("Kaiju", NetworkRoomManager.matchInfo[Const.KaijuId].name);
+			NetworkRoomManager.Instance.AddKillDead(Const.KaijuId, me, (byte)WeaponType.godzilla);
+			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[Const.KaijuId].kills);
+			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[me].deads);
+			Assert.StartsWith("Kaiju ", Find<Text>("FeedLine0").text);
 		}
 
 		[Fact]

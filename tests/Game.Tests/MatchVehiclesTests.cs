@@ -177,6 +177,8 @@ namespace Game.Tests
 			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[tank.MyId()].deads);
 			Assert.Same(bot.transform, CameraSmoothFollow.Instance.killer);
 			Assert.True(GameOverScript.Instance.gameOverScreen.activeSelf);
+			Assert.Equal(NetworkRoomManager.matchInfo[bot.MyId()].name, Find<UnityEngine.UI.Text>("GameOverKiller").text);
+			Assert.Equal("0 - 1", Find<UnityEngine.UI.Text>("GameOverResult").text);
 			EngineHost.Run(3.5f);
 			Assert.True(tank == null);
 			TankController back = NetworkManager.Instance.currentVehicle.GetComponent<TankController>();
