@@ -222,6 +222,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AReturningPlayersQuickMatchPlaysTheRoomItFound()
+		{
+			Load("quickmatch");
+			MyProfile.Instance.profile.battles = 3;
+			int strength = MyProfile.Instance.profile.GetStrongestVehicle();
+			var lobby = new TypedLobby("SqlLobby", LobbyType.SqlLobby);
+			PhotonNetwork.AddRoom("arctic room", Options(ListedRoom("arctic", strength)), lobby, "Ann");
+			PhotonNetwork.AddRoom("desert room", Options(ListedRoom("desert", strength)), lobby, "Bob");
+			EngineHost.Run(1f);
+			Assert.Equal(NetworkManager.mapName + " room", PhotonNetwork.room.Name);
+			Assert.False(PhotonNetwork.isMasterClient);
+		}
+
+		[Fact]
 		public void KillsCountWithStreaksAndPaybacks()
 		{
 			StartMatch();
