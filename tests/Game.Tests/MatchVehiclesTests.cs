@@ -178,6 +178,30 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void HomingMissileWaitsItsCoolDownBeforeTheNextShot()
+		{
+			NetworkTank boat = StartMatch(2);
+			Command("click", "SwitchWeapon");
+			for (int i = 0; i < 6; i++)
+			{
+				Input.Press("Fire3");
+				EngineHost.Run(0.5f);
+			}
+			Assert.Single(PhotonNetwork.sentRpcs, r => r.methodName == "HomingMissileShoot" && r.view == boat.photonView);
+		}
+
+		[Fact]
+		public void GrenadeFliesToABotAheadAndHurtsIt()
+		{
+			NetworkTank hover = StartMatch(4);
+			NetworkTank bot = Bot(hover.transform.position + hover.GetComponent<GrenadeLauncherWeapon>().turret.forward * 10f);
+			int hp = bot.hp;
+			Input.Press("Fire3");
+			EngineHost.Run(1.6f);
+			Assert.True(bot.hp < hp);
+		}
+
+		[Fact]
 		public void GrenadeLauncherDropsItsPendingCoolDownAtDeath()
 		{
 			NetworkTank hover = StartMatch(4);
@@ -215,6 +239,8 @@ namespace Game.Tests
 			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[tank.MyId()].deads);
 			Assert.Same(bot.transform, CameraSmoothFollow.Instance.killer);
 			Assert.True(GameOverScript.Instance.gameOverScreen.activeSelf);
+			Assert.Equal(NetworkRoomManager.matchInfo[bot.MyId()].name, Find<UnityEngine.UI.Text>("GameOverKiller").text);
+			Assert.Equal("0 - 1", Find<UnityEngine.UI.Text>("GameOverResult").text);
 			EngineHost.Run(3.5f);
 			Assert.True(tank == null);
 			TankController back = NetworkManager.Instance.currentVehicle.GetComponent<TankController>();
@@ -300,6 +326,17 @@ namespace Game.Tests
 			bot.rotation = Quaternion.LookRotation(Vector3.back);
 			EngineHost.Run(1f);
 			Assert.True(Vector3.Distance(bot.position, tank.transform.position) < 17f);
+		}
+
+		[Fact]
+		public void BotDrivesOntoAPickupInItsVisionRange()
+		{
+			NetworkTank tank = StartMatch();
+			NetworkTank bot = Bot(tank.transform.position + Vector3.forward * 20f);
+			bot.tankController.npcVehicle.enabled = true;
+			PickupsManager.Instance.AddPickup(PickUpList.money, bot.transform.position + Vector3.right * 6f);
+			EngineHost.Run(3f);
+			Assert.Contains(PhotonNetwork.sentRpcs, r => r.methodName == "PowerUpPicked" && r.view == bot.photonView && (byte)r.args[0] == (byte)PickUpList.money);
 		}
 
 		[Fact]
