@@ -1,7 +1,7 @@
 // The data and services the game keeps across scenes, as login leaves them: the catalog, the
-// player's profile (which loads the title data), the weapon settings, the assets, the loader and
-// the connection state. Each keeps itself with DontDestroyOnLoad, so they are built once, in
-// this order.
+// player's profile (which loads the title data and logs in to the game's server, registered first
+// with its player's record), the weapon settings, the assets, the loader and the connection state.
+// Each keeps itself with DontDestroyOnLoad, so they are built once, in this order.
 using UnityEngine;
 
 namespace Example
@@ -10,6 +10,7 @@ namespace Example
 	{
 		static void GameData()
 		{
+			GameServer.CloudScripts.Register();
 			Object("Catalog", null, typeof(Catalog), typeof(VehicleUpgradeTransform));
 			Object("MyProfile", null, typeof(MyProfile));
 			Object("WeaponsData", null, typeof(WeaponsData));

@@ -22,7 +22,7 @@ namespace Example
 			GameObject overlay = Img("WaitingOverlay", canvas).gameObject;
 			overlay.SetActive(false);
 			managers.GetComponent<UIManager>().Set("screens", new[] { Store(canvas) }).Set("waitingOverlay", overlay);
-			GameObject[] popups = { Popup(canvas, "DynamicTextPopup", ""), Popup(canvas, "WaitForUpgradePopup", "Wait for the running upgrade.") };
+			GameObject[] popups = { Popup(canvas, "DynamicTextPopup", ""), Popup(canvas, "WaitForUpgradePopup", "Wait for the running upgrade."), canvas.Find("HonorPopup").gameObject };
 			Object("PopupManager", canvas, typeof(UIPopupManager)).GetComponent<UIPopupManager>().Set("popups", popups);
 
 			Transform topBar = canvas.Find("TopBar");
@@ -150,7 +150,10 @@ namespace Example
 		static GameObject LegionMatch()
 		{
 			GameObject go = ChatText("LegionMatch");
-			go.AddComponent<UILegionMatchButton>().Set("button", Button(go.transform, "JoinLegionMatch").gameObject);
+			UILegionMatchButton match = go.AddComponent<UILegionMatchButton>();
+			Button join = Button(go.transform, "JoinLegionMatch");
+			join.onClick.AddPersistentListener(match, "Join");
+			match.Set("button", join.gameObject);
 			return EngineHost.MakeAsset(go);
 		}
 
@@ -194,9 +197,11 @@ namespace Example
 			buy.onClick.AddListener(armory.OnBuyUpgrade);
 			accelerate.onClick.AddListener(armory.OnBuyUpgrade);
 			deliver.onClick.AddListener(armory.OnDeliverUpgrade);
+			Label("DeliverLabel", deliver.transform, "DELIVER");
 			GameObject maxLevel = Label("MaxLevel", b, "MAX").gameObject;
 			Button requestHelp = Button(b, "RequestHelp"), helpInfo = Button(b, "RequestHelpInfo");
 			requestHelp.onClick.AddListener(buttons.OnRequestHelp);
+			helpInfo.onClick.AddListener(buttons.OnHelpInfo);
 			buttons.Set("buttons", new[] { buy.gameObject, accelerate.gameObject, deliver.gameObject, maxLevel })
 				.Set("upgradeName", Label("UpgradeName", b)).Set("level", Label("UpgradeLevel", b))
 				.Set("buyPrice", Label("BuyPrice", buy.transform)).Set("acceleratePrice", Label("AcceleratePrice", accelerate.transform))

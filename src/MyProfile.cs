@@ -6,8 +6,8 @@ using PlayFab.ClientModels;
 using UnityEngine;
 
 /// <summary>
-/// The player's profile, kept across scenes. A new player starts with the catalog's first
-/// vehicle and the currencies of the title data; the server's answers update it.
+/// The player's profile, kept across scenes: the player's record on the server, taken at login;
+/// the server's answers update it.
 /// </summary>
 public class MyProfile : MonoBehaviour
 {
@@ -144,6 +144,16 @@ public class MyProfile : MonoBehaviour
 		}
 	}
 
+	// The parts of the server's record that the profile keeps in other forms: the honors, the
+	// techs' uses and the server's time.
+	[Serializable]
+	class Record
+	{
+		public ulong time;
+		public GetHonorResponse honorResponse;
+		public OpenMystery[] inventory;
+	}
+
 	public static MyProfile Instance;
 
 	public static bool autoTarget;
@@ -178,10 +188,13 @@ public class MyProfile : MonoBehaviour
 
 	List<Action> queue = new List<Action>();
 
-	// The server's clock in ms.
+	ulong loginTime;
+	float loginRealtime;
+
+	// The server's clock in ms: its time at login, on by the real time since.
 	public ulong playfabTimestamp
 	{
-		get { return (ulong)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
+		get { return loginTime + (ulong)((Time.realtimeSinceStartup - loginRealtime) * 1000f); }
 	}
 
 	void Awake()
@@ -195,19 +208,16 @@ public class MyProfile : MonoBehaviour
 		DontDestroyOnLoad(gameObject);
 
 		TitleData.Load();
-		PlayerVehicle first = new PlayerVehicle { id = (uint)Catalog.Instance.GetFirstVehicle() };
-		profile = new Profile
+		Call("getPlayerInfo", null, json =>
 		{
-			id = Utils.GetDeviceID(),
-			name = "Player",
-			country = "US",
-			money = TitleData.startMoney,
-			diamond = TitleData.startDiamond,
-			activeVehicle = first.id
-		};
-		profile.UpdateVehicleData(first);
-		foreach (string key in TitleData.honor.Keys)
-			profile.honorItems[key] = 0;
+			profile = JsonUtility.FromJson<Profile>(json);
+			Record record = JsonUtility.FromJson<Record>(json);
+			GetHonorFromJSON(record.honorResponse);
+			foreach (OpenMystery tech in record.inventory)
+				profile.UpdateTechCount(int.Parse(tech.itemId.Remove(0, 1)), tech.amount, tech.instanceId);
+			loginTime = record.time;
+			loginRealtime = Time.realtimeSinceStartup;
+		});
 	}
 
 	public static void SetCloudScriptRevision(ref ExecuteCloudScriptRequest request)
@@ -246,9 +256,25 @@ public class MyProfile : MonoBehaviour
 	{
 		for (int i = 0; i < response.keys.Length; i++)
 		{
+			// Progress that reaches a tier shows the tier in the honor popup, through the hangar's queue.
+			ulong old;
+			List<HonorItem> tiers = TitleData.honor[response.keys[i]];
+			if (profile.honorItems.TryGetValue(response.keys[i], out old))
+				for (int tier = 0; tier < tiers.Count; tier++)
+					if (old < tiers[tier].target && response.progress[i] >= tiers[tier].target)
+					{
+						UIHonorPopup.Push(response.keys[i], tier);
+						EnqueueFirst(ShowHonorPopup);
+					}
 			profile.honorItems[response.keys[i]] = response.progress[i];
 			profile.honorCollected[response.keys[i]] = response.collected[i];
 		}
+	}
+
+	void ShowHonorPopup()
+	{
+		queueActionIsActive = true;
+		UIPopupManager.Instance.ShowPopup(PopupType.Honor);
 	}
 
 	public void CollectHonorReward(string key)
@@ -269,6 +295,9 @@ public class MyProfile : MonoBehaviour
 			profile.diamond = response.virtualCurrency.dm;
 			if (response.honorChanged)
 				GetHonorFromJSON(response.honorResponse);
+			UITopBar.Instance.UpdateInfo();
+			if (UIHonor.Instance && UIHonor.Instance.isActiveAndEnabled)
+				UIHonor.Instance.UpdateItems();
 		});
 	}
 
@@ -280,12 +309,14 @@ public class MyProfile : MonoBehaviour
 		Call("matchOver", new Dictionary<string, string> { { "data", JsonUtility.ToJson(inGameData) } }, json =>
 		{
 			Profile p = JsonUtility.FromJson<Profile>(json);
+			ResultScreen.leagueXP = (int)((long)p.leagueXP - (long)profile.leagueXP);
 			profile.money = p.money;
 			profile.diamond = p.diamond;
 			profile.xp = p.xp;
 			profile.leagueXP = p.leagueXP;
 			profile.division = p.division;
 			profile.battles = p.battles;
+			GetHonorFromJSON(JsonUtility.FromJson<Record>(json).honorResponse);
 		});
 	}
 
@@ -307,9 +338,19 @@ public class MyProfile : MonoBehaviour
 		Call("getPlayerInfo", null, json =>
 		{
 			Profile p = JsonUtility.FromJson<Profile>(json);
+			string legion = profile.legion, legionId = profile.legionId;
 			profile.legion = p.legion;
 			profile.legionId = p.legionId;
 			profile.legionRole = p.legionRole;
+			// A changed legion moves the chat out of the old legion's channel and into the new one's,
+			// named as the chat names players: with a country code after the name.
+			if (p.legionId != legionId && UIChat.Instance)
+			{
+				if (legionId != "null")
+					UIChat.Instance.DisconnectLegionChannel(legion);
+				if (p.legionId != "null")
+					UIChat.Instance.ConnectToLegionChannel(p.legion + p.country, p.legionId);
+			}
 		});
 	}
 

@@ -1,5 +1,6 @@
 public enum PopupType
 {
 	DynamicText,
-	WaitForUpgrade
+	WaitForUpgrade,
+	Honor
 }

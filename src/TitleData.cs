@@ -127,7 +127,6 @@ public static class TitleData
 		public bool NPCUseDecal, NPCUsePattern, NPCUseUpgrade;
 		public int minimumUpgradeTime;
 		public ulong helpRequestTimeGiven;
-		public uint startMoney, startDiamond;
 	}
 
 	public static bool loaded;
@@ -157,9 +156,6 @@ public static class TitleData
 	// Seconds; and the ms that one legion help takes off an upgrade.
 	public static int minimumUpgradeTime;
 	public static ulong helpRequestTimeGiven;
-
-	// A new player's currencies.
-	public static uint startMoney, startDiamond;
 
 	static int[] hpBonus;
 	static WeaponSettings[] weaponSettings;
@@ -235,8 +231,6 @@ public static class TitleData
 		NPCUseUpgrade = j.NPCUseUpgrade;
 		minimumUpgradeTime = j.minimumUpgradeTime;
 		helpRequestTimeGiven = j.helpRequestTimeGiven;
-		startMoney = j.startMoney;
-		startDiamond = j.startDiamond;
 		loaded = true;
 	}
 

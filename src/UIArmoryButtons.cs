@@ -21,6 +21,14 @@ public class UIArmoryButtons : MonoBehaviour
 
     private int helpVehicleId;
 
+    // While an upgrade runs, its timer and price follow the server's clock; when the time is up,
+    // Deliver shows.
+    void Update()
+    {
+        if (buttons[(int)ArmoryButtonType.Accelerate].activeSelf)
+            UIArmory.Instance.UpdateButtonDesc();
+    }
+
     public void SetSelectedLevel(int lvl)
     {
         level.text = lvl.ToString();
@@ -76,5 +84,12 @@ public class UIArmoryButtons : MonoBehaviour
     {
         UIChat.Instance.SendHelpRequest(helpVehicleId, MyProfile.Instance.profile.GetCurrentUpgradeType().ToString(), MyProfile.Instance.profile.GetCurrentUpgradeTime());
         HideRequestHelp();
+    }
+
+    // The help info button: what one help of the legion takes off the upgrade.
+    public void OnHelpInfo()
+    {
+        string textToShow = string.Format(I2.Loc.LocalizationManager.GetTermTranslation("Legion/HelpInfo"), TitleData.helpRequestTimeGiven / 1000);
+        UIPopupManager.Instance.ShowPopup(PopupType.DynamicText).SetTextDesc(textToShow);
     }
 }

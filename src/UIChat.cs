@@ -504,7 +504,7 @@ public class UIChat : UIBaseMultiScreen, IChatClientListener
         string phrase = movement == "t" ? "NewLegionMember" : "LegionMemberLeft";
         Color color = movement == "t" ? UIColorManager.Instance.cols.memberJoin : UIColorManager.Instance.cols.memberLeave;
 
-        ob.GetComponentInChildren<Text>().text = string.Format(LocalizationManager.GetTermTranslation(string.Format("Chat/{0}", phrase)), user);
+        ob.GetComponentInChildren<Text>(true).text = string.Format(LocalizationManager.GetTermTranslation(string.Format("Chat/{0}", phrase)), user);
 
         ob.GetComponent<UIAutoSizeChat>().UpdateHeight();
 
@@ -518,7 +518,7 @@ public class UIChat : UIBaseMultiScreen, IChatClientListener
     public void LoadLegionRequests(string user, string countryCode, string id)
     {
         GameObject ob = ChatPool.joinRequests.GetPooledObject(legionChatGrid);
-        ob.GetComponentInChildren<Text>().text = string.Format(LocalizationManager.GetTermTranslation("Chat/RequestJoin"), user);
+        ob.GetComponentInChildren<Text>(true).text = string.Format(LocalizationManager.GetTermTranslation("Chat/RequestJoin"), user);
         
         UIJoinRequestButton button = ob.GetComponent<UIJoinRequestButton>();
 
@@ -545,7 +545,7 @@ public class UIChat : UIBaseMultiScreen, IChatClientListener
         if (chatContent.id == MyProfile.Instance.profile.id) ob = ChatPool.myChats.GetPooledObject(legionChatGrid);
         else ob = ChatPool.normalChats.GetPooledObject(legionChatGrid);
 
-        ob.GetComponentInChildren<Text>().text = "<size=20><b>" + chatContent.username + ":</b></size> \n<color=#f5e14c><size=16>" + WWW.UnEscapeURL(chatContent.msg) + "</size></color>";
+        ob.GetComponentInChildren<Text>(true).text = "<size=20><b>" + chatContent.username + ":</b></size> \n<color=#f5e14c><size=16>" + WWW.UnEscapeURL(chatContent.msg) + "</size></color>";
         ob.GetComponent<UIChatElementButton>().info = chatContent;
 
         UIChatItems chatItems = ob.GetComponent<UIChatItems>();

@@ -24,6 +24,20 @@ public class UILegionMatchButton : MonoBehaviour
         button.SetActive(active);
     }
 
+    // The join button: follows the creator into the match, as the network manager's follower path
+    // reads it, and loads the map.
+    public void Join()
+    {
+        NetworkManager.leader = creator;
+        NetworkManager.isFollowing = true;
+        NetworkManager.region = region;
+        NetworkManager.mapName = map;
+        NetworkManager.mapType = mode;
+        NetworkManager.matchType = matchType;
+        NetworkManager.eventId = eventId;
+        LoaderScreen.Instance.LoadScene(map, true);
+    }
+
     void Update()
     {
         if (creationTimeStamp + (ulong)(expireAfter * 1000) < MyProfile.Instance.playfabTimestamp)

@@ -141,6 +141,12 @@ namespace UnityEngine
 					return base.CreateContract(objectType);
 
 				JsonObjectContract contract = CreateObjectContract(objectType);
+				// Unity runs no constructor with parameters: without a default one, the object starts blank.
+				if (contract.DefaultCreator == null && !objectType.IsValueType)
+				{
+					contract.DefaultCreator = () => RuntimeHelpers.GetUninitializedObject(objectType);
+					contract.DefaultCreatorNonPublic = false;
+				}
 				contract.OnDeserializedCallbacks.Add((obj, context) => FillNulls(obj));
 				return contract;
 			}

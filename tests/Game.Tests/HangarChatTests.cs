@@ -12,7 +12,7 @@ namespace Game.Tests
 {
 	public class HangarChatTests : SceneTest
 	{
-		static readonly string[] cloudScripts = { "acceptJoinRequest", "sendHelp", "startUpgrade", "deliverUpgrade", "metaTutorialStep" };
+		static readonly string[] cloudScripts = { "acceptJoinRequest", "sendHelp" };
 
 		// Another player's chat in the same process.
 		class OtherPlayer : IChatClientListener
@@ -68,14 +68,12 @@ namespace Game.Tests
 
 		static string Text(string name) { return Find<Text>(name).text; }
 
-		void JoinLegion()
+		// The player leads a legion: its tab shows the legion's channel.
+		OtherPlayer LegionTab()
 		{
-			profile.legion = "Wolves";
-			profile.legionId = "L1";
-			profile.legionRole = 1;
-			UIChat.Instance.ReConnect();
 			Click("TabLegion");
 			EngineHost.Step(3);
+			return new OtherPlayer("Ann", profile.legionId);
 		}
 
 		static ulong Now { get { return MyProfile.Instance.playfabTimestamp; } }
@@ -99,10 +97,9 @@ namespace Game.Tests
 		[Fact]
 		public void AnAcceptedJoinRequestLeavesTheChatAndTheMemberJoins()
 		{
-			JoinLegion();
-			OtherPlayer ann = new OtherPlayer("Ann", "L1");
+			OtherPlayer ann = LegionTab();
 			PlayFabClientAPI.RegisterCloudScript("acceptJoinRequest", p => new { success = true });
-			ann.Publish("L1", new ChatFormat { type = (int)ChatType.joinRequest, username = "Ann", id = "ann" });
+			ann.Publish(profile.legionId, new ChatFormat { type = (int)ChatType.joinRequest, username = "Ann", id = "ann" });
 			EngineHost.Step();
 			Assert.Equal("Ann asks to join the legion.", Text("JoinRequestText"));
 
@@ -117,11 +114,10 @@ namespace Game.Tests
 		[Fact]
 		public void HelpIsCountedAndSentOnce()
 		{
-			JoinLegion();
-			OtherPlayer ann = new OtherPlayer("Ann", "L1");
+			OtherPlayer ann = LegionTab();
 			int sent = 0;
 			PlayFabClientAPI.RegisterCloudScript("sendHelp", p => { sent++; return new { success = true }; });
-			ann.Publish("L1", new ChatFormat { type = (int)ChatType.helpRequest, username = "Ann", id = "ann", vehicleId = 1, upgrade = "hull", time = Now + 3600000 });
+			ann.Publish(profile.legionId, new ChatFormat { type = (int)ChatType.helpRequest, username = "Ann", id = "ann", vehicleId = 1, upgrade = "hull", time = Now + 3600000 });
 			EngineHost.Step();
 			Assert.Equal("0 / 4", Text("HelpCount"));
 
@@ -143,51 +139,91 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AnUpgradeStartsAndIsSpedUp()
+		public void AnUpgradeStartsAndIsSpedUpAndOneTheMoneyCantPayOpensTheStore()
 		{
 			profile.tutorialStep = TutorialStep.buyDeliver;
-			uint id = profile.activeVehicle;
-			PlayFabClientAPI.RegisterCloudScript("startUpgrade", p => new
-			{
-				success = true,
-				upgradeObject = new PlayerVehicle { id = id, currentUpgrade = UpgradeType.firePower, upgradeTime = Now + 600000 },
-				virtualCurrency = new { mn = 500, dm = 50 }
-			});
 			Click("ArmoryBtn");
 			Click("BuyUpgrade");
 			Assert.Equal("500", Text("Money"));
 			Assert.Equal("20", Text("AcceleratePrice"));
 
-			Dictionary<string, string> asked = null;
-			PlayFabClientAPI.RegisterCloudScript("deliverUpgrade", p =>
-			{
-				asked = (Dictionary<string, string>)p;
-				return new { success = true, upgradeObject = new PlayerVehicle { id = id, firePower = 1 }, virtualCurrency = new { mn = 500, dm = 30 } };
-			});
 			Click("AccelerateUpgrade");
-			Assert.Equal("True", asked["force"]);
 			Assert.Equal("30", Text("Diamonds"));
 			Assert.Equal("2", Text("UpgradeLevel"));
 			Assert.NotNull(Find<UIUpgradeCompleteVfx>("UpgradeCompleteVfx"));
 			Assert.Null(Find<Image>("WaitingOverlay"));
+			Click("BuyUpgrade");
+			Assert.Equal("1,500", Text("BuyPrice"));
+			Assert.NotNull(Find<UIStore>("Store"));
 		}
 
 		[Fact]
 		public void TheTutorialUpgradeGivesItsDiamond()
 		{
-			uint id = profile.activeVehicle;
-			PlayFabClientAPI.RegisterCloudScript("metaTutorialStep", p => new
-			{
-				success = true,
-				upgradeObject = new PlayerVehicle { id = id, currentUpgrade = UpgradeType.firePower, upgradeTime = Now + 60000 },
-				virtualCurrency = new { dm = 51 }
-			});
 			Click("ArmoryBtn");
 			Click("BuyUpgrade");
 			EngineHost.Step();
 			Assert.Equal(TutorialStep.buyUpgrade, profile.tutorialStep);
 			Assert.Equal("1 Diamond", Text("RewardText"));
 			Assert.Equal("51", Text("Diamonds"));
+		}
+
+		// The timer follows the server's clock; once the time is up, Deliver shows and delivers.
+		[Fact]
+		public void TheUpgradeTimerCountsDownToDeliver()
+		{
+			Click("ArmoryBtn");
+			Click("BuyUpgrade");
+			Assert.Equal("9m 59s", Text("UpgradeTimer"));
+			EngineHost.Run(2f);
+			Assert.Equal("9m 57s", Text("UpgradeTimer"));
+			EngineHost.Sleep(600f);
+			EngineHost.Step();
+			Click("DeliverUpgrade");
+			Assert.Equal("2", Text("UpgradeLevel"));
+		}
+
+		[Fact]
+		public void TheArmorysHelpInfoTellsWhatAHelpTakesOff()
+		{
+			LegionTab();
+			profile.tutorialStep = TutorialStep.buyDeliver;
+			Click("ArmoryBtn");
+			Click("BuyUpgrade");
+			Click("RequestHelp");
+			EngineHost.Step(3);
+			Click("RequestHelpInfo");
+			Assert.Equal("Each help from a legion member takes 60 seconds off the upgrade time.", Text("DynamicTextPopupText"));
+		}
+
+		// Back in a legion, the chat joins its channel and loads its stored chat.
+		[Fact]
+		public void AChangedLegionMovesTheChatToItsChannel()
+		{
+			string legionId = profile.legionId;
+			profile.legion = profile.legionId = "null";
+			UIChat.Instance.ReConnect();
+			EngineHost.Step(3);
+			Click("TabLegion");
+			EngineHost.Step(3);
+			Assert.Equal(legionId, profile.legionId);
+			Assert.Contains("Welcome to the Wolves!", Text("ChatText"));
+			new OtherPlayer("Ann", legionId).Publish(legionId, new ChatFormat { username = "Ann", msg = "again", id = "ann" });
+			EngineHost.Step();
+			Assert.Contains(UIChat.legionHistory, c => c.msg == "again");
+		}
+
+		[Fact]
+		public void ALegionMatchInviteJoinsTheCreatorsMatch()
+		{
+			UIChat.Instance.LoadLegionMatchRequest("AnnES", "room7", "desert", CloudRegionCode.eu, Now, MapType.Normal, MatchType.teamDeathMatch);
+			LegionTab();
+			Click("JoinLegionMatch");
+			Assert.Equal("AnnES", NetworkManager.leader);
+			Assert.True(NetworkManager.isFollowing);
+			Assert.Equal(CloudRegionCode.eu, NetworkManager.region);
+			Assert.Equal(MatchType.teamDeathMatch, NetworkManager.matchType);
+			Assert.NotNull(NetworkManager.Instance);
 		}
 	}
 }

@@ -89,8 +89,10 @@ namespace Game.Tests
 		[Fact]
 		public void WithoutTheCloudScriptTheLeaderboardShowsNoRows()
 		{
+			foreach (string name in cloudScripts)
+				PlayFabClientAPI.RegisterCloudScript(name, null);
 			Click("LeaderboardBtn");
-			Assert.Equal("0 - 100", Text("DivisionBorders"));
+			Assert.Equal("100 - 300", Text("DivisionBorders"));
 			Click("TabGlobal");
 			Assert.Empty(Rows("GlobalGrid"));
 			Assert.Null(Find<Image>("LeaderboardLoading"));
@@ -99,25 +101,15 @@ namespace Game.Tests
 		[Fact]
 		public void HonorListsTheAchievementsAndCollectsAReward()
 		{
-			profile.honorItems["kills"] = 12;
-			PlayFabClientAPI.RegisterCloudScript("collectHonorReward", p => new
-			{
-				success = true,
-				virtualCurrency = new { mn = profile.money + 500, dm = profile.diamond },
-				honorChanged = true,
-				honorResponse = new { keys = new[] { "kills" }, progress = new[] { 12 }, collected = new[] { 1 } }
-			});
-			uint money = profile.money;
+			string money = (profile.money + 500).ToString("N0");
 			Click("HonorBtn");
 			Assert.Equal("Destroyer", Text("HonorName0"));
 			Assert.Equal("x 500", Text("HonorReward0"));
 			Assert.Equal("Reach the rank of Sergeant.", Text("HonorDesc1"));
-			Assert.Equal("0/3", Text("HonorProgress1"));
+			Assert.Equal("2/3", Text("HonorProgress1"));
 			Assert.Null(Find<UIHonorItem>("HonorItem2"));
 			Click("HonorCollect0");
-			Assert.Equal(money + 500, profile.money);
-			Click("CloseHonor");
-			Click("HonorBtn");
+			Assert.Equal(money, Text("Money"));
 			Assert.Null(Find<Button>("HonorCollect0"));
 			Assert.Equal("Destroy 100 enemies.", Text("HonorDesc0"));
 			Assert.Equal("12/100", Text("HonorProgress0"));
@@ -141,6 +133,21 @@ namespace Game.Tests
 			Assert.False(MyProfile.Instance.queueActionIsActive);
 		}
 
+		// The match's kills reach the next tier of both honors (kills, and the rank that their xp
+		// gives): the hangar's queue shows their popups one after the other.
+		[Fact]
+		public void AMatchThatReachesHonorTiersShowsTheirPopups()
+		{
+			MyProfile.Instance.inGameData.kill = 100 - (int)profile.honorItems["kills"];
+			MyProfile.Instance.MatchOverCall();
+			EngineHost.Step();
+			Assert.Equal("Climb the Ranks", Text("PopupTitle"));
+			Click("PopupCollect");
+			EngineHost.Step();
+			Assert.Equal("Destroyer", Text("PopupTitle"));
+			Assert.Equal("10", Text("PopupReward"));
+		}
+
 		[Fact]
 		public void LanguageSwitchMarksTheCurrentLanguage()
 		{
@@ -157,10 +164,6 @@ namespace Game.Tests
 		[Fact]
 		public void VehicleSwitchStepsThroughTheOwnedVehicles()
 		{
-			profile.UpdateVehicleData(new PlayerVehicle { id = 3 });
-			profile.UpdateVehicleData(new PlayerVehicle { id = 2 });
-			UnityEngine.SceneManagement.SceneManager.LoadScene("hangar");
-			EngineHost.Step();
 			Click("SwitchRight");
 			Assert.Equal(2u, profile.activeVehicle);
 			Assert.Equal("BOAT", Text("VehicleName"));

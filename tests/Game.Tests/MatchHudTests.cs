@@ -52,10 +52,10 @@ namespace Game.Tests
 		public void TasksCountProgressShowTheListAndClaimTheReward()
 		{
 			var equipped = new List<string>();
+			Load("match");
 			PlayFabClientAPI.RegisterCloudScript("enterMatch", p => Tasks);
 			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => Turret);
 			PlayFabClientAPI.RegisterCloudScript("equipItem", p => { equipped.Add(((Dictionary<string, string>)p)["id"]); return null; });
-			Load("match");
 			EngineHost.Run(1f);
 			Assert.Equal("COMPLETE THE TASKS TO WIN: TURRET", Find<Text>("TaskTitle").text);
 			Assert.Equal(new[] { "Destroy enemies 0/1", "Collect diamonds 0/3" }, TaskRows());
@@ -216,8 +216,8 @@ namespace Game.Tests
 		public void AFailedRewardClaimIsRetriedOnTheNextProgress()
 		{
 			bool down = true;
-			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => { if (down) throw new Exception("timeout"); return Turret; });
 			Load("match");
+			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => { if (down) throw new Exception("timeout"); return Turret; });
 			InGameTask.Instance.Set(new ServerTask { type = new[] { "kill" }, target = new[] { 1 }, id = 4, reward = "t5" });
 			InGameTask.Instance.AddProgress(IGTask.kill);
 			Assert.False(MyProfile.Instance.profile.techs.ContainsKey(5));

@@ -116,6 +116,7 @@ namespace Game.Tests
 			Assert.Contains("You finished 1st", Find<Text>("ResultTitle").text);
 			Assert.Equal("4", Find<Text>("ResultRaw_kills").text);
 			Assert.Equal("+40", Find<Text>("ResultXp_total").text);
+			Assert.Equal("+20", Find<Text>("RewardDivision").text);
 			Command("click", "ResultContinue");
 			Assert.True(InHangar());
 		}

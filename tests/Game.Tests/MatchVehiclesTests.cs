@@ -62,7 +62,7 @@ namespace Game.Tests
 			NetworkTank tank = StartMatch();
 			VehicleStat stat = VehicleUpgradeTransform.Instance.GetTransformedStats(tank.tankController.stats);
 			Assert.Equal(VehicleType.ground, tank.tankController.vehicleType);
-			Assert.Equal((int)(stat.hp * (1 + 0.01f * TitleData.GetHPBonus(0))), (int)tank.hp);
+			Assert.Equal((int)(stat.hp * (1 + 0.01f * TitleData.GetHPBonus((ulong)MyProfile.Instance.profile.battles))), (int)tank.hp);
 			Assert.Equal((int)tank.playerHp, (int)tank.hp);
 			Assert.Equal(NetworkManager.countryCode, NetworkRoomManager.matchInfo[tank.MyId()].countryCode);
 			Assert.False(tank.GetComponentInChildren<InGameVehicleData>().isPlaceHolder);
