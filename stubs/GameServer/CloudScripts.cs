@@ -164,7 +164,7 @@ namespace GameServer
 		}
 
 		// The upgrade's end: now, on by the title data's time of the level it leads to.
-		static void StartUpgrade(ObscuredPlayerVehicle vehicle, UpgradeType type)
+		static void BeginUpgrade(ObscuredPlayerVehicle vehicle, UpgradeType type)
 		{
 			vehicle.currentUpgrade = type;
 			vehicle.upgradeTime = Now + (ulong)title["upgradeTime"][vehicle.GetUpgradeLevel(type) + 1] * 1000;
@@ -178,7 +178,7 @@ namespace GameServer
 			if (next)
 			{
 				player.tutorialStep++;
-				StartUpgrade(vehicle, UpgradeType.firePower);
+				BeginUpgrade(vehicle, UpgradeType.firePower);
 				player.diamond++;
 			}
 			return Upgrade(next, vehicle);
@@ -195,7 +195,7 @@ namespace GameServer
 			if (start && price <= player.money)
 			{
 				player.money -= price;
-				StartUpgrade(vehicle, type);
+				BeginUpgrade(vehicle, type);
 				return Upgrade(true, vehicle);
 			}
 			return Upgrade(false, vehicle);
