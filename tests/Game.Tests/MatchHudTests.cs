@@ -83,10 +83,10 @@ namespace Game.Tests
 		[Fact]
 		public void AWonMedkitIsTitledAndPlacedAsAMedkit()
 		{
+			Load("match");
 			PlayFabClientAPI.RegisterCloudScript("enterMatch", p => Tasks.Replace("t5", "t4"));
 			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => Turret.Replace("t5", "t4"));
 			PlayFabClientAPI.RegisterCloudScript("equipItem", p => null);
-			Load("match");
 			EngineHost.Run(1f);
 			Assert.Equal("COMPLETE THE TASKS TO WIN: MEDKIT", Find<Text>("TaskTitle").text);
 			InGameTask.Instance.AddProgress(IGTask.kill);
@@ -174,6 +174,8 @@ namespace Game.Tests
 		public void PowerUpEffectFollowsTheVehicleUntilItsTimeRunsOut()
 		{
 			Load("match");
+			// A new player's first match: a returning player's fills with bots that may end the vehicle first.
+			MyProfile.Instance.profile.battles = 0;
 			Assert.True(RunUntil(() => Player() != null, 5f));
 			EngineHost.Run(1f);
 			TankController player = Player();
@@ -209,6 +211,7 @@ namespace Game.Tests
 		public void TutorialWalksThroughMovingBothWeaponsAndTheSuperWeaponOffline()
 		{
 			Load("tutorial");
+			MyProfile.Instance.profile.division = 0;
 			Assert.True(RunUntil(() => Find<Text>("NpcText") != null, 5f));
 			Assert.True(PhotonNetwork.offlineMode);
 			Assert.Equal("Welcome commander! Drive with the left stick and pick up the supply crates.", Find<Text>("NpcText").text);
