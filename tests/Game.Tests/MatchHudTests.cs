@@ -82,10 +82,10 @@ namespace Game.Tests
 		[Fact]
 		public void AWonMedkitIsTitledAndPlacedAsAMedkit()
 		{
+			Load("match");
 			PlayFabClientAPI.RegisterCloudScript("enterMatch", p => Tasks.Replace("t5", "t4"));
 			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => Turret.Replace("t5", "t4"));
 			PlayFabClientAPI.RegisterCloudScript("equipItem", p => null);
-			Load("match");
 			EngineHost.Run(1f);
 			Assert.Equal("COMPLETE THE TASKS TO WIN: MEDKIT", Find<Text>("TaskTitle").text);
 			InGameTask.Instance.AddProgress(IGTask.kill);
@@ -111,10 +111,10 @@ namespace Game.Tests
 		public void TasksCountProgressShowTheListAndClaimTheReward()
 		{
 			var equipped = new List<string>();
+			Load("match");
 			PlayFabClientAPI.RegisterCloudScript("enterMatch", p => Tasks);
 			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => Turret);
 			PlayFabClientAPI.RegisterCloudScript("equipItem", p => { equipped.Add(((Dictionary<string, string>)p)["id"]); return null; });
-			Load("match");
 			EngineHost.Run(1f);
 			Assert.Equal("COMPLETE THE TASKS TO WIN: TURRET", Find<Text>("TaskTitle").text);
 			Assert.Equal(new[] { "Destroy enemies 0/1", "Collect diamonds 0/3" }, TaskRows());
@@ -170,6 +170,8 @@ namespace Game.Tests
 		public void PowerUpEffectFollowsTheVehicleUntilItsTimeRunsOut()
 		{
 			Load("match");
+			// A new player's first match: a returning player's fills with bots that may end the vehicle first.
+			MyProfile.Instance.profile.battles = 0;
 			Assert.True(RunUntil(() => Player() != null, 5f));
 			EngineHost.Run(1f);
 			TankController player = Player();
@@ -206,6 +208,7 @@ namespace Game.Tests
 		public void TutorialWalksThroughMovingBothWeaponsAndTheSuperWeaponOffline()
 		{
 			Load("tutorial");
+			MyProfile.Instance.profile.division = 0;
 			Assert.True(RunUntil(() => Find<Text>("NpcText") != null, 5f));
 			Assert.True(PhotonNetwork.offlineMode);
 			Assert.Equal("Welcome commander! Drive with the left stick and pick up the supply crates.", Find<Text>("NpcText").text);
@@ -308,8 +311,8 @@ namespace Game.Tests
 		public void AFailedRewardClaimIsRetriedOnTheNextProgress()
 		{
 			bool down = true;
-			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => { if (down) throw new Exception("timeout"); return Turret; });
 			Load("match");
+			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => { if (down) throw new Exception("timeout"); return Turret; });
 			InGameTask.Instance.Set(new ServerTask { type = new[] { "kill" }, target = new[] { 1 }, id = 4, reward = "t5" });
 			InGameTask.Instance.AddProgress(IGTask.kill);
 			Assert.False(MyProfile.Instance.profile.techs.ContainsKey(5));

@@ -126,6 +126,7 @@ namespace Game.Tests
 			Assert.Equal("1", Find<Text>("ResultRaw_suicides").text);
 			Assert.Equal("1", Find<Text>("ResultRaw_paybacks").text);
 			Assert.Equal("+" + (int)NetworkRoomManager.matchInfo[me].xp, Find<Text>("ResultXp_total").text);
+			Assert.Equal("+20", Find<Text>("RewardDivision").text);
 			Assert.False(MyProfile.Instance.firstMatch);
 			Command("click", "ResultContinue");
 			Assert.True(InHangar());
