@@ -71,11 +71,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		{
 			return value.ToString();
 		}
-
-		public string ToString(string format)
-		{
-			return value.ToString(format);
-		}
 	}
 
 	[Serializable]
@@ -101,11 +96,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public override string ToString()
 		{
 			return value.ToString();
-		}
-
-		public string ToString(string format)
-		{
-			return value.ToString(format);
 		}
 	}
 
@@ -184,11 +174,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public override string ToString()
 		{
 			return value.ToString();
-		}
-
-		public string ToString(string format)
-		{
-			return value.ToString(format);
 		}
 	}
 

@@ -105,31 +105,13 @@ public static class PhotonNetwork
 		return p;
 	}
 
-	// A remote player leaves the room this client is in (inactive: it may come back within PlayerTtl).
-	public static void RemoveRemotePlayer(PhotonPlayer remote, bool inactive = false)
+	// A remote player leaves the room this client is in.
+	public static void RemoveRemotePlayer(PhotonPlayer remote)
 	{
 		if (room == null || remote == player || !room.players.Contains(remote)) return;
-		if (inactive) remote.IsInactive = true; else room.players.Remove(remote);
+		room.players.Remove(remote);
 		PlayerLeft(room, remote.ID);
 		Later("OnPhotonPlayerDisconnected", remote);
-	}
-
-	// The connection drops: OnFailedToConnectToPhoton while connecting, else OnConnectionFail.
-	public static void LoseConnection(DisconnectCause cause)
-	{
-		if (connecting)
-		{
-			connecting = false;
-			attempt++;
-			Later("OnFailedToConnectToPhoton", cause);
-		}
-		else if (online)
-		{
-			online = false;
-			attempt++;
-			LeaveRoom();
-			Later("OnConnectionFail", cause);
-		}
 	}
 
 	// Forgets everything (called by EngineHost.Reset).
@@ -562,7 +544,7 @@ public static class PhotonNetwork
 			{
 				if (m.Name != methodName || !m.IsDefined(typeof(PunRPC), false)) continue;
 				found++;
-				object[] call = Arguments(m.GetParameters(), args, view);
+				object[] call = Arguments(m.GetParameters(), args);
 				if (call == null) continue;
 				called++;
 				try { m.Invoke(mb, call); }
@@ -578,7 +560,7 @@ public static class PhotonNetwork
 
 	// The call's arguments for a method, as PUN matches them (an enum parameter takes its underlying
 	// type; a trailing PhotonMessageInfo is supplied), or null when the method does not take them.
-	static object[] Arguments(ParameterInfo[] ps, object[] args, PhotonView view)
+	static object[] Arguments(ParameterInfo[] ps, object[] args)
 	{
 		int n = args.Length;
 		bool withInfo = ps.Length == n + 1 && ps[n].ParameterType == typeof(PhotonMessageInfo);
@@ -595,7 +577,7 @@ public static class PhotonNetwork
 			}
 			call[i] = a;
 		}
-		if (withInfo) call[n] = new PhotonMessageInfo(player, ServerTimestamp, view);
+		if (withInfo) call[n] = new PhotonMessageInfo(ServerTimestamp);
 		return call;
 	}
 
@@ -615,7 +597,7 @@ public static class PhotonNetwork
 				MethodInfo m = c == null ? null : c.GetType().GetMethod("OnPhotonSerializeView", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
 					null, new[] { typeof(PhotonStream), typeof(PhotonMessageInfo) }, null);
 				if (m == null) continue;
-				try { m.Invoke(c, new object[] { new PhotonStream(true, null), new PhotonMessageInfo(player, ServerTimestamp, view) }); }
+				try { m.Invoke(c, new object[] { new PhotonStream(true), new PhotonMessageInfo(ServerTimestamp) }); }
 				catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
 			}
 		}

@@ -24,14 +24,10 @@ public class PunRPC : Attribute {}
 public struct PhotonMessageInfo
 {
 	readonly int timeInt;
-	public readonly PhotonPlayer sender;
-	public readonly PhotonView photonView;
 
-	public PhotonMessageInfo(PhotonPlayer player, int timestamp, PhotonView view)
+	public PhotonMessageInfo(int timestamp)
 	{
-		sender = player;
 		timeInt = timestamp;
-		photonView = view;
 	}
 
 	public double timestamp { get { return (uint)timeInt / 1000.0; } }
@@ -40,21 +36,16 @@ public struct PhotonMessageInfo
 public class PhotonStream
 {
 	readonly bool write;
-	readonly List<object> data = new List<object>();
-	int readIndex;
 
-	public PhotonStream(bool write, object[] incomingData)
+	public PhotonStream(bool write)
 	{
 		this.write = write;
-		if (incomingData != null) data.AddRange(incomingData);
 	}
 
 	public bool isWriting { get { return write; } }
 
 	public void Serialize(ref float obj)
 	{
-		if (write) data.Add(obj);
-		else if (readIndex < data.Count) obj = (float)data[readIndex++];
 	}
 }
 

@@ -40,42 +40,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int length { get { return keyList.Count; } }
-
-		public Keyframe this[int index] { get { return keyList[index]; } }
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float slope = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-		}
-
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-		}
-
-		// Returns the new key's index, or -1 when a key already sits at that time.
-		public int AddKey(Keyframe key)
-		{
-			int i = 0;
-			while (i < keyList.Count && keyList[i].time < key.time) i++;
-			if (i < keyList.Count && keyList[i].time == key.time) return -1;
-			keyList.Insert(i, key);
-			return i;
-		}
-
-		// The new key gets a smooth tangent: the slope between its neighbours.
-		public int AddKey(float time, float value)
-		{
-			int i = AddKey(new Keyframe(time, value));
-			if (i < 0 || keyList.Count < 2) return i;
-			Keyframe before = keyList[Math.Max(i - 1, 0)], after = keyList[Math.Min(i + 1, keyList.Count - 1)];
-			float slope = (after.value - before.value) / (after.time - before.time);
-			keyList[i] = new Keyframe(time, value, slope, slope);
-			return i;
-		}
-
 		public float Evaluate(float time)
 		{
 			int n = keyList.Count;

@@ -9,9 +9,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum KeyCode { None, Return, Escape, Space, LeftShift }
+	public enum KeyCode { Return, Escape }
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began, Moved, Stationary, Ended }
 
 	public struct Touch
 	{
@@ -63,8 +63,7 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static bool runInBackground;
-		public static readonly List<string> openedURLs = new List<string>();
-		public static void OpenURL(string url) { openedURLs.Add(url); Debug.Log("OpenURL " + url); }
+		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 	}
 
 	// URL escaping as WWW does it: UTF-8, %XX, and a space as '+'.
@@ -88,9 +87,6 @@ namespace UnityEngine
 		static readonly Dictionary<string, object> values = new Dictionary<string, object>();
 		public static int GetInt(string key, int defaultValue = 0) { object v; return values.TryGetValue(key, out v) && v is int ? (int)v : defaultValue; }
 		public static void SetInt(string key, int value) { values[key] = value; }
-		public static string GetString(string key, string defaultValue = "") { object v; return values.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
-		public static void SetString(string key, string value) { values[key] = value; }
-		public static bool HasKey(string key) { return values.ContainsKey(key); }
 		public static void Save() {}
 		public static void DeleteAll() { values.Clear(); }
 	}
@@ -191,7 +187,7 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.AI
 {
-	public enum NavMeshObstacleShape { Capsule, Box }
+	public enum NavMeshObstacleShape { Box }
 
 	public class NavMeshObstacle : Behaviour
 	{

@@ -13,8 +13,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public sealed class Header : Attribute
 	{
-		public readonly string header;
-		public Header(string header) { this.header = header; }
+		public Header(string header) {}
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

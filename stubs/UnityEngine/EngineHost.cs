@@ -12,7 +12,6 @@ namespace UnityEngine
 	{
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
-		public static float unscaledDeltaTime { get; internal set; }
 		public static float fixedDeltaTime = 0.02f;
 		public static float realtimeSinceStartup { get; internal set; }
 		public static float timeScale = 1f;
@@ -91,7 +90,6 @@ namespace UnityEngine
 		static void Frame()
 		{
 			Time.frameCount++;
-			Time.unscaledDeltaTime = frameDelta;
 			Time.deltaTime = frameDelta * Time.timeScale;
 			Time.time += Time.deltaTime;
 			Time.realtimeSinceStartup += frameDelta;
@@ -111,7 +109,6 @@ namespace UnityEngine
 			}
 
 			fixedAccumulator += Time.deltaTime;
-			float fixedTime = Time.time;
 			while (fixedAccumulator >= Time.fixedDeltaTime - 1e-6f)
 			{
 				fixedAccumulator -= Time.fixedDeltaTime;

@@ -12,8 +12,6 @@ namespace UnityEngine
 		[NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 		[NonSerialized] internal readonly List<Invocation> invocations = new List<Invocation>();
 
-		public static void print(object message) { Debug.Log(message); }
-
 		public Coroutine StartCoroutine(IEnumerator routine) { return StartCoroutine(routine, null); }
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 		public Coroutine StartCoroutine(string methodName, object value)
@@ -39,10 +37,6 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine co in coroutines.ToArray()) if (co.routine == routine) co.Stop();
-		}
 		public void StopCoroutine(string methodName)
 		{
 			foreach (Coroutine co in coroutines.ToArray()) if (co.methodName == methodName) co.Stop();
@@ -52,12 +46,11 @@ namespace UnityEngine
 		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
 		{
-			invocations.Add(new Invocation { owner = this, method = methodName, due = Time.time + time, rate = repeatRate });
+			invocations.Add(new Invocation { method = methodName, due = Time.time + time, rate = repeatRate });
 			EngineHost.Track(this);
 		}
 		public void CancelInvoke() { invocations.Clear(); }
 		public void CancelInvoke(string methodName) { invocations.RemoveAll(i => i.method == methodName); }
-		public bool IsInvoking() { return invocations.Count > 0; }
 		public bool IsInvoking(string methodName) { return invocations.Exists(i => i.method == methodName); }
 
 		internal override void Disable(bool deactivating)
@@ -68,7 +61,6 @@ namespace UnityEngine
 
 		internal class Invocation
 		{
-			public MonoBehaviour owner;
 			public string method;
 			public float due, rate;
 		}
@@ -87,7 +79,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour owner;
-		internal readonly IEnumerator routine;
 		internal readonly string methodName;
 		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done, atEndOfFrame;
@@ -98,7 +89,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
 			this.owner = owner;
-			this.routine = routine;
 			this.methodName = methodName;
 			stack.Push(routine);
 		}

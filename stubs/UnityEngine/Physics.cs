@@ -53,7 +53,7 @@ namespace UnityEngine
 	}
 
 	[Flags]
-	public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8 }
+	public enum RigidbodyConstraints { FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8 }
 
 	public class Rigidbody : Component
 	{
@@ -69,27 +69,22 @@ namespace UnityEngine
 	public struct ContactPoint
 	{
 		public Vector3 point;
-		public Vector3 normal;
 	}
 
 	public class Collision
 	{
 		public Collider collider { get; internal set; }
-		public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
 		public GameObject gameObject { get { return collider.gameObject; } }
 		public Transform transform { get { return collider.transform; } }
 		public ContactPoint[] contacts { get; internal set; }
-		public Vector3 relativeVelocity { get; internal set; }
 	}
 
 	public struct RaycastHit
 	{
 		public Vector3 point;
 		public Vector3 normal;
-		public float distance;
 		public Collider collider { get; internal set; }
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
 	}
 
 	public static class Physics
@@ -147,7 +142,7 @@ namespace UnityEngine
 				if (b.Contains(ray.origin) || !b.IntersectRay(ray, out d) || d > best) continue;
 				best = d;
 				Vector3 p = ray.GetPoint(d);
-				hitInfo = new RaycastHit { point = p, distance = d, normal = FaceNormal(b, p), collider = c };
+				hitInfo = new RaycastHit { point = p, normal = FaceNormal(b, p), collider = c };
 			}
 			return hitInfo.collider != null;
 		}
@@ -276,12 +271,10 @@ namespace UnityEngine
 			Bounds x = self.bounds, y = other.bounds;
 			Vector3 min = Vector3.Max(x.min, y.min), max = Vector3.Min(x.max, y.max);
 			Vector3 point = (min + max) * 0.5f;
-			Vector3 v = (self.attachedRigidbody != null ? self.attachedRigidbody.velocity : Vector3.zero) - (other.attachedRigidbody != null ? other.attachedRigidbody.velocity : Vector3.zero);
 			var collision = new Collision
 			{
 				collider = other,
-				contacts = new[] { new ContactPoint { point = point, normal = FaceNormal(y, point) } },
-				relativeVelocity = v
+				contacts = new[] { new ContactPoint { point = point } }
 			};
 			Send(self, "OnCollisionEnter", collision);
 		}

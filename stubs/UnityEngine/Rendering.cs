@@ -1,8 +1,7 @@
 // Stand-in for UnityEngine's renderers, particles, animation and audio (not Unity): nothing is
-// drawn or heard; each keeps what it is told (playing, emitted count, state, clip, colour,
-// positions) so that it can be read back.
+// drawn or heard; each keeps what it is told (playing, emitted count, state, clip, colour) so that
+// it can be read back.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -17,8 +16,7 @@ namespace UnityEngine
 	{
 		public Color color = Color.white;
 		public Vector2 mainTextureOffset;
-		public readonly Dictionary<string, Object> textures = new Dictionary<string, Object>();
-		public void SetTexture(string name, Object value) { textures[name] = value; }
+		public void SetTexture(string name, Object value) {}
 	}
 
 	public class Mesh : Object {}
@@ -26,7 +24,7 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		public bool enabled = true;
-		// Set by the host's camera stand-in; nothing here culls.
+		// Always true: nothing here culls.
 		public bool isVisible = true;
 		Material[] m_Materials = { new Material() };
 
@@ -38,8 +36,7 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		public readonly Vector3[] positions = new Vector3[2];
-		public void SetPosition(int index, Vector3 position) { positions[index] = position; }
+		public void SetPosition(int index, Vector3 position) {}
 	}
 
 	public class TextMesh : Component

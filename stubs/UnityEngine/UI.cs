@@ -136,7 +136,6 @@ namespace UnityEngine.EventSystems
 		public static EventSystem current { get { return s_Current && s_Current.isActiveAndEnabled ? s_Current : null; } }
 		void OnEnable() { s_Current = this; }
 
-		public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
 		public bool IsPointerOverGameObject(int pointerId)
 		{
 			Vector2? at = pointerId == -1 && pointer != null ? pointer.position : Input.touches.Where(t => t.fingerId == pointerId).Select(t => (Vector2?)t.position).FirstOrDefault();
