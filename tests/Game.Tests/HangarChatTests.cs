@@ -12,8 +12,6 @@ namespace Game.Tests
 {
 	public class HangarChatTests : SceneTest
 	{
-		static readonly string[] cloudScripts = { "acceptJoinRequest", "sendHelp" };
-
 		// Another player's chat in the same process.
 		class OtherPlayer : IChatClientListener
 		{
@@ -57,17 +55,6 @@ namespace Game.Tests
 			EngineHost.Step(3);
 		}
 
-		public override void Dispose()
-		{
-			foreach (string name in cloudScripts)
-				PlayFabClientAPI.RegisterCloudScript(name, null);
-			base.Dispose();
-		}
-
-		static void Click(string name) { Example.Program.Command(new[] { "click", name }); }
-
-		static string Text(string name) { return Find<Text>(name).text; }
-
 		// The player leads a legion: its tab shows the legion's channel.
 		OtherPlayer LegionTab()
 		{
@@ -82,7 +69,7 @@ namespace Game.Tests
 		public void GlobalMessagesGoBetweenTwoChats()
 		{
 			OtherPlayer ann = new OtherPlayer("Ann", "global");
-			Example.Program.Command(new[] { "type", "ChatInput", "hello world" });
+			Command("type", "ChatInput", "hello world");
 			Click("ChatSend");
 			ann.client.Service();
 			Assert.Equal("hello world", WWW.UnEscapeURL(ann.received[0].msg));

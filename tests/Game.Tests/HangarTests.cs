@@ -23,8 +23,6 @@ namespace Game.Tests
 
 		public override void Dispose()
 		{
-			foreach (string name in cloudScripts)
-				PlayFabClientAPI.RegisterCloudScript(name, null);
 			UIHonorPopup.stack.Clear();
 			base.Dispose();
 		}
@@ -32,16 +30,6 @@ namespace Game.Tests
 		static LeaderboardUser User(string id, ulong xp, ulong leagueXP = 0, int division = 0)
 		{
 			return new LeaderboardUser { id = id, name = id, country = "US", xp = xp, leagueXP = leagueXP, division = division };
-		}
-
-		static void Click(string name)
-		{
-			Example.Program.Command(new[] { "click", name });
-		}
-
-		static string Text(string name)
-		{
-			return Find<Text>(name).text;
 		}
 
 		// The active rows of a grid, in the order shown: "position name score".
@@ -54,8 +42,8 @@ namespace Game.Tests
 		[Fact]
 		public void TheGarageCameraTurnsWithTheMouseAxisAndABadValueIsRefused()
 		{
-			Assert.Throws<System.ArgumentException>(() => Example.Program.Command(new[] { "axis", "Mouse", "X", "fast" }));
-			Example.Program.Command(new[] { "axis", "Mouse", "X", "1" });
+			Assert.Throws<System.ArgumentException>(() => Command("axis", "Mouse", "X", "fast"));
+			Command("axis", "Mouse", "X", "1");
 			Assert.Equal(DragMouseOrbit.Instance.speed * EngineHost.frameDelta, DragMouseOrbit.Instance.transform.eulerAngles.y, 3);
 		}
 

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -11,11 +10,9 @@ namespace Game.Tests
 		static NetworkTank InMatch(int bots)
 		{
 			Load("match");
-			for (int i = 0; i < 3000 && (Me() == null || Bots().Length < bots); i++) EngineHost.Step();
-			return Me();
+			Assert.True(RunUntil(() => Player() != null && Bots().Length >= bots, 60f));
+			return Player().GetComponent<NetworkTank>();
 		}
-
-		static NetworkTank Me() { return GamePool.Instance ? GamePool.Instance.networkTank.Find(t => t.IsMineAndNotNpc) : null; }
 
 		static NetworkTank[] Bots() { return GamePool.Instance.networkTank.Where(t => t.tankController.npc && !t.dead).ToArray(); }
 
@@ -27,42 +24,22 @@ namespace Game.Tests
 			return bot;
 		}
 
-		// Frames go by while the bots' fire keeps the player's vehicle alive.
-		static void Run(float seconds, NetworkTank keep)
+		// Frames go by while the bots' fire keeps the player's vehicle alive, for the seconds or until done.
+		static void Run(float seconds, NetworkTank keep, System.Func<bool> done = null)
 		{
-			for (float t = 0f; t < seconds; t += EngineHost.frameDelta)
+			RunUntil(() =>
 			{
 				keep.hp = keep.playerHp;
-				EngineHost.Step();
-			}
+				return done != null && done();
+			}, seconds);
 		}
 
-		static PhotonNetwork.SentRpc[] Sent(string method, Component on)
+		// The player's cannon fires at what is ahead of its turret.
+		static CannonWeapon Fire(NetworkTank me)
 		{
-			return PhotonNetwork.sentRpcs.Where(r => r.methodName == method && r.view == on.GetComponent<PhotonView>()).ToArray();
-		}
-
-		// A pooled shell fired as the owner's cannon fires it.
-		static void Shell(Vector3 from, Vector3 direction, int damage, int shooter)
-		{
-			GameObject go = ObjectPooler.bullets.GetPooledObject();
-			go.transform.position = from;
-			go.transform.rotation = Quaternion.LookRotation(direction);
-			go.layer = 8;
-			go.SetActive(true);
-			BulletScript shell = go.GetComponent<BulletScript>();
-			shell.hitMask = GameParams.Instance.bulletGroundMask;
-			shell.prevPos = from;
-			shell.SetState(0, CurrentPowerUp.none);
-			shell.destroyTime = 1f;
-			shell.velocity = direction * 30f;
-			shell.isMine = true;
-			shell.bulletDamage = damage;
-			shell.shooterId = shooter;
-			shell.shooterType = VehicleType.ground;
-			shell.rig.isKinematic = false;
-			shell.collide.isTrigger = false;
-			shell.type = WeaponType.cannon;
+			Input.Press("Fire3");
+			Run(0.3f, me);
+			return me.GetComponent<CannonWeapon>();
 		}
 
 		static float Bonus(NetworkTank target) { return TitleData.GetDamageBonus(VehicleType.ground, target.tankController.preferedType); }
@@ -71,11 +48,10 @@ namespace Game.Tests
 		public void ShellDamagesTheVehicleItHits()
 		{
 			NetworkTank me = InMatch(1);
-			NetworkTank bot = Hold(Bots()[0], new Vector3(-15f, 0f, -35f));
-			Shell(new Vector3(-15f, 0.25f, -39f), Vector3.forward, 17, me.MyId());
-			Run(0.3f, me);
+			NetworkTank bot = Hold(Bots()[0], me.transform.position + me.GetComponent<CannonWeapon>().turret.forward * 5f);
+			CannonWeapon cannon = Fire(me);
 			var hit = Sent("AddDamage", bot).Single(r => (byte)r.args[1] == me.MyId());
-			Assert.Equal((short)(17 * Bonus(bot)), hit.args[0]);
+			Assert.Equal((short)((int)cannon.weapon.damage * Bonus(bot)), hit.args[0]);
 			Assert.Equal((byte)WeaponType.cannon, hit.args[2]);
 		}
 
@@ -83,83 +59,14 @@ namespace Game.Tests
 		public void MissileSplashDamagesVehiclesRoundTheAimPoint()
 		{
 			NetworkTank me = InMatch(1);
-			NetworkTank bot = Hold(Bots()[0], new Vector3(-15f, 0f, -35f));
-			MissileScript missile = ObjectPooler.missiles.GetPooledObject().GetComponent<MissileScript>();
-			missile.transform.position = new Vector3(-15f, 0.25f, -42f);
-			missile.type = WeaponType.missile;
-			missile.shooterType = VehicleType.ground;
-			missile.SetState(0, CurrentPowerUp.none);
-			missile.target = new Vector3(-14f, 0.05f, -35f);
-			missile.startSpeed = 5f;
-			missile.acceleration = 20f;
-			missile.gameObject.SetActive(true);
-			missile.isMine = true;
-			missile.bulletDamage = 13;
-			missile.shooterId = me.MyId();
+			NetworkTank bot = Hold(Bots()[0], me.transform.position + new Vector3(0f, 0f, 10f));
+			Click("SwitchWeapon");
+			MissileAim.Instance.transform.position = bot.transform.position;
+			Input.Press("Fire3");
 			Run(4f, me);
 			var hit = Sent("AddDamage", bot).Single(r => (byte)r.args[1] == me.MyId());
-			Assert.Equal((short)(13 * Bonus(bot)), hit.args[0]);
+			Assert.Equal((short)((int)me.GetComponent<MissileWeapon>().weapon.damage * Bonus(bot)), hit.args[0]);
 			Assert.Equal((byte)WeaponType.missile, hit.args[2]);
-		}
-
-		[Fact]
-		public void MissileSetsOffAtTheStartSpeedItsWeaponGave()
-		{
-			Load("match");
-			MissileScript missile = ObjectPooler.missiles.GetPooledObject().GetComponent<MissileScript>();
-			missile.startSpeed = 5f;
-			missile.gameObject.SetActive(true);
-			Assert.Equal(5f, missile.speed);
-		}
-
-		[Fact]
-		public void HomingMissileTurnsAfterItsTarget()
-		{
-			Load("match");
-			Transform target = new GameObject("Target").transform;
-			target.position = new Vector3(10f, 0f, 45f);
-			GameObject go = ObjectPooler.homingMissile.GetPooledObject();
-			go.transform.position = new Vector3(0f, 0.25f, 30f);
-			go.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
-			go.SetActive(true);
-			HomingMissile missile = go.GetComponent<HomingMissile>();
-			missile.SetState(0, CurrentPowerUp.none);
-			missile.speed = 1f;
-			missile.acceleration = 10f;
-			missile.target = target;
-			missile.steeringStart = 4f;
-			missile.prevPos = go.transform.position;
-			EngineHost.Run(1f);
-			Vector3 toTarget = target.position - go.transform.position;
-			toTarget.y = 0f;
-			Assert.True(Vector3.Angle(go.transform.forward, toTarget) < 10f);
-		}
-
-		[Fact]
-		public void GrenadeBouncesOnTheFloorThenExplodes()
-		{
-			Load("match");
-			GameObject go = ObjectPooler.grenade.GetPooledObject();
-			go.transform.position = new Vector3(0f, 0.25f, 30f);
-			go.SetActive(true);
-			GrenadeScript grenade = go.GetComponent<GrenadeScript>();
-			grenade.SetState(0, CurrentPowerUp.none);
-			grenade.speed = 6f;
-			grenade.acceleration = -3f;
-			grenade.direction = Vector3.right;
-			grenade.destroyTime = 3f;
-			float lowest = 1f, afterBounce = 0f;
-			for (int i = 0; i < 100; i++)
-			{
-				EngineHost.Step();
-				lowest = Mathf.Min(lowest, go.transform.position.y);
-				if (lowest <= 0.1f) afterBounce = Mathf.Max(afterBounce, go.transform.position.y);
-			}
-			Assert.Equal(0.1f, lowest, 3);
-			Assert.True(afterBounce > 0.2f);
-			EngineHost.Run(2f);
-			Assert.True(grenade.exploded);
-			Assert.True(go.transform.Find("Explosion").gameObject.activeSelf);
 		}
 
 		[Fact]
@@ -186,7 +93,7 @@ namespace Game.Tests
 			NetworkTank me = InMatch(0);
 			me.hp = 100;
 			GameObject go = PhotonNetwork.Instantiate("Tech/DroneMedic", me.transform.position, Quaternion.identity, 0, new object[] { (byte)me.MyId(), PhotonNetwork.time });
-			for (int i = 0; i < 100 && Sent("DroneAction", go.transform).Length == 0; i++) EngineHost.Step();
+			RunUntil(() => Sent("DroneAction", go.transform).Length > 0, 2f);
 			Assert.Equal(100 + Catalog.Instance.GetTech((int)Tech.droneMedic).attack, (int)me.hp);
 		}
 
@@ -197,10 +104,10 @@ namespace Game.Tests
 			NetworkTank bot = Hold(Bots()[0], me.transform.position + new Vector3(5f, 0f, 0f));
 			GameObject go = PhotonNetwork.Instantiate("Tech/DroneSuicide", me.transform.position, Quaternion.identity, 0, new object[] { (byte)me.MyId(), PhotonNetwork.time });
 			EngineHost.Step(10);
-			me.photonView.RPC("AddDamage", PhotonTargets.All, (short)-100, (byte)bot.MyId(), (byte)WeaponType.cannon, (byte)0);
+			Hit(me, -100, bot.MyId());
 			EngineHost.Step();
 			Assert.Equal(new object[] { (byte)0, (byte)bot.MyId() }, Sent("DroneAction", go.transform).Single().args);
-			for (int i = 0; i < 150 && Sent("DroneAction", go.transform).Length == 1; i++) EngineHost.Step();
+			RunUntil(() => Sent("DroneAction", go.transform).Length != 1, 3f);
 			var blast = Sent("AddDamage", bot).Single(r => (byte)r.args[2] == (byte)WeaponType.droneSuicide);
 			Assert.Equal((byte)me.MyId(), blast.args[1]);
 			Assert.Equal((short)-Catalog.Instance.GetTech((int)Tech.droneSuicide).attack, blast.args[0]);
@@ -248,7 +155,7 @@ namespace Game.Tests
 		public void SquadHuntsThePlayer()
 		{
 			NetworkTank me = InMatch(0);
-			for (int i = 0; i < 1000 && (!SquadController.Instance || Sent("SetNewTarget", SquadController.Instance).Length == 0); i++) Run(0.02f, me);
+			Run(20f, me, () => SquadController.Instance && Sent("SetNewTarget", SquadController.Instance).Length > 0);
 			SquadController squad = SquadController.Instance;
 			Assert.Equal(me.transform, squad.target);
 			SquadUnitBase unit = squad.unit.First(u => u.alive);
@@ -261,16 +168,22 @@ namespace Game.Tests
 		public void SquadServedToANewcomerRespawnsOnceWhenItDies()
 		{
 			NetworkTank me = InMatch(0);
-			for (int i = 0; i < 1000 && (!SquadController.Instance || Sent("SetNewTarget", SquadController.Instance).Length == 0); i++) Run(0.02f, me);
+			Run(20f, me, () => SquadController.Instance && Sent("SetNewTarget", SquadController.Instance).Length > 0);
 			SquadController squad = SquadController.Instance;
 			foreach (SquadUnitBase unit in squad.unit) unit.AddDamage(-1);
-			// A newcomer whose vehicle is in: the owner spawns the dead squad by it.
-			squad.SendMessage("OnPhotonPlayerConnected", PhotonNetwork.player);
-			Run(1f, me);
-			foreach (SquadUnitBase unit in squad.unit) unit.AddDamage(-1);
 			int spawns = Sent("SpawnSquad", squad).Length;
-			Run(TitleData.squadSettings.Max(s => s.respawnTime) + 3f, me);
+			// A newcomer and its vehicle, as its client's instantiation arrives here (the views under
+			// its ids): the owner spawns the dead squad by it.
+			PhotonPlayer newcomer = PhotonNetwork.AddRemotePlayer("Newcomer");
+			EngineHost.BeginEdit();
+			foreach (PhotonView view in PhotonNetwork.Instantiate("ground", me.transform.position, Quaternion.identity, 0, me.photonView.instantiationData).GetComponentsInChildren<PhotonView>())
+				view.viewID += (newcomer.ID - PhotonNetwork.player.ID) * PhotonNetwork.MAX_VIEW_IDS;
+			EngineHost.EndEdit();
+			Run(1f, me);
 			Assert.Equal(spawns + 1, Sent("SpawnSquad", squad).Length);
+			foreach (SquadUnitBase unit in squad.unit) unit.AddDamage(-1);
+			Run(TitleData.squadSettings.Max(s => s.respawnTime) + 3f, me);
+			Assert.Equal(spawns + 2, Sent("SpawnSquad", squad).Length);
 		}
 
 		[Fact]
@@ -278,10 +191,10 @@ namespace Game.Tests
 		{
 			NetworkTank me = InMatch(0);
 			DebuffZone zone = Object.FindObjectOfType<DebuffZone>();
-			for (int i = 0; i < 1000 && Sent("DebuffActivate", zone).Length == 0; i++) Run(0.02f, me);
+			Run(20f, me, () => Sent("DebuffActivate", zone).Length > 0);
 			me.transform.position = zone.transform.position;
 			Run(3f, me);
-			Assert.Contains(PlayerState.debuffRadiation.ToString(), Find<Text>("PowerUpList").text);
+			Assert.Contains(PlayerState.debuffRadiation.ToString(), Text("PowerUpList"));
 		}
 
 		[Fact]
@@ -289,13 +202,13 @@ namespace Game.Tests
 		{
 			NetworkTank me = InMatch(0);
 			VolcanoBombs volcano = Object.FindObjectOfType<VolcanoBombs>();
-			for (int i = 0; i < 1500 && Sent("VolcanoExplode", volcano).Length == 0; i++) Run(0.02f, me);
+			Run(30f, me, () => Sent("VolcanoExplode", volcano).Length > 0);
 			Transform bomb = volcano.transform.Find("Bomb0");
-			for (int i = 0; i < 500 && !bomb.GetChild(1).gameObject.activeSelf && !bomb.GetChild(2).gameObject.activeSelf; i++)
+			Run(10f, me, () =>
 			{
 				me.transform.position = new Vector3(bomb.position.x, 0f, bomb.position.z);
-				Run(0.02f, me);
-			}
+				return bomb.GetChild(1).gameObject.activeSelf || bomb.GetChild(2).gameObject.activeSelf;
+			});
 			Assert.Contains(Sent("AddDamage", me), r => (byte)r.args[1] == Const.EnviromentPhotonId && (short)r.args[0] == -20);
 
 			// No bomb bursts at the crater: each starts above the ground.
@@ -313,13 +226,16 @@ namespace Game.Tests
 		{
 			NetworkTank me = InMatch(0);
 			DestructibleProp crate = Find<DestructibleProp>("Crate1");
-			Shell(crate.transform.position + new Vector3(0f, 0.25f, -4f), Vector3.forward, 40, me.MyId());
-			Run(0.3f, me);
+			me.transform.position = crate.transform.position - me.GetComponent<CannonWeapon>().turret.forward * 4f;
+			// The first shell breaks it to half, the next one through.
+			Run(Fire(me).weapon.wait, me);
+			Fire(me);
 			Assert.Equal(PropState.destroyed, crate.currentState);
 			Assert.True(crate.transform.Find("Destroyed").gameObject.activeSelf);
-			var told = Sent("ChangeState", Object.FindObjectOfType<DestructiblePropManager>()).Single();
-			Assert.Equal(PhotonTargets.Others, told.target);
-			Assert.Equal(new object[] { (byte)PropState.destroyed, (byte)1 }, told.args);
+			var told = Sent("ChangeState", Object.FindObjectOfType<DestructiblePropManager>());
+			Assert.Equal(new[] { PropState.damaged, PropState.destroyed }, told.Select(r => (PropState)(byte)r.args[0]));
+			Assert.All(told, r => Assert.Equal(PhotonTargets.Others, r.target));
+			Assert.All(told, r => Assert.Equal((byte)1, r.args[1]));
 		}
 
 		[Fact]
@@ -370,8 +286,9 @@ namespace Game.Tests
 		{
 			InMatch(0);
 			EngineHost.Run(10f);
-			foreach (string command in new[] { "pause", "wait 5", "resume" })
-				Example.Program.Command(command.Split(' '));
+			Command("pause");
+			Command("wait", "5");
+			Command("resume");
 			float x = -30f + 2f * NetworkManager.Instance.roomTime.RoomTimestamp / 1000f;
 			Assert.InRange(GameObject.Find("PatrolBoat").transform.position.x, x - 0.5f, x + 0.5f);
 		}

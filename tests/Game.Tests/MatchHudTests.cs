@@ -13,13 +13,6 @@ namespace Game.Tests
 		const string Tasks = "{\"success\":true,\"task\":{\"type\":[\"kill\",\"goldCollector\"],\"target\":[1,3],\"id\":7,\"reward\":\"t5\"}}";
 		const string Turret = "{\"itemId\":\"t5\",\"amount\":2,\"instanceId\":\"i7\",\"expiration\":0}";
 
-		public override void Dispose()
-		{
-			foreach (string function in new[] { "enterMatch", "taskCompleted", "equipItem" })
-				PlayFabClientAPI.RegisterCloudScript(function, null);
-			base.Dispose();
-		}
-
 		[Fact]
 		public void MasterSpawnsPickupsAtFreePointsAndAVehicleCollectsThem()
 		{
@@ -44,7 +37,7 @@ namespace Game.Tests
 			EngineHost.Step();
 			NetworkTank bot = GamePool.Instance.npcs[GamePool.Instance.npcs.Count - 1].GetComponent<NetworkTank>();
 			Vector3 at = bot.transform.position;
-			bot.photonView.RPC("AddDamage", PhotonTargets.All, (short)-100, (byte)Player().GetComponent<NetworkTank>().MyId(), (byte)WeaponType.cannon, (byte)0);
+			Hit(bot, -100, Player().GetComponent<NetworkTank>().MyId());
 			Assert.Contains(UnityEngine.Object.FindObjectsOfType<PickUpScript>(), p => p.type >= PickUpList.money && Mathf.Abs(p.transform.position.x - at.x) + Mathf.Abs(p.transform.position.z - at.z) < 0.01f);
 		}
 
@@ -55,10 +48,10 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<PickUpScript>().Any(p => !p.enabled), 20f));
 			PhotonNetwork.AddRemotePlayer("Joiner");
 			EngineHost.Step(2);
-			object[] sent = PhotonNetwork.sentRpcs.Single(r => r.methodName == "GetPickupsData").args;
+			object[] sent = Sent("GetPickupsData").Single().args;
 			short[] ids = (short[])sent[0];
 			for (int i = 0; i < ids.Length; i++)
-				Assert.Equal(PhotonNetwork.sentRpcs.Last(r => r.methodName == "AddPickupInternal" && (short)r.args[0] == ids[i]).args[1], ((byte[])sent[2])[i]);
+				Assert.Equal(Sent("AddPickupInternal").Last(r => (short)r.args[0] == ids[i]).args[1], ((byte[])sent[2])[i]);
 		}
 
 		[Fact]
@@ -87,7 +80,7 @@ namespace Game.Tests
 			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => Turret.Replace("t5", "t4"));
 			PlayFabClientAPI.RegisterCloudScript("equipItem", p => null);
 			EngineHost.Run(1f);
-			Assert.Equal("COMPLETE THE TASKS TO WIN: MEDKIT", Find<Text>("TaskTitle").text);
+			Assert.Equal("COMPLETE THE TASKS TO WIN: MEDKIT", Text("TaskTitle"));
 			InGameTask.Instance.AddProgress(IGTask.kill);
 			DiamondCounter.Instance.Add(3);
 			Assert.Equal(4, MyProfile.Instance.profile.activeDefensive);
@@ -100,11 +93,11 @@ namespace Game.Tests
 		{
 			Load("match");
 			string profile = MyProfile.Instance.profile.diamond.ToString("N0");
-			Assert.Equal(profile + "(+0)", Find<Text>("DiamondTotal").text);
+			Assert.Equal(profile + "(+0)", Text("DiamondTotal"));
 			DiamondCounter.Instance.Add(3);
-			Assert.Equal("+3", Find<Text>("DiamondAdded").text);
+			Assert.Equal("+3", Text("DiamondAdded"));
 			EngineHost.Run(3f);
-			Assert.Equal(profile + "(+3)", Find<Text>("DiamondTotal").text);
+			Assert.Equal(profile + "(+3)", Text("DiamondTotal"));
 		}
 
 		[Fact]
@@ -116,14 +109,14 @@ namespace Game.Tests
 			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => Turret);
 			PlayFabClientAPI.RegisterCloudScript("equipItem", p => { equipped.Add(((Dictionary<string, string>)p)["id"]); return null; });
 			EngineHost.Run(1f);
-			Assert.Equal("COMPLETE THE TASKS TO WIN: TURRET", Find<Text>("TaskTitle").text);
+			Assert.Equal("COMPLETE THE TASKS TO WIN: TURRET", Text("TaskTitle"));
 			Assert.Equal(new[] { "Destroy enemies 0/1", "Collect diamonds 0/3" }, TaskRows());
 
 			InGameTask.Instance.AddProgress(IGTask.kill);
-			Assert.Equal("1/2", Find<Text>("TaskCount").text);
+			Assert.Equal("1/2", Text("TaskCount"));
 			DiamondCounter.Instance.Add(3);
 			Assert.Equal(new[] { "Destroy enemies 1/1", "Collect diamonds 3/3" }, TaskRows());
-			Assert.Equal("2/2", Find<Text>("TaskCount").text);
+			Assert.Equal("2/2", Text("TaskCount"));
 			Assert.Equal(new[] { "t5" }, equipped);
 			Assert.Equal(5, MyProfile.Instance.profile.activeOffensive);
 			Assert.Equal(2, MyProfile.Instance.profile.techs[5]);
@@ -148,7 +141,7 @@ namespace Game.Tests
 			Transform emoji = Player().transform.Find("Emoji1(Clone)");
 			Assert.NotNull(emoji);
 			Assert.True(emoji.gameObject.activeSelf);
-			Assert.Contains(PhotonNetwork.sentRpcs, r => r.methodName == "PlayEmoji" && r.target == PhotonTargets.All);
+			Assert.Contains(Sent("PlayEmoji"), r => r.target == PhotonTargets.All);
 		}
 
 		[Fact]
@@ -211,9 +204,9 @@ namespace Game.Tests
 			MyProfile.Instance.profile.division = 0;
 			Assert.True(RunUntil(() => Find<Text>("NpcText") != null, 5f));
 			Assert.True(PhotonNetwork.offlineMode);
-			Assert.Equal("Welcome commander! Drive with the left stick and pick up the supply crates.", Find<Text>("NpcText").text);
+			Assert.Equal("Welcome commander! Drive with the left stick and pick up the supply crates.", Text("NpcText"));
 			Click("NpcGotIt");
-			Assert.Equal("Collect the supply crates", Find<Text>("Centered").text);
+			Assert.Equal("Collect the supply crates", Text("Centered"));
 			Assert.True(Find<Image>("LeftStickArea").gameObject.activeSelf);
 
 			Input.SetAxis("Vertical", 1f);
@@ -224,14 +217,16 @@ namespace Game.Tests
 				Player().transform.position = crate.transform.position;
 				EngineHost.Step(2);
 			}
-			Assert.Equal("Well done!", Find<Text>("Left").text);
+			Assert.Equal("Well done!", Text("Left"));
 
 			// The helicopter crash brings the primary weapon; then the control mode is asked.
 			Assert.True(RunUntil(() => Find<Button>("ManualButton") != null, 15f));
 			Assert.True(Find<Image>("RightStickArea").gameObject.activeSelf);
-			Assert.Equal("Destroy " + GamePool.NpcName(1), Find<Text>("Centered").text);
+			Assert.Equal("Destroy " + GamePool.NpcName(1), Text("Centered"));
 			Click("ManualButton");
-			Kill(101);
+			// Damage from the player that destroys bot 1.
+			Hit(GamePool.Instance.networkTank.Single(t => t.npcId == 101), 30000, Player().GetComponent<NetworkTank>().MyId());
+			EngineHost.Step();
 
 			// The new weapon's banner turns the event system off: its button takes no click until it ends.
 			WeaponBase primary = Player().weaponsController.activeWeapon;
@@ -239,7 +234,7 @@ namespace Game.Tests
 			Assert.Throws<ArgumentException>(() => Click("SwitchWeapon"));
 			Assert.Same(primary, Player().weaponsController.activeWeapon);
 
-			Assert.True(RunUntil(() => Find<Text>("Centered") != null && Find<Text>("Centered").text == "Destroy " + GamePool.NpcName(5), 10f));
+			Assert.True(RunUntil(() => Find<Text>("Centered") != null && Text("Centered") == "Destroy " + GamePool.NpcName(5), 10f));
 			Click("SwitchWeapon");
 			Assert.False(WeaponButtons.Instance.switchBtn.interactable);
 			// The secondary weapon's missiles land on bot 5, offline with no room manager.
@@ -252,19 +247,19 @@ namespace Game.Tests
 			}, 60f));
 			Assert.True(WeaponButtons.Instance.switchBtn.interactable);
 
-			Assert.True(RunUntil(() => Find<Text>("Left") != null && Find<Text>("Left").text == "Launch the super weapon", 10f));
+			Assert.True(RunUntil(() => Find<Text>("Left") != null && Text("Left") == "Launch the super weapon", 10f));
 			Assert.True(WeaponButtons.Instance.superWeaponBtn.gameObject.activeSelf);
 			Click("SuperWeapon");
 
 			Assert.True(RunUntil(() => Find<Text>("NpcText") != null, 5f));
-			Assert.Equal("The area is clear. Well fought commander!", Find<Text>("NpcText").text);
+			Assert.Equal("The area is clear. Well fought commander!", Text("NpcText"));
 			Click("NpcGotIt");
-			Assert.Equal("<color=#E5CF4AFF>VICTORY</color>\n<color=#FFFFFFFF><size=27>You finished 1st</size></color> ", Find<Text>("ResultTitle").text);
+			Assert.Equal("<color=#E5CF4AFF>VICTORY</color>\n<color=#FFFFFFFF><size=27>You finished 1st</size></color> ", Text("ResultTitle"));
 			Assert.True(RunUntil(() => Find<Button>("ResultContinue") != null, 5f));
-			Assert.Equal("5", Find<Text>("ResultRaw_kills").text);
-			Assert.Equal("30", Find<Text>("RewardMoney").text);
+			Assert.Equal("5", Text("ResultRaw_kills"));
+			Assert.Equal("30", Text("RewardMoney"));
 			Click("ResultContinue");
-			Assert.True(RunUntil(() => Find<ShineAnimation>("StoreShine") != null, 5f));
+			Assert.True(RunUntil(InHangar, 5f));
 		}
 
 		[Fact]
@@ -284,7 +279,7 @@ namespace Game.Tests
 			EngineHost.Run(0.5f);
 			Assert.Equal(90f, Player().weaponsController.activeWeapon.turret.eulerAngles.y, 0);
 			Command("lift", "1");
-			Assert.Contains(PhotonNetwork.sentRpcs, r => r.methodName == "CannonShoot");
+			Assert.NotEmpty(Sent("CannonShoot"));
 
 			// A tap on the UI (the emoji bar) is no aim point; one on the map is.
 			Command("touch", "2", "1800", "700");
@@ -333,39 +328,9 @@ namespace Game.Tests
 			Assert.Equal(Enumerable.Range(0, shells).Select(i => 360 / shells * i).ToArray(), angles);
 		}
 
-		static TankController Player()
-		{
-			return CameraSmoothFollow.Instance ? CameraSmoothFollow.Instance.tankController : null;
-		}
-
-		static bool RunUntil(Func<bool> done, float seconds)
-		{
-			for (float t = 0f; t < seconds; t += EngineHost.frameDelta)
-			{
-				if (done()) return true;
-				EngineHost.Step();
-			}
-			return done();
-		}
-
-		static void Click(string button)
-		{
-			Assert.True(Example.Program.Command(new[] { "click", button }));
-		}
-
-		static void Command(params string[] words) { Assert.True(Example.Program.Command(words)); }
-
 		static string[] TaskRows()
 		{
 			return UnityEngine.Object.FindObjectsOfType<GUIInGameTaskItem>().Select(i => i.txt.text).ToArray();
-		}
-
-		// Damage from the player that destroys the bot, as a hit of any weapon sends it.
-		static void Kill(int bot)
-		{
-			NetworkTank tank = GamePool.Instance.networkTank.Single(t => t.tankController.npc && t.npcId == bot);
-			tank.photonView.RPC("AddDamage", PhotonTargets.All, (short)30000, (byte)Player().GetComponent<NetworkTank>().MyId(), (byte)WeaponType.cannon, (byte)0);
-			EngineHost.Step();
 		}
 	}
 }

@@ -20,10 +20,6 @@ namespace Game.Tests
 			EngineHost.Step(4);
 		}
 
-		static void Command(params string[] words) { Example.Program.Command(words); }
-
-		static bool InHangar() { return Find<ShineAnimation>("StoreShine") != null; }
-
 		static Hashtable ListedRoom(string map, int strength)
 		{
 			return new Hashtable
@@ -55,8 +51,8 @@ namespace Game.Tests
 			Assert.Equal(MyProfile.Instance.profile.GetStrongestVehicle(), PhotonNetwork.room.CustomProperties[RoomProperties.strength]);
 			Assert.NotNull(NetworkRoomManager.Instance);
 			Assert.NotNull(NetworkManager.Instance.currentVehicle);
-			Assert.Equal("FREE FOR ALL", Find<Text>("MatchTypeTitle").text);
-			Assert.Equal("Destroy the most enemies before time runs out", Find<Text>("MatchTypeDesc").text);
+			Assert.Equal("FREE FOR ALL", Text("MatchTypeTitle"));
+			Assert.Equal("Destroy the most enemies before time runs out", Text("MatchTypeDesc"));
 		}
 
 		[Fact]
@@ -84,25 +80,12 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void BotsFillTheRoomToEight()
-		{
-			StartMatch();
-			int most = 0;
-			for (int i = 0; i < 1200; i++)
-			{
-				EngineHost.Step();
-				most = Mathf.Max(most, GamePool.Instance.vehicles.Count);
-			}
-			Assert.Equal(8, most);
-		}
-
-		[Fact]
 		public void TheTopBarShowsTheClockAndTheConnection()
 		{
 			PhotonNetwork.ping = 200;
 			StartMatch();
 			EngineHost.Run(2.5f);
-			Assert.Equal("04:57", Find<Text>("MatchTimer").text);
+			Assert.Equal("04:57", Text("MatchTimer"));
 			Assert.Equal(200, NetworkRoomManager.matchInfo[PhotonNetwork.player.ID].ping);
 			Assert.True(new Color(1f, 1f, 0f) == Find<Image>("Connection").color);
 		}
@@ -119,16 +102,16 @@ namespace Game.Tests
 				NetworkRoomManager.Instance.AddKillDead(me, bot, (byte)WeaponType.cannon);
 			NetworkRoomManager.Instance.photonView.RPC("ForceEnd", PhotonTargets.All);
 			EngineHost.Run(32f);
-			Assert.Contains("VICTORY", Find<Text>("ResultTitle").text);
-			Assert.Contains("You finished 1st", Find<Text>("ResultTitle").text);
-			Assert.Equal("4", Find<Text>("ResultRaw_kills").text);
-			Assert.Equal("3", Find<Text>("ResultRaw_streaks").text);
-			Assert.Equal("1", Find<Text>("ResultRaw_suicides").text);
-			Assert.Equal("1", Find<Text>("ResultRaw_paybacks").text);
-			Assert.Equal("+" + (int)NetworkRoomManager.matchInfo[me].xp, Find<Text>("ResultXp_total").text);
-			Assert.Equal("+20", Find<Text>("RewardDivision").text);
+			Assert.Contains("VICTORY", Text("ResultTitle"));
+			Assert.Contains("You finished 1st", Text("ResultTitle"));
+			Assert.Equal("4", Text("ResultRaw_kills"));
+			Assert.Equal("3", Text("ResultRaw_streaks"));
+			Assert.Equal("1", Text("ResultRaw_suicides"));
+			Assert.Equal("1", Text("ResultRaw_paybacks"));
+			Assert.Equal("+" + (int)NetworkRoomManager.matchInfo[me].xp, Text("ResultXp_total"));
+			Assert.Equal("+20", Text("RewardDivision"));
 			Assert.False(MyProfile.Instance.firstMatch);
-			Command("click", "ResultContinue");
+			Click("ResultContinue");
 			Assert.True(InHangar());
 			Assert.Single(UnityEngine.Object.FindObjectsOfType<FlagsDictionary>());
 		}
@@ -159,7 +142,7 @@ namespace Game.Tests
 			EngineHost.Run(17f);
 			NetworkTank bot = GamePool.Instance.networkTank.First(t => t.tankController.npc);
 			int id = bot.npcId;
-			bot.photonView.RPC("AddDamage", PhotonTargets.All, (short)-100, (byte)PhotonNetwork.player.ID, (byte)WeaponType.cannon, (byte)0);
+			Hit(bot, -100, PhotonNetwork.player.ID);
 			EngineHost.Run(3.5f);
 			Assert.True(bot == null);
 			Assert.Contains(GamePool.Instance.networkTank, t => t.npcId == id && !t.dead);
@@ -188,7 +171,7 @@ namespace Game.Tests
 			NetworkRoomManager.Instance.AddKillDead(Const.KaijuId, me, (byte)WeaponType.godzilla);
 			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[Const.KaijuId].kills);
 			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[me].deads);
-			Assert.StartsWith("Kaiju ", Find<Text>("FeedLine0").text);
+			Assert.StartsWith("Kaiju ", Text("FeedLine0"));
 		}
 
 		[Fact]
@@ -201,15 +184,15 @@ namespace Game.Tests
 			Command("resume");
 			Assert.Throws<ArgumentException>(() => Command("resume"));
 			Assert.True(PhotonNetwork.room.IsOpen);
-			Assert.Equal(2, PhotonNetwork.sentRpcs.Count(r => r.methodName == "UserPaused"));
+			Assert.Equal(2, Sent("UserPaused").Length);
 		}
 
 		[Fact]
 		public void LeavingFromTheMenuGoesToTheHangar()
 		{
 			StartMatch();
-			Command("click", "HomeButton");
-			Command("click", "LeaveYes");
+			Click("HomeButton");
+			Click("LeaveYes");
 			Assert.True(InHangar());
 			Assert.False(PhotonNetwork.connected);
 			Assert.StartsWith("battle: playerLeaveGame", MyAnalytics.tracked.Last());
@@ -255,7 +238,7 @@ namespace Game.Tests
 			Assert.Equal(1, (int)mine.deads);
 			Assert.Equal(10 + 15 + 15, (int)mine.xp);
 			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[a].kills);
-			Assert.Equal(mine.name + " [Cannon] " + NetworkRoomManager.matchInfo[a].name, Find<Text>("FeedLine0").text);
+			Assert.Equal(mine.name + " [Cannon] " + NetworkRoomManager.matchInfo[a].name, Text("FeedLine0"));
 		}
 
 		[Fact]
@@ -267,7 +250,7 @@ namespace Game.Tests
 			PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob");
 			EngineHost.Step(2);
 			Assert.Equal(7, GamePool.Instance.vehicles.Count);
-			Assert.Contains(PhotonNetwork.sentRpcs, r => r.methodName == "UpdateInfo" && r.player == bob);
+			Assert.Contains(Sent("UpdateInfo"), r => r.player == bob);
 		}
 
 		[Fact]

@@ -32,20 +32,13 @@ namespace Game.Tests
 			return npc.GetComponent<NetworkTank>();
 		}
 
-		static void Command(params string[] words) { Example.Program.Command(words); }
-
-		static void Hit(NetworkTank tank, int damage, int shooter)
-		{
-			tank.photonView.RPC("AddDamage", PhotonTargets.All, (short)damage, (byte)shooter, (byte)WeaponType.cannon, (byte)127);
-		}
-
 		static void UseTech(string button, int id, bool offensive = false)
 		{
 			if (offensive) MyProfile.Instance.profile.activeOffensive = id;
 			else MyProfile.Instance.profile.activeDefensive = id;
 			MyProfile.Instance.profile.techs[id] = 1;
 			WeaponButtons.Instance.RefreshSuperWeaponBtn(false);
-			Command("click", button);
+			Click(button);
 		}
 
 		static T Pooled<T>(string pool) where T : Component
@@ -53,8 +46,6 @@ namespace Game.Tests
 			foreach (T c in Find<ObjectPooler>(pool).GetComponentsInChildren<T>()) return c;
 			return null;
 		}
-
-		static bool Sent(string rpc) { return PhotonNetwork.sentRpcs.Exists(r => r.methodName == rpc); }
 
 		[Fact]
 		public void SpawnsFromItsInstantiationData()
@@ -100,7 +91,7 @@ namespace Game.Tests
 			CannonWeapon cannon = StartMatch().GetComponent<CannonWeapon>();
 			Input.Press("Fire3");
 			EngineHost.Step();
-			Assert.True(Sent("CannonShoot"));
+			Assert.NotEmpty(Sent("CannonShoot"));
 			Assert.NotNull(Pooled<BulletScript>("bullets"));
 			Assert.False(cannon.canShoot);
 			Assert.True(WeaponButtons.Instance.secondayCoolDownBar.coolingDown);
@@ -113,14 +104,14 @@ namespace Game.Tests
 		public void InAutoModeTheCannonFiresWhileTheFireButtonIsHeld()
 		{
 			CannonWeapon cannon = StartMatch().GetComponent<CannonWeapon>();
-			Command("click", "ControlModeButton");
+			Click("ControlModeButton");
 			Assert.True(MyProfile.autoTarget);
 			Command("press", "AutoFireButton");
-			Assert.True(Sent("CannonShoot"));
+			Assert.NotEmpty(Sent("CannonShoot"));
 			Command("release");
 			PhotonNetwork.sentRpcs.Clear();
 			EngineHost.Run(cannon.weapon.wait + 0.1f);
-			Assert.False(Sent("CannonShoot"));
+			Assert.Empty(Sent("CannonShoot"));
 		}
 
 		[Fact]
@@ -139,12 +130,12 @@ namespace Game.Tests
 		public void SwitchedToTheMissileItFiresOneThatStartsAtItsMinimumSpeed()
 		{
 			NetworkTank tank = StartMatch();
-			Command("click", "SwitchWeapon");
+			Click("SwitchWeapon");
 			MissileWeapon launcher = tank.GetComponent<MissileWeapon>();
 			Assert.Same(launcher, tank.tankController.weaponsController.activeWeapon);
 			Input.Press("Fire3");
 			EngineHost.Step();
-			Assert.True(Sent("MissileShoot"));
+			Assert.NotEmpty(Sent("MissileShoot"));
 			Assert.Equal(launcher.weapon.minSpeed, Pooled<MissileScript>("missiles").speed);
 		}
 
@@ -153,7 +144,7 @@ namespace Game.Tests
 		{
 			NetworkTank boat = StartMatch(2);
 			NetworkTank bot = Bot(boat.transform.position + Quaternion.Euler(0f, 30f, 0f) * Vector3.forward * 10f);
-			Command("click", "SwitchWeapon");
+			Click("SwitchWeapon");
 			boat.GetComponent<HomingMissileWeapon>().weapon.minError = 2f;
 			Input.Press("Fire3");
 			EngineHost.Step();
@@ -172,7 +163,7 @@ namespace Game.Tests
 			GrenadeLauncherWeapon launcher = StartMatch(4).GetComponent<GrenadeLauncherWeapon>();
 			Input.Press("Fire3");
 			EngineHost.Step();
-			Assert.True(Sent("GrenadeShoot"));
+			Assert.NotEmpty(Sent("GrenadeShoot"));
 			Assert.NotNull(Pooled<GrenadeScript>("grenade"));
 			Assert.False(launcher.canShoot);
 		}
@@ -181,13 +172,13 @@ namespace Game.Tests
 		public void HomingMissileWaitsItsCoolDownBeforeTheNextShot()
 		{
 			NetworkTank boat = StartMatch(2);
-			Command("click", "SwitchWeapon");
+			Click("SwitchWeapon");
 			for (int i = 0; i < 6; i++)
 			{
 				Input.Press("Fire3");
 				EngineHost.Run(0.5f);
 			}
-			Assert.Single(PhotonNetwork.sentRpcs, r => r.methodName == "HomingMissileShoot" && r.view == boat.photonView);
+			Assert.Single(Sent("HomingMissileShoot", boat));
 		}
 
 		[Fact]
@@ -199,6 +190,28 @@ namespace Game.Tests
 			Input.Press("Fire3");
 			EngineHost.Run(1.6f);
 			Assert.True(bot.hp < hp);
+		}
+
+		[Fact]
+		public void GrenadeBouncesOnTheFloorThenExplodes()
+		{
+			StartMatch(4);
+			Input.Press("Fire3");
+			EngineHost.Step();
+			GrenadeScript grenade = Pooled<GrenadeScript>("grenade");
+			Transform go = grenade.transform;
+			float lowest = 1f, afterBounce = 0f;
+			for (int i = 0; i < 60; i++)
+			{
+				EngineHost.Step();
+				lowest = Mathf.Min(lowest, go.position.y);
+				if (lowest <= 0.1f) afterBounce = Mathf.Max(afterBounce, go.position.y);
+			}
+			Assert.Equal(0.1f, lowest, 3);
+			Assert.True(afterBounce > 0.2f);
+			EngineHost.Run(2f);
+			Assert.True(grenade.exploded);
+			Assert.True(go.Find("Explosion").gameObject.activeSelf);
 		}
 
 		[Fact]
@@ -218,10 +231,10 @@ namespace Game.Tests
 		{
 			NetworkTank tank = StartMatch(4);
 			NetworkTank bot = Bot(tank.transform.position + Vector3.forward * 1.5f);
-			Command("click", "SwitchWeapon");
+			Click("SwitchWeapon");
 			Input.Press("Fire3");
 			EngineHost.Step(3);
-			Assert.True(Sent("ShieldDash"));
+			Assert.NotEmpty(Sent("ShieldDash"));
 			Assert.True((int)bot.hp < (int)bot.playerHp);
 			EngineHost.Run(0.6f);
 			Assert.True(tank.tankController.enabled);
@@ -239,8 +252,8 @@ namespace Game.Tests
 			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[tank.MyId()].deads);
 			Assert.Same(bot.transform, CameraSmoothFollow.Instance.killer);
 			Assert.True(GameOverScript.Instance.gameOverScreen.activeSelf);
-			Assert.Equal(NetworkRoomManager.matchInfo[bot.MyId()].name, Find<UnityEngine.UI.Text>("GameOverKiller").text);
-			Assert.Equal("0 - 1", Find<UnityEngine.UI.Text>("GameOverResult").text);
+			Assert.Equal(NetworkRoomManager.matchInfo[bot.MyId()].name, Text("GameOverKiller"));
+			Assert.Equal("0 - 1", Text("GameOverResult"));
 			EngineHost.Run(3.5f);
 			Assert.True(tank == null);
 			TankController back = NetworkManager.Instance.currentVehicle.GetComponent<TankController>();
@@ -269,7 +282,7 @@ namespace Game.Tests
 			Hit(tank, 100, Const.EnviromentPhotonId);
 			int hurt = tank.hp;
 			UseTech("DefensiveTech", 4);
-			Assert.True(PhotonNetwork.sentRpcs.Exists(r => r.methodName == "ActiveTech" && (byte)r.args[0] == (byte)Tech.medkit));
+			Assert.Contains(Sent("ActiveTech"), r => (byte)r.args[0] == (byte)Tech.medkit);
 			Assert.Equal(hurt + (int)Catalog.Instance.GetTech(4).armor, (int)tank.hp);
 			Assert.Equal(0, MyProfile.Instance.profile.techs[4]);
 		}
@@ -336,7 +349,7 @@ namespace Game.Tests
 			bot.tankController.npcVehicle.enabled = true;
 			PickupsManager.Instance.AddPickup(PickUpList.money, bot.transform.position + Vector3.right * 6f);
 			EngineHost.Run(3f);
-			Assert.Contains(PhotonNetwork.sentRpcs, r => r.methodName == "PowerUpPicked" && r.view == bot.photonView && (byte)r.args[0] == (byte)PickUpList.money);
+			Assert.Contains(Sent("PowerUpPicked", bot), r => (byte)r.args[0] == (byte)PickUpList.money);
 		}
 
 		[Fact]

@@ -62,6 +62,41 @@ namespace Game.Tests
 			return null;
 		}
 
+		// A player's command, read by the start; one that can't be carried out throws.
+		protected static void Command(params string[] words) { Assert.True(Example.Program.Command(words)); }
+
+		protected static void Click(string button) { Command("click", button); }
+
+		protected static string Text(string name) { return Find<UnityEngine.UI.Text>(name).text; }
+
+		// Frames go by until done, for at most the given seconds.
+		protected static bool RunUntil(Func<bool> done, float seconds)
+		{
+			for (float t = 0f; t < seconds; t += EngineHost.frameDelta)
+			{
+				if (done()) return true;
+				EngineHost.Step();
+			}
+			return done();
+		}
+
+		// The RPCs of that name sent so far, on the object's view or on any.
+		protected static PhotonNetwork.SentRpc[] Sent(string method, Component on = null)
+		{
+			return PhotonNetwork.sentRpcs.Where(r => r.methodName == method && (on == null || r.view == on.GetComponent<PhotonView>())).ToArray();
+		}
+
+		// A hit as a cannon shell sends it: the damage (a percent of the full hp when negative) and the shooter.
+		protected static void Hit(NetworkTank tank, int damage, int shooter)
+		{
+			tank.photonView.RPC("AddDamage", PhotonTargets.All, (short)damage, (byte)shooter, (byte)WeaponType.cannon, (byte)0);
+		}
+
+		// The player's vehicle, once the camera follows it.
+		protected static TankController Player() { return CameraSmoothFollow.Instance ? CameraSmoothFollow.Instance.tankController : null; }
+
+		protected static bool InHangar() { return Find<ShineAnimation>("StoreShine") != null; }
+
 		public virtual void Dispose() { Assert.Empty(EngineHost.exceptions); }
 	}
 }
