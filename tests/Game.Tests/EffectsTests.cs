@@ -71,7 +71,7 @@ namespace Game.Tests
 			Assert.Equal("+15", added.text);
 			EngineHost.Run(3f);
 			Assert.False(added.gameObject.activeSelf);
-			Assert.Equal("15", Find<Text>("FuelTotal").text);
+			Assert.Equal("15", Text("FuelTotal"));
 		}
 
 		[Fact]
@@ -82,7 +82,7 @@ namespace Game.Tests
 			TutorialMsg msg = Find<TutorialMsg>("TutorialMsg");
 			msg.ShowText("Collect the ticket", ticket: true);
 			Assert.Equal("tutorial_text", msg.GetComponent<Animator>().state);
-			Assert.Equal("Collect the ticket", Find<Text>("Left").text);
+			Assert.Equal("Collect the ticket", Text("Left"));
 			Assert.Null(Find<Text>("Centered"));
 		}
 

@@ -1,4 +1,3 @@
-using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -28,7 +27,6 @@ namespace Game.Tests
 			Assert.Equal(2, (int)Utils.GetLevel(100));
 			Assert.Equal(10, (int)Utils.GetRank(20000));
 			Assert.Equal(3, (int)Utils.GetVipLevel(500));
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			Assert.Equal("1,234,567", Utils.GetFormattedNumber(1234567UL));
 			Assert.Equal("1,234.50", Utils.GetFormattedNumber(1234.5));
 			Assert.Equal("5", Utils.GetFormattedNumber(5.0));

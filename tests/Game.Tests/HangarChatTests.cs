@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Globalization;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Chat;
 using PlayFab;
@@ -48,8 +46,6 @@ namespace Game.Tests
 
 		public HangarChatTests()
 		{
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-			UIChat.chatHistory.Clear();
 			Load("hangar");
 			profile = MyProfile.Instance.profile;
 			EngineHost.Step(3);

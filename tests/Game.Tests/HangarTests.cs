@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using PlayFab;
 using UnityEngine;
@@ -16,7 +15,6 @@ namespace Game.Tests
 
 		public HangarTests()
 		{
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			Load("hangar");
 			profile = MyProfile.Instance.profile;
 		}

@@ -6,24 +6,6 @@ namespace Game.Tests
 {
 	public class MatchHazardsTests : SceneTest
 	{
-		// The match from the start, run until the player's vehicle and as many bots are in.
-		static NetworkTank InMatch(int bots)
-		{
-			Load("match");
-			Assert.True(RunUntil(() => Player() != null && Bots().Length >= bots, 60f));
-			return Player().GetComponent<NetworkTank>();
-		}
-
-		static NetworkTank[] Bots() { return GamePool.Instance.networkTank.Where(t => t.tankController.npc && !t.dead).ToArray(); }
-
-		// A bot whose driver stops, put where the test needs it.
-		static NetworkTank Hold(NetworkTank bot, Vector3 at)
-		{
-			bot.tankController.npcVehicle.enabled = false;
-			bot.transform.position = at;
-			return bot;
-		}
-
 		// Frames go by while the bots' fire keeps the player's vehicle alive, for the seconds or until done.
 		static void Run(float seconds, NetworkTank keep, System.Func<bool> done = null)
 		{
@@ -47,8 +29,8 @@ namespace Game.Tests
 		[Fact]
 		public void ShellDamagesTheVehicleItHits()
 		{
-			NetworkTank me = InMatch(1);
-			NetworkTank bot = Hold(Bots()[0], me.transform.position + me.GetComponent<CannonWeapon>().turret.forward * 5f);
+			NetworkTank me = InMatch();
+			NetworkTank bot = Bot(me.transform.position + me.GetComponent<CannonWeapon>().turret.forward * 5f);
 			CannonWeapon cannon = Fire(me);
 			var hit = Sent("AddDamage", bot).Single(r => (byte)r.args[1] == me.MyId());
 			Assert.Equal((short)((int)cannon.weapon.damage * Bonus(bot)), hit.args[0]);
@@ -58,8 +40,8 @@ namespace Game.Tests
 		[Fact]
 		public void MissileSplashDamagesVehiclesRoundTheAimPoint()
 		{
-			NetworkTank me = InMatch(1);
-			NetworkTank bot = Hold(Bots()[0], me.transform.position + new Vector3(0f, 0f, 10f));
+			NetworkTank me = InMatch();
+			NetworkTank bot = Bot(me.transform.position + new Vector3(0f, 0f, 10f));
 			Click("SwitchWeapon");
 			MissileAim.Instance.transform.position = bot.transform.position;
 			Input.Press("Fire3");
@@ -72,14 +54,14 @@ namespace Game.Tests
 		[Fact]
 		public void MineSettlesThenBlowsOnceUnderEnemies()
 		{
-			NetworkTank me = InMatch(2);
+			NetworkTank me = InMatch();
+			NetworkTank[] bots = { Bot(new Vector3(-35f, 0f, -35f)), Bot(new Vector3(5f, 0f, -35f)) };
 			GameObject go = PhotonNetwork.Instantiate("Tech/Mine", new Vector3(-15f, 0f, -35f), Quaternion.identity, 0, new object[] { (byte)me.MyId() });
 			Run(1.5f, me);
 			Assert.True(go.GetComponent<MineScript>().onPosition);
 			Assert.True(go.transform.Find("deployLand").gameObject.activeSelf);
-			NetworkTank[] bots = Bots().Take(2).ToArray();
-			Hold(bots[0], go.transform.position + Vector3.right);
-			Hold(bots[1], go.transform.position + Vector3.left);
+			bots[0].transform.position = go.transform.position + Vector3.right;
+			bots[1].transform.position = go.transform.position + Vector3.left;
 			Run(0.1f, me);
 			Assert.Single(Sent("MineExplode", go.transform));
 			foreach (NetworkTank bot in bots)
@@ -90,7 +72,7 @@ namespace Game.Tests
 		[Fact]
 		public void MedicDroneHealsItsOwner()
 		{
-			NetworkTank me = InMatch(0);
+			NetworkTank me = InMatch();
 			me.hp = 100;
 			GameObject go = PhotonNetwork.Instantiate("Tech/DroneMedic", me.transform.position, Quaternion.identity, 0, new object[] { (byte)me.MyId(), PhotonNetwork.time });
 			RunUntil(() => Sent("DroneAction", go.transform).Length > 0, 2f);
@@ -100,8 +82,8 @@ namespace Game.Tests
 		[Fact]
 		public void SuicideDroneChasesTheKillerAndBlowsOnIt()
 		{
-			NetworkTank me = InMatch(1);
-			NetworkTank bot = Hold(Bots()[0], me.transform.position + new Vector3(5f, 0f, 0f));
+			NetworkTank me = InMatch();
+			NetworkTank bot = Bot(me.transform.position + new Vector3(5f, 0f, 0f));
 			GameObject go = PhotonNetwork.Instantiate("Tech/DroneSuicide", me.transform.position, Quaternion.identity, 0, new object[] { (byte)me.MyId(), PhotonNetwork.time });
 			EngineHost.Step(10);
 			Hit(me, -100, bot.MyId());
@@ -117,10 +99,10 @@ namespace Game.Tests
 		[Fact]
 		public void TurretShootsAtAVisibleEnemyUntilDestroyedThenItsBarGoes()
 		{
-			NetworkTank me = InMatch(1);
+			NetworkTank me = InMatch();
 			Vector3 at = new Vector3(-15f, 0f, -35f);
 			GameObject go = PhotonNetwork.Instantiate("Tech/DefenseTurret", at, Quaternion.identity, 0, new object[] { (byte)me.MyId() });
-			NetworkTank bot = Hold(Bots()[0], at + new Vector3(5f, 0f, 0f));
+			NetworkTank bot = Bot(at + new Vector3(5f, 0f, 0f));
 			Run(4.5f, me);
 			SuperWeaponMachineGun gun = go.GetComponent<SuperWeaponMachineGun>();
 			Assert.True(gun.shooting);
@@ -140,7 +122,7 @@ namespace Game.Tests
 		[Fact]
 		public void TurretTakesPercentDamageOnlyOnceDeployed()
 		{
-			NetworkTank me = InMatch(0);
+			NetworkTank me = InMatch();
 			GameObject go = PhotonNetwork.Instantiate("Tech/DefenseTurret", new Vector3(-15f, 0f, -35f), Quaternion.identity, 0, new object[] { (byte)me.MyId() });
 			PhotonView view = go.GetComponent<PhotonView>();
 			view.RPC("AddTurretDamage", PhotonTargets.All, (short)-50, (byte)200, (byte)WeaponType.cannon);
@@ -154,7 +136,7 @@ namespace Game.Tests
 		[Fact]
 		public void SquadHuntsThePlayer()
 		{
-			NetworkTank me = InMatch(0);
+			NetworkTank me = InMatch();
 			Run(20f, me, () => SquadController.Instance && Sent("SetNewTarget", SquadController.Instance).Length > 0);
 			SquadController squad = SquadController.Instance;
 			Assert.Equal(me.transform, squad.target);
@@ -167,7 +149,7 @@ namespace Game.Tests
 		[Fact]
 		public void SquadServedToANewcomerRespawnsOnceWhenItDies()
 		{
-			NetworkTank me = InMatch(0);
+			NetworkTank me = InMatch();
 			Run(20f, me, () => SquadController.Instance && Sent("SetNewTarget", SquadController.Instance).Length > 0);
 			SquadController squad = SquadController.Instance;
 			foreach (SquadUnitBase unit in squad.unit) unit.AddDamage(-1);
@@ -189,7 +171,7 @@ namespace Game.Tests
 		[Fact]
 		public void DebuffZoneSlowsTheVehiclesInIt()
 		{
-			NetworkTank me = InMatch(0);
+			NetworkTank me = InMatch();
 			DebuffZone zone = Object.FindObjectOfType<DebuffZone>();
 			Run(20f, me, () => Sent("DebuffActivate", zone).Length > 0);
 			me.transform.position = zone.transform.position;
@@ -200,7 +182,7 @@ namespace Game.Tests
 		[Fact]
 		public void VolcanoBombHitsTheVehicleItFallsOn()
 		{
-			NetworkTank me = InMatch(0);
+			NetworkTank me = InMatch();
 			VolcanoBombs volcano = Object.FindObjectOfType<VolcanoBombs>();
 			Run(30f, me, () => Sent("VolcanoExplode", volcano).Length > 0);
 			Transform bomb = volcano.transform.Find("Bomb0");
@@ -224,7 +206,7 @@ namespace Game.Tests
 		[Fact]
 		public void BrokenPropShowsItsStateAndTellsTheOthers()
 		{
-			NetworkTank me = InMatch(0);
+			NetworkTank me = InMatch();
 			DestructibleProp crate = Find<DestructibleProp>("Crate1");
 			me.transform.position = crate.transform.position - me.GetComponent<CannonWeapon>().turret.forward * 4f;
 			// The first shell breaks it to half, the next one through.
@@ -241,7 +223,7 @@ namespace Game.Tests
 		[Fact]
 		public void MasterSendsPropStatesToAJoiner()
 		{
-			InMatch(0);
+			InMatch();
 			Find<DestructibleProp>("Crate0").SetState(PropState.damaged, false, false);
 			PhotonPlayer joiner = PhotonNetwork.AddRemotePlayer("Joiner");
 			EngineHost.Step(2);
@@ -253,9 +235,9 @@ namespace Game.Tests
 		[Fact]
 		public void BarrelBlastHurtsVehiclesNearbyOnTheShootersCredit()
 		{
-			NetworkTank me = InMatch(1);
+			NetworkTank me = InMatch();
 			GameObject barrel = GamePool.Instance.barrels.First(b => b.name.StartsWith("ExplosiveBarrel"));
-			NetworkTank bot = Hold(Bots()[0], barrel.transform.position + new Vector3(2f, 0f, 0f));
+			NetworkTank bot = Bot(barrel.transform.position + new Vector3(2f, 0f, 0f));
 			barrel.GetPhotonView().RPC("Explode", PhotonTargets.All, (short)10, (byte)me.MyId(), false);
 			var hit = Sent("AddDamage", bot).Single(r => (byte)r.args[2] == (byte)WeaponType.explosiveBarrel);
 			Assert.Equal((byte)me.MyId(), hit.args[1]);
@@ -267,7 +249,7 @@ namespace Game.Tests
 		[Fact]
 		public void GasTruckTellsAClientWhereItIsOnItsPath()
 		{
-			InMatch(0);
+			InMatch();
 			PhotonPlayer client = PhotonNetwork.AddRemotePlayer("Client");
 			BarrelScript truck = Find<BarrelScript>("GasTruck");
 			truck.photonView.RPC("SendDataToMe", PhotonNetwork.masterClient, (byte)client.ID);
@@ -284,7 +266,7 @@ namespace Game.Tests
 		[Fact]
 		public void AfterAPauseThePatrolBoatIsWhereTheRoomTimePutsIt()
 		{
-			InMatch(0);
+			InMatch();
 			EngineHost.Run(10f);
 			Command("pause");
 			Command("wait", "5");
@@ -296,7 +278,7 @@ namespace Game.Tests
 		[Fact]
 		public void DroneGoesDownAtAnyHit()
 		{
-			NetworkTank me = InMatch(0);
+			NetworkTank me = InMatch();
 			GameObject go = PhotonNetwork.Instantiate("Tech/DroneMedic", me.transform.position, Quaternion.identity, 0, new object[] { (byte)me.MyId(), PhotonNetwork.time });
 			go.GetPhotonView().RPC("AddDroneDamage", PhotonTargets.All, (short)1, (byte)200);
 			Assert.True(go.GetComponent<DroneScript>().dead);

@@ -31,13 +31,12 @@ namespace Game.Tests
 		[Fact]
 		public void ADestroyedVehicleDropsACurrencyWhereItDied()
 		{
-			Load("match");
-			Assert.True(RunUntil(() => Player() != null, 5f));
+			NetworkTank me = InMatch();
 			NetworkManager.Instance.AddNpc();
 			EngineHost.Step();
 			NetworkTank bot = GamePool.Instance.npcs[GamePool.Instance.npcs.Count - 1].GetComponent<NetworkTank>();
 			Vector3 at = bot.transform.position;
-			Hit(bot, -100, Player().GetComponent<NetworkTank>().MyId());
+			Hit(bot, -100, me.MyId());
 			Assert.Contains(UnityEngine.Object.FindObjectsOfType<PickUpScript>(), p => p.type >= PickUpList.money && Mathf.Abs(p.transform.position.x - at.x) + Mathf.Abs(p.transform.position.z - at.z) < 0.01f);
 		}
 
@@ -59,14 +58,7 @@ namespace Game.Tests
 		{
 			Load("quickmatch");
 			MyProfile.Instance.firstMatch = false;
-			var properties = new ExitGames.Client.Photon.Hashtable
-			{
-				{ RoomProperties.map, "arctic" }, { RoomProperties.mode, (int)MatchType.domination }, { RoomProperties.skillLevel, 0 },
-				{ RoomProperties.strength, MyProfile.Instance.profile.GetStrongestVehicle() }, { RoomProperties.legion, "false" },
-				{ RoomProperties.type, (int)MapType.Event }, { RoomProperties.eventId, 2 }, { RoomProperties.npcNamesSeed, 7 }
-			};
-			PhotonNetwork.AddRoom("domination room", new RoomOptions { MaxPlayers = 8, PlayerTtl = 10000, CustomRoomProperties = properties,
-				CustomRoomPropertiesForLobby = properties.Keys.Cast<string>().ToArray() }, new TypedLobby("SqlLobby", LobbyType.SqlLobby), "Ann");
+			ListRoom("domination room", "arctic", MatchType.domination, MapType.Event, 2);
 			Assert.True(RunUntil(() => PhotonNetwork.room != null, 5f));
 			Assert.Equal("domination room", PhotonNetwork.room.Name);
 			Assert.Equal(MatchType.domination, NetworkManager.matchType);
@@ -129,8 +121,7 @@ namespace Game.Tests
 		[Fact]
 		public void PickedEmojiShowsOverThePlayersVehicleForEveryone()
 		{
-			Load("match");
-			Assert.True(RunUntil(() => Player() != null, 5f));
+			InMatch();
 			Command("press", "EmojiBar");
 			EngineHost.Run(0.5f);
 			Assert.True(Find<Button>("EmojiButton1").gameObject.activeSelf);
@@ -147,8 +138,7 @@ namespace Game.Tests
 		[Fact]
 		public void CannonShotFlashesAtTheMuzzleBriefly()
 		{
-			Load("match");
-			Assert.True(RunUntil(() => Player() != null, 5f));
+			InMatch();
 			EngineHost.Run(1f);
 			Input.Press("Fire3");
 			EngineHost.Step();
@@ -265,8 +255,7 @@ namespace Game.Tests
 		[Fact]
 		public void TouchSticksDriveAndAimAndLiftingTheAimStickFires()
 		{
-			Load("match");
-			Assert.True(RunUntil(() => Player() != null, 5f));
+			InMatch();
 			Vector3 start = Player().transform.position;
 			Command("touch", "0", "300", "300");
 			Command("move", "0", "300", "400");
@@ -319,8 +308,7 @@ namespace Game.Tests
 		[Fact]
 		public void SpreadBombFiresItsShellsEvenlyRoundTheVehicle()
 		{
-			Load("match");
-			Assert.True(RunUntil(() => Player() != null, 5f));
+			InMatch();
 			PickupsManager.SpreadBombExplode(1, Player());
 			int[] angles = UnityEngine.Object.FindObjectsOfType<BulletScript>().Where(b => b.type == WeaponType.spreadBomb)
 				.Select(b => Mathf.RoundToInt(b.transform.eulerAngles.y) % 360).OrderBy(a => a).ToArray();

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Example;
 using Xunit;
-using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace Game.Tests
 {
@@ -18,27 +17,6 @@ namespace Game.Tests
 			Load("match");
 			MyProfile.Instance.profile.battles = firstMatch ? 0 : 3;
 			EngineHost.Step(4);
-		}
-
-		static Hashtable ListedRoom(string map, int strength)
-		{
-			return new Hashtable
-			{
-				{ RoomProperties.map, map }, { RoomProperties.mode, (int)MatchType.freeForAll }, { RoomProperties.skillLevel, 0 },
-				{ RoomProperties.strength, strength }, { RoomProperties.legion, "false" }, { RoomProperties.TeamRed, "false" },
-				{ RoomProperties.TeamBlue, "false" }, { RoomProperties.type, (int)MapType.Normal }, { RoomProperties.eventId, -1 },
-				{ RoomProperties.npcNamesSeed, 7 }
-			};
-		}
-
-		static RoomOptions Options(Hashtable properties)
-		{
-			return new RoomOptions
-			{
-				MaxPlayers = 8, PlayerTtl = 10000, CustomRoomProperties = properties,
-				CustomRoomPropertiesForLobby = new[] { RoomProperties.map, RoomProperties.mode, RoomProperties.skillLevel, RoomProperties.legion,
-					RoomProperties.TeamRed, RoomProperties.TeamBlue, RoomProperties.type, RoomProperties.eventId, RoomProperties.strength }
-			};
 		}
 
 		[Fact]
@@ -61,10 +39,8 @@ namespace Game.Tests
 			NetworkManager.mapName = "desert";
 			Load("match");
 			MyProfile.Instance.firstMatch = false;
-			int strength = MyProfile.Instance.profile.GetStrongestVehicle();
-			var lobby = new TypedLobby("SqlLobby", LobbyType.SqlLobby);
-			PhotonNetwork.AddRoom("arctic room", Options(ListedRoom("arctic", strength)), lobby, "Ann");
-			PhotonNetwork.AddRoom("desert room", Options(ListedRoom("desert", strength)), lobby, "Bob");
+			ListRoom("arctic room", "arctic");
+			ListRoom("desert room", "desert");
 			EngineHost.Step(4);
 			Assert.Equal("desert room", PhotonNetwork.room.Name);
 			Assert.False(PhotonNetwork.isMasterClient);
@@ -213,10 +189,8 @@ namespace Game.Tests
 		{
 			Load("quickmatch");
 			MyProfile.Instance.profile.battles = 3;
-			int strength = MyProfile.Instance.profile.GetStrongestVehicle();
-			var lobby = new TypedLobby("SqlLobby", LobbyType.SqlLobby);
-			PhotonNetwork.AddRoom("arctic room", Options(ListedRoom("arctic", strength)), lobby, "Ann");
-			PhotonNetwork.AddRoom("desert room", Options(ListedRoom("desert", strength)), lobby, "Bob");
+			ListRoom("arctic room", "arctic");
+			ListRoom("desert room", "desert");
 			EngineHost.Run(1f);
 			Assert.Equal(NetworkManager.mapName + " room", PhotonNetwork.room.Name);
 			Assert.False(PhotonNetwork.isMasterClient);
@@ -300,7 +274,7 @@ namespace Game.Tests
 		{
 			StartMatch();
 			Command("pause");
-			Command("wait", (NetworkManager.timeOut + 1f).ToString(System.Globalization.CultureInfo.InvariantCulture));
+			Command("wait", (NetworkManager.timeOut + 1f).ToString());
 			Command("resume");
 			Assert.True(InHangar());
 			Assert.Equal(DisconectReason.pauseTimeout, NetworkSetup.Instance.disconnectReason);

@@ -21,17 +21,6 @@ namespace Game.Tests
 			return tank;
 		}
 
-		// A bot that stands still at a point.
-		static NetworkTank Bot(Vector3 at)
-		{
-			NetworkManager.Instance.AddNpc();
-			NPCVehicle npc = GamePool.Instance.npcs[GamePool.Instance.npcs.Count - 1];
-			npc.enabled = false;
-			npc.transform.position = at;
-			EngineHost.Step();
-			return npc.GetComponent<NetworkTank>();
-		}
-
 		static void UseTech(string button, int id, bool offensive = false)
 		{
 			if (offensive) MyProfile.Instance.profile.activeOffensive = id;

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -19,6 +20,7 @@ namespace Game.Tests
 		protected SceneTest()
 		{
 			EngineHost.Reset();
+			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			foreach (var s in statics)
 			{
 				if (!s.Key.IsInitOnly) s.Key.SetValue(null, Copy(s.Value));
@@ -90,6 +92,39 @@ namespace Game.Tests
 		protected static void Hit(NetworkTank tank, int damage, int shooter)
 		{
 			tank.photonView.RPC("AddDamage", PhotonTargets.All, (short)damage, (byte)shooter, (byte)WeaponType.cannon, (byte)0);
+		}
+
+		// Another player's room, listed in the SQL lobby with the properties that the game's rooms carry.
+		protected static void ListRoom(string name, string map, MatchType mode = MatchType.freeForAll, MapType type = MapType.Normal, int eventId = -1)
+		{
+			var properties = new ExitGames.Client.Photon.Hashtable
+			{
+				{ RoomProperties.map, map }, { RoomProperties.mode, (int)mode }, { RoomProperties.skillLevel, 0 },
+				{ RoomProperties.strength, MyProfile.Instance.profile.GetStrongestVehicle() }, { RoomProperties.legion, "false" },
+				{ RoomProperties.TeamRed, "false" }, { RoomProperties.TeamBlue, "false" }, { RoomProperties.type, (int)type },
+				{ RoomProperties.eventId, eventId }, { RoomProperties.npcNamesSeed, 7 }
+			};
+			PhotonNetwork.AddRoom(name, new RoomOptions { MaxPlayers = 8, PlayerTtl = 10000, CustomRoomProperties = properties,
+				CustomRoomPropertiesForLobby = properties.Keys.Cast<string>().ToArray() }, new TypedLobby("SqlLobby", LobbyType.SqlLobby), "Ann");
+		}
+
+		// The match from the start, run until the player's vehicle is in.
+		protected static NetworkTank InMatch()
+		{
+			Load("match");
+			Assert.True(RunUntil(() => Player() != null, 5f));
+			return Player().GetComponent<NetworkTank>();
+		}
+
+		// A bot that stands still at a point.
+		protected static NetworkTank Bot(Vector3 at)
+		{
+			NetworkManager.Instance.AddNpc();
+			NPCVehicle npc = GamePool.Instance.npcs[GamePool.Instance.npcs.Count - 1];
+			npc.enabled = false;
+			npc.transform.position = at;
+			EngineHost.Step();
+			return npc.GetComponent<NetworkTank>();
 		}
 
 		// The player's vehicle, once the camera follows it.
