@@ -6,6 +6,15 @@ namespace Game.Tests
 {
 	public class EffectsTests : SceneTest
 	{
+		// The tutorial's message panel, shown.
+		static GameObject ShownTutorialMessage()
+		{
+			Load("tutorial");
+			GameObject go = Object.FindObjectOfType<Canvas>().transform.Find("TutorialMsg").gameObject;
+			go.SetActive(true);
+			return go;
+		}
+
 		[Fact]
 		public void BuoyBobsWithinItsRange()
 		{
@@ -77,9 +86,7 @@ namespace Game.Tests
 		[Fact]
 		public void TutorialMessageShowsTextBesideItsIcon()
 		{
-			Load("tutorial");
-			Object.FindObjectOfType<Canvas>().transform.Find("TutorialMsg").gameObject.SetActive(true);
-			TutorialMsg msg = Find<TutorialMsg>("TutorialMsg");
+			TutorialMsg msg = ShownTutorialMessage().GetComponent<TutorialMsg>();
 			msg.ShowText("Collect the ticket", ticket: true);
 			Assert.Equal("tutorial_text", msg.GetComponent<Animator>().state);
 			Assert.Equal("Collect the ticket", Text("Left"));
@@ -89,9 +96,7 @@ namespace Game.Tests
 		[Fact]
 		public void ForcedHideWinsOverARunningFadeIn()
 		{
-			Load("tutorial");
-			GameObject go = Object.FindObjectOfType<Canvas>().transform.Find("TutorialMsg").gameObject;
-			go.SetActive(true);
+			GameObject go = ShownTutorialMessage();
 			FadeScript fade = go.GetComponent<FadeScript>();
 			fade.Fade(true);
 			fade.ShowForce(false);
@@ -102,9 +107,7 @@ namespace Game.Tests
 		[Fact]
 		public void FadeOutHidesThePanel()
 		{
-			Load("tutorial");
-			GameObject go = Object.FindObjectOfType<Canvas>().transform.Find("TutorialMsg").gameObject;
-			go.SetActive(true);
+			GameObject go = ShownTutorialMessage();
 			go.GetComponent<FadeScript>().Fade(false);
 			EngineHost.Run(0.5f);
 			Assert.False(go.activeSelf);

@@ -51,7 +51,8 @@ namespace Game.Tests
 			Click("PlayBtn");
 			Assert.NotNull(Object.FindObjectOfType<QuickMatchManager>());
 			EngineHost.Run(3f);
-			Assert.Contains(NetworkManager.mapName, new[] { "desert", "arctic" });
+			Assert.Contains(NetworkManager.mapName, AssetsDownloader.Instance.mapsData.Select(m => m.name));
+			Assert.Equal(NetworkManager.mapName, PhotonNetwork.room.CustomProperties[RoomProperties.map]);
 			Assert.NotNull(NetworkManager.Instance.currentVehicle);
 		}
 

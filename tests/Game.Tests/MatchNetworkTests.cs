@@ -175,16 +175,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void QuickMatchPicksAMapAndLoadsItsMatch()
-		{
-			Load("quickmatch");
-			EngineHost.Run(1f);
-			Assert.Contains(NetworkManager.mapName, AssetsDownloader.Instance.mapsData.Select(m => m.name));
-			Assert.NotNull(NetworkManager.Instance);
-			Assert.Equal(NetworkManager.mapName, PhotonNetwork.room.CustomProperties[RoomProperties.map]);
-		}
-
-		[Fact]
 		public void AReturningPlayersQuickMatchPlaysTheRoomItFound()
 		{
 			Load("quickmatch");
