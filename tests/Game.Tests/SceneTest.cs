@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -19,6 +20,7 @@ namespace Game.Tests
 		protected SceneTest()
 		{
 			EngineHost.Reset();
+			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			foreach (var s in statics)
 			{
 				if (!s.Key.IsInitOnly) s.Key.SetValue(null, Copy(s.Value));
@@ -61,6 +63,74 @@ namespace Game.Tests
 			foreach (T c in UnityEngine.Object.FindObjectsOfType<T>()) if (c.name == name) return c;
 			return null;
 		}
+
+		// A player's command, read by the start; one that can't be carried out throws.
+		protected static void Command(params string[] words) { Assert.True(Example.Program.Command(words)); }
+
+		protected static void Click(string button) { Command("click", button); }
+
+		protected static string Text(string name) { return Find<UnityEngine.UI.Text>(name).text; }
+
+		// Frames go by until done, for at most the given seconds.
+		protected static bool RunUntil(Func<bool> done, float seconds)
+		{
+			for (float t = 0f; t < seconds; t += EngineHost.frameDelta)
+			{
+				if (done()) return true;
+				EngineHost.Step();
+			}
+			return done();
+		}
+
+		// The RPCs of that name sent so far, on the object's view or on any.
+		protected static PhotonNetwork.SentRpc[] Sent(string method, Component on = null)
+		{
+			return PhotonNetwork.sentRpcs.Where(r => r.methodName == method && (on == null || r.view == on.GetComponent<PhotonView>())).ToArray();
+		}
+
+		// A hit as a cannon shell sends it: the damage (a percent of the full hp when negative) and the shooter.
+		protected static void Hit(NetworkTank tank, int damage, int shooter)
+		{
+			tank.photonView.RPC("AddDamage", PhotonTargets.All, (short)damage, (byte)shooter, (byte)WeaponType.cannon, (byte)0);
+		}
+
+		// Another player's room, listed in the SQL lobby with the properties that the game's rooms carry.
+		protected static void ListRoom(string name, string map, MatchType mode = MatchType.freeForAll, MapType type = MapType.Normal, int eventId = -1)
+		{
+			var properties = new ExitGames.Client.Photon.Hashtable
+			{
+				{ RoomProperties.map, map }, { RoomProperties.mode, (int)mode }, { RoomProperties.skillLevel, 0 },
+				{ RoomProperties.strength, MyProfile.Instance.profile.GetStrongestVehicle() }, { RoomProperties.legion, "false" },
+				{ RoomProperties.TeamRed, "false" }, { RoomProperties.TeamBlue, "false" }, { RoomProperties.type, (int)type },
+				{ RoomProperties.eventId, eventId }, { RoomProperties.npcNamesSeed, 7 }
+			};
+			PhotonNetwork.AddRoom(name, new RoomOptions { MaxPlayers = 8, PlayerTtl = 10000, CustomRoomProperties = properties,
+				CustomRoomPropertiesForLobby = properties.Keys.Cast<string>().ToArray() }, new TypedLobby("SqlLobby", LobbyType.SqlLobby), "Ann");
+		}
+
+		// The match from the start, run until the player's vehicle is in.
+		protected static NetworkTank InMatch()
+		{
+			Load("match");
+			Assert.True(RunUntil(() => Player() != null, 5f));
+			return Player().GetComponent<NetworkTank>();
+		}
+
+		// A bot that stands still at a point.
+		protected static NetworkTank Bot(Vector3 at)
+		{
+			NetworkManager.Instance.AddNpc();
+			NPCVehicle npc = GamePool.Instance.npcs[GamePool.Instance.npcs.Count - 1];
+			npc.enabled = false;
+			npc.transform.position = at;
+			EngineHost.Step();
+			return npc.GetComponent<NetworkTank>();
+		}
+
+		// The player's vehicle, once the camera follows it.
+		protected static TankController Player() { return CameraSmoothFollow.Instance ? CameraSmoothFollow.Instance.tankController : null; }
+
+		protected static bool InHangar() { return Find<ShineAnimation>("StoreShine") != null; }
 
 		public virtual void Dispose() { Assert.Empty(EngineHost.exceptions); }
 	}
