@@ -213,6 +213,7 @@ public class MyProfile : MonoBehaviour
 		}
 		Instance = this;
 		DontDestroyOnLoad(gameObject);
+		NetworkManager.OnEnterMatch += OnEnterMatch;
 
 		TitleData.Load();
 		Call("getPlayerInfo", null, json =>
@@ -313,6 +314,7 @@ public class MyProfile : MonoBehaviour
 	/// </summary>
 	public void MatchOverCall()
 	{
+		matchPlayed = true;
 		Call("matchOver", new Dictionary<string, string> { { "data", JsonUtility.ToJson(inGameData) } }, json =>
 		{
 			Profile p = JsonUtility.FromJson<Profile>(json);
@@ -325,6 +327,13 @@ public class MyProfile : MonoBehaviour
 			profile.battles = p.battles;
 			GetHonorFromJSON(JsonUtility.FromJson<Record>(json).honorResponse);
 		});
+	}
+
+	// The tutorial has no tasks.
+	void OnEnterMatch()
+	{
+		if (!NetworkManager.tutorial)
+			EnterMatch(InGameTask.Instance.Set);
 	}
 
 	/// <summary>

@@ -450,9 +450,6 @@ public class NetworkManager : MonoBehaviour
             if (OnEnterMatch != null)
                 OnEnterMatch();
 
-            if (!tutorial)
-                MyProfile.Instance.EnterMatch(InGameTask.Instance.Set);
-
             // Every client seeds NPC names from the room's stored seed so all of them generate the
             // same names. The tutorial has no such room property and uses a fixed seed instead.
             GamePool.GenerateNpcNames(tutorial ? 666 : int.Parse(PhotonNetwork.room.CustomProperties[RoomProperties.npcNamesSeed].ToString()));

@@ -841,7 +841,6 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 		CalculateRewards ();
 
 		ResultScreen.data = MyProfile.Instance.inGameData.Clone ();
-		MyProfile.Instance.firstMatch = false;
 
 		try {
 			MyProfile.Instance.MatchOverCall ();

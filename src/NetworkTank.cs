@@ -165,6 +165,8 @@ public class NetworkTank : Photon.MonoBehaviour {
 		dead = true;
 		ReleaseLifeBar();
 		tankController.Dead();
+		if(PhotonNetwork.isMasterClient && !NetworkManager.matchOver)
+			PickupsManager.Instance.AddPickup(PickupsManager.CurrencyDrop, transform.position);
 	}
 
 	/// <summary>

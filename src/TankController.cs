@@ -2,6 +2,10 @@ using UnityEngine;
 using System.Collections;
 using CodeStage.AntiCheat.ObscuredTypes;
 
+public enum TerrainType { normal, sand, snow, water };
+public enum VehicleType { ground, water, sky };
+public enum Tech { none, nuke, godzilla, shield, medkit, defenseTurret, emp, abaddon, ignis, mine, droneMedic, droneSuicide };
+
 public class TankController : Photon.MonoBehaviour {
 
 	[Header("Tank Controller")]
@@ -398,9 +402,6 @@ public class TankController : Photon.MonoBehaviour {
 			c[i].enabled = false;
 
 		StartCoroutine(WaitAndDisable());
-
-		if(PhotonNetwork.isMasterClient && !NetworkManager.matchOver)
-			PickupsManager.Instance.AddPickup(PickupsManager.CurrencyDrop, transform.position);
 
 		if(!NetworkManager.matchOver)
             if(!npc)

@@ -1,2 +1,3 @@
-// The namespace that the hangar screens import; the game declares nothing in it.
+// Stand-in for an imported asset's WorldWarTwo namespace (not the asset): the hangar screens import
+// it and take nothing from it.
 namespace WorldWarTwo {}

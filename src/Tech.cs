@@ -1,1 +1,0 @@
-public enum Tech { none, nuke, godzilla, shield, medkit, defenseTurret, emp, abaddon, ignis, mine, droneMedic, droneSuicide };

@@ -1,1 +1,0 @@
-public enum TerrainType { normal, sand, snow, water };

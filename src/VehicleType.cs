@@ -1,1 +1,0 @@
-public enum VehicleType { ground, water, sky };
