@@ -1,2 +1,0 @@
-// The namespace that the hangar screens import; the game declares nothing in it.
-namespace WorldWarTwo {}
