@@ -56,7 +56,14 @@ namespace Game.Tests
 			return value;
 		}
 
-		protected static void Load(string scene) { Example.Scenes.Start(scene); }
+		// The pickup spawn points draw their types from an unseeded System.Random: seeded here, as the
+		// engine's Random is, so that a test's match plays the same at each run.
+		protected static void Load(string scene)
+		{
+			Example.Scenes.Start(scene);
+			foreach (PickupSpawnPoint point in UnityEngine.Object.FindObjectsOfType<PickupSpawnPoint>())
+				typeof(PickupSpawnPoint).GetField("rand", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(point, new System.Random(0));
+		}
 
 		protected static T Find<T>(string name) where T : Component
 		{
