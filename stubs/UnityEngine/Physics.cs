@@ -1,9 +1,9 @@
 // Stand-in for UnityEngine's physics (not Unity, no simulation of forces): a Rigidbody moves by
 // its velocity each fixed step, and a dynamic one that has come into a solid collider, however it
-// moved, is put back out at the nearest face that its constraints let it reach; ray and line casts test the active colliders' world
-// bounds under the layer mask; where two colliders' bounds begin or end to overlap, one has a
-// Rigidbody and the layer collision matrix lets them touch, OnTriggerEnter/Stay/Exit or
-// OnCollisionEnter is sent, as Unity sends them.
+// moved, is put back out at the nearest face that its constraints let it reach; ray and line
+// casts test the active colliders' world bounds under the layer mask; where two colliders' bounds
+// begin or end to overlap, one has a Rigidbody and the layer collision matrix lets them touch,
+// OnTriggerEnter/Stay/Exit or OnCollisionEnter is sent, as Unity sends them.
 using System;
 using System.Collections.Generic;
 
