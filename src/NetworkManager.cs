@@ -94,6 +94,7 @@ public class NetworkManager : MonoBehaviour
         matchOver       = false;
         Instance        = this;
         kicked          = false;
+        joined          = false;
         roomTime        = GetComponent<InRoomTime>();
         SetupAnalytics();
     }

@@ -245,8 +245,9 @@ public static class PhotonNetwork
 				return;
 			}
 			Purge();
-			// FillRoom: the oldest room that fits.
+			// FillRoom: the oldest room that fits; an empty room is kept for a rejoin only.
 			Room found = rooms.FirstOrDefault(r => r.IsOpen && r.IsVisible && (r.MaxPlayers == 0 || r.PlayerCount < r.MaxPlayers)
+				&& r.players.Exists(p => !p.IsInactive)
 				&& TypedLobby.Same(r.lobby, typedLobby) && (expectedMaxPlayers == 0 || r.MaxPlayers == expectedMaxPlayers)
 				&& (expectedCustomRoomProperties == null || expectedCustomRoomProperties.All(p => Equals(r.CustomProperties[p.Key], p.Value)))
 				&& sql(r));

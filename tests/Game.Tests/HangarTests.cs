@@ -56,6 +56,21 @@ namespace Game.Tests
 			Assert.NotNull(NetworkManager.Instance.currentVehicle);
 		}
 
+		// The room just left stays open for a rejoin only: Play at once starts a new match with the player's vehicle.
+		[Fact]
+		public void PlayAgainAfterLeavingAMatchStartsASecondOne()
+		{
+			Click("PlayBtn");
+			EngineHost.Run(3f);
+			string left = PhotonNetwork.room.Name;
+			Click("HomeButton");
+			Click("LeaveYes");
+			Click("PlayBtn");
+			Assert.True(RunUntil(() => NetworkManager.Instance && NetworkManager.Instance.currentVehicle != null, 10f));
+			Assert.NotEqual(left, PhotonNetwork.room.Name);
+			Assert.NotNull(NetworkRoomManager.Instance);
+		}
+
 		[Fact]
 		public void LeagueLeaderboardListsTheDivisionAndMarksThePlayer()
 		{
