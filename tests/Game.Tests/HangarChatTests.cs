@@ -77,31 +77,35 @@ namespace Game.Tests
 			Assert.Equal("Ann: hi there", Text("LobbyGlobal"));
 		}
 
+		// The record's two join requests, answered through the game's server: the next load of the chat
+		// shows the accepted member's arrival and neither request.
 		[Fact]
-		public void AnAcceptedJoinRequestLeavesTheChatAndTheMemberJoins()
+		public void AnsweredJoinRequestsLeaveTheChatAndTheAcceptedMemberJoins()
 		{
 			OtherPlayer ann = LegionTab();
-			PlayFabClientAPI.RegisterCloudScript("acceptJoinRequest", p => new { success = true });
-			ann.Publish(profile.legionId, new ChatFormat { type = (int)ChatType.joinRequest, username = "Ann", id = "ann" });
-			EngineHost.Step();
-			Assert.Equal("Ann asks to join the legion.", Text("JoinRequestText"));
-
+			Assert.Equal("Max asks to join the legion.", Text("JoinRequestText"));
 			Click("AcceptJoin");
 			EngineHost.Step(3);
+			Assert.Equal("Lena asks to join the legion.", Text("JoinRequestText"));
+			Click("CancelJoin");
+			EngineHost.Step(3);
 			Assert.Null(Find<Text>("JoinRequestText"));
-			Assert.Equal("Ann joined the legion.", Text("MemberMovementText"));
+			Assert.Equal("Max joined the legion.", Text("MemberMovementText"));
 			ann.client.Service();
-			Assert.Contains(ann.received, c => c.type == (int)ChatType.delete && c.typeToDelete == (int)ChatType.joinRequest && c.id == "ann");
+			Assert.Contains(ann.received, c => c.type == (int)ChatType.delete && c.typeToDelete == (int)ChatType.joinRequest && c.id == "9D3C6F21");
+
+			UnityEngine.SceneManagement.SceneManager.LoadScene("hangar");
+			EngineHost.Step(3);
+			LegionTab();
+			Assert.Null(Find<Text>("JoinRequestText"));
+			Assert.Equal("Max joined the legion.", Text("MemberMovementText"));
 		}
 
+		// Ann's stored request for an upgrade of hers takes one help from the player.
 		[Fact]
 		public void HelpIsCountedAndSentOnce()
 		{
 			OtherPlayer ann = LegionTab();
-			int sent = 0;
-			PlayFabClientAPI.RegisterCloudScript("sendHelp", p => { sent++; return new { success = true }; });
-			ann.Publish(profile.legionId, new ChatFormat { type = (int)ChatType.helpRequest, username = "Ann", id = "ann", vehicleId = 1, upgrade = "hull", time = Now + 3600000 });
-			EngineHost.Step();
 			Assert.Equal("0 / 4", Text("HelpCount"));
 
 			Click("SendHelp");
@@ -109,7 +113,9 @@ namespace Game.Tests
 			Assert.Equal("1 / 4", Text("HelpCount"));
 			Assert.Equal("You helped Ann.", Text("HelpRequestText"));
 			UnityEngine.Object.FindObjectOfType<UIHelpRequest>().OnClick();
-			Assert.Equal(1, sent);
+			EngineHost.Step(3);
+			ann.client.Service();
+			Assert.Single(ann.received, c => c.type == (int)ChatType.editHelpRequest && c.id == "8C1D55E0" && c.upgrade == "hull");
 		}
 
 		[Fact]

@@ -191,7 +191,7 @@ namespace Game.Tests
 			Assert.Equal("lightCannon", Find<Image>("PrimaryWeapon").sprite.name);
 			Click("SwitchLeft");
 			Click("SwitchLeft");
-			Assert.Equal("HELICOPTER", Text("VehicleName"));
+			Assert.Equal("HOVERCRAFT", Text("VehicleName"));
 		}
 
 		[Fact]

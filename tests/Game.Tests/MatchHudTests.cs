@@ -68,6 +68,7 @@ namespace Game.Tests
 		public void AWonMedkitIsTitledAndPlacedAsAMedkit()
 		{
 			Load("match");
+			EmptyTechSlots();
 			PlayFabClientAPI.RegisterCloudScript("enterMatch", p => Tasks.Replace("t5", "t4"));
 			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => Turret.Replace("t5", "t4"));
 			PlayFabClientAPI.RegisterCloudScript("equipItem", p => null);
@@ -97,6 +98,7 @@ namespace Game.Tests
 		{
 			var equipped = new List<string>();
 			Load("match");
+			EmptyTechSlots();
 			PlayFabClientAPI.RegisterCloudScript("enterMatch", p => Tasks);
 			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => Turret);
 			PlayFabClientAPI.RegisterCloudScript("equipItem", p => { equipped.Add(((Dictionary<string, string>)p)["id"]); return null; });
@@ -314,6 +316,12 @@ namespace Game.Tests
 				.Select(b => Mathf.RoundToInt(b.transform.eulerAngles.y) % 360).OrderBy(a => a).ToArray();
 			int shells = (int)PickUps.pickups[PickUpList.spreadBomb].time;
 			Assert.Equal(Enumerable.Range(0, shells).Select(i => 360 / shells * i).ToArray(), angles);
+		}
+
+		// A won tech takes a slot only when its category's is empty.
+		static void EmptyTechSlots()
+		{
+			MyProfile.Instance.profile.activeOffensive = MyProfile.Instance.profile.activeDefensive = -1;
 		}
 
 		static string[] TaskRows()
