@@ -199,7 +199,8 @@ namespace Example
 			deliver.onClick.AddListener(armory.OnDeliverUpgrade);
 			Label("DeliverLabel", deliver.transform, "DELIVER");
 			GameObject maxLevel = Label("MaxLevel", b, "MAX").gameObject;
-			Button requestHelp = Button("RequestHelp", b), helpInfo = Button("RequestHelpInfo", b);
+			// The help buttons go with the Accelerate button: UIArmory sets them only while an upgrade runs.
+			Button requestHelp = Button("RequestHelp", accelerate.transform), helpInfo = Button("RequestHelpInfo", accelerate.transform);
 			requestHelp.onClick.AddListener(buttons.OnRequestHelp);
 			helpInfo.onClick.AddListener(buttons.OnHelpInfo);
 			buttons.Set("buttons", new[] { buy.gameObject, accelerate.gameObject, deliver.gameObject, maxLevel })

@@ -18,8 +18,9 @@ public class GameOverScript : MonoBehaviour {
         Instance = this;
     }
 
-    public void Show() {
-        killerName.text = NetworkRoomManager.GetPlayer(KillMessage.lastKiller).name;
+    // The environment (a squad's drones, the volcano) is named by its weapon, as the match feed names it.
+    public void Show(byte weapon) {
+        killerName.text = KillMessage.lastKiller == Const.EnviromentPhotonId ? GamePool.SuperWeaponName((WeaponType)weapon) : NetworkRoomManager.GetPlayer(KillMessage.lastKiller).name;
         result.text = NetworkRoomManager.Instance ? NetworkRoomManager.Instance.GetGameOverResult(KillMessage.lastKiller) : string.Empty;
         gameOverScreen.SetActive(true);
     }

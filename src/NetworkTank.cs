@@ -136,7 +136,7 @@ public class NetworkTank : Photon.MonoBehaviour {
 					if(GamePool.Instance.networkTank[i].MyId() == shooter && GamePool.Instance.networkTank[i] != this)
 						CameraSmoothFollow.Instance.killer = GamePool.Instance.networkTank[i].transform;
 				if(GameOverScript.Instance)
-					GameOverScript.Instance.Show();
+					GameOverScript.Instance.Show(weapon);
 			}
 			Dead();
 		}

@@ -36,7 +36,7 @@ public class UIArmoryButtons : MonoBehaviour
 
     public void SetUpgradeName(UpgradeType type, int lvl, int vip)
     {
-        upgradeName.text = type.ToString();
+        upgradeName.text = I2.Loc.LocalizationManager.GetTermTranslation("Upgrade/" + type);
     }
 
     public void ShowButton(ArmoryButtonType type)

@@ -172,17 +172,26 @@ namespace Game.Tests
 			Assert.Equal("2", Text("UpgradeLevel"));
 		}
 
+		// The help buttons show only while an upgrade runs; the upgrade is named in the chosen language.
 		[Fact]
-		public void TheArmorysHelpInfoTellsWhatAHelpTakesOff()
+		public void TheArmorysHelpButtonsShowOnlyWhileAnUpgradeRuns()
 		{
 			LegionTab();
 			profile.tutorialStep = TutorialStep.buyDeliver;
 			Click("ArmoryBtn");
+			Assert.Throws<System.ArgumentException>(() => Click("RequestHelp"));
 			Click("BuyUpgrade");
 			Click("RequestHelp");
 			EngineHost.Step(3);
 			Click("RequestHelpInfo");
 			Assert.Equal("Each help from a legion member takes 60 seconds off the upgrade time.", Text("DynamicTextPopupText"));
+			Click("AccelerateUpgrade");
+			Assert.Throws<System.ArgumentException>(() => Click("RequestHelpInfo"));
+			Click("CloseArmory");
+			Click("LanguageBtn");
+			Click("LanguageSpanish");
+			Click("ArmoryBtn");
+			Assert.Equal("Potencia de fuego", Text("UpgradeName"));
 		}
 
 		// Back in a legion, the chat joins its channel and loads its stored chat.

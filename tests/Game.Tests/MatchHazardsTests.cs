@@ -203,6 +203,20 @@ namespace Game.Tests
 			}
 		}
 
+		// A pickup's blast (112) and the volcano's bombs (120) are named in the feed; a kill by the
+		// environment names its weapon on the death screen, as the feed does.
+		[Fact]
+		public void PickupBlastAndEnvironmentKillsAreNamedInTheFeedAndOnTheDeathScreen()
+		{
+			NetworkTank me = InMatch();
+			NetworkTank bot = Bot(me.transform.position + new Vector3(30f, 0f, 0f));
+			bot.photonView.RPC("AddDamage", PhotonTargets.All, (short)-100, (byte)me.MyId(), (byte)112, (byte)0);
+			Assert.Equal(NetworkRoomManager.matchInfo[me.MyId()].name + " [Mega Explosion] " + NetworkRoomManager.matchInfo[bot.MyId()].name, Text("FeedLine0"));
+			me.photonView.RPC("AddDamage", PhotonTargets.All, (short)-100, Const.EnviromentPhotonId, (byte)120, (byte)0);
+			Assert.Equal("Environment [Environment] " + NetworkRoomManager.matchInfo[me.MyId()].name, Text("FeedLine0"));
+			Assert.Equal("Environment", Text("GameOverKiller"));
+		}
+
 		[Fact]
 		public void BrokenPropShowsItsStateAndTellsTheOthers()
 		{
