@@ -247,7 +247,7 @@ public static class PhotonNetwork
 			Purge();
 			// FillRoom: the oldest room that fits; an empty room is kept for a rejoin only.
 			Room found = rooms.FirstOrDefault(r => r.IsOpen && r.IsVisible && (r.MaxPlayers == 0 || r.PlayerCount < r.MaxPlayers)
-				&& r.players.Exists(p => !p.IsInactive)
+				&& r.PlayerCount > 0
 				&& TypedLobby.Same(r.lobby, typedLobby) && (expectedMaxPlayers == 0 || r.MaxPlayers == expectedMaxPlayers)
 				&& (expectedCustomRoomProperties == null || expectedCustomRoomProperties.All(p => Equals(r.CustomProperties[p.Key], p.Value)))
 				&& sql(r));
@@ -342,7 +342,7 @@ public static class PhotonNetwork
 	static void Enter(Room r, bool created, int id)
 	{
 		r.lastActorNr = Math.Max(r.lastActorNr, id);
-		if (!r.players.Exists(p => p.ID == r.masterClientId && !p.IsInactive)) r.masterClientId = id;
+		if (!r.players.Exists(p => p.ID == r.masterClientId)) r.masterClientId = id;
 		player.ID = id;
 		r.players.Add(player);
 		r.rejoinId = 0;
@@ -389,17 +389,17 @@ public static class PhotonNetwork
 	{
 		if (r.masterClientId == id)
 		{
-			PhotonPlayer next = r.players.Where(p => !p.IsInactive).OrderBy(p => p.ID).FirstOrDefault();
+			PhotonPlayer next = r.players.OrderBy(p => p.ID).FirstOrDefault();
 			r.masterClientId = next == null ? 0 : next.ID;
 		}
-		if (!r.players.Exists(p => !p.IsInactive)) r.emptySince = Time.realtimeSinceStartup;
+		if (r.PlayerCount == 0) r.emptySince = Time.realtimeSinceStartup;
 	}
 
-	// Rooms close once their last active player has been gone for EmptyRoomTtl.
+	// Rooms close once their last player has been gone for EmptyRoomTtl.
 	static void Purge()
 	{
 		float now = Time.realtimeSinceStartup;
-		rooms.RemoveAll(r => r.emptySince >= 0f && !r.players.Exists(p => !p.IsInactive) && now >= r.emptySince + r.emptyRoomTtl / 1000f);
+		rooms.RemoveAll(r => r.emptySince >= 0f && r.PlayerCount == 0 && now >= r.emptySince + r.emptyRoomTtl / 1000f);
 	}
 
 	// A server answer: runs next frame unless the connection it belongs to has ended.
@@ -588,7 +588,7 @@ public static class PhotonNetwork
 	{
 		if (room == null) { ticking = false; return; }
 		EngineHost.Post(SerializeViews);
-		if (isOfflineMode || !room.players.Exists(p => p != player && !p.IsInactive) || Time.realtimeSinceStartup < serializeDue) return;
+		if (isOfflineMode || !room.players.Exists(p => p != player) || Time.realtimeSinceStartup < serializeDue) return;
 		serializeDue = Time.realtimeSinceStartup + 0.1f;
 		foreach (PhotonView view in views.Values.ToArray())
 		{

@@ -100,7 +100,8 @@ public class PhotonPlayer
 	public int ID { get; internal set; }
 	public string NickName { get; set; }
 	public Hashtable CustomProperties { get; private set; }
-	public bool IsInactive { get; internal set; }
+	// A player who leaves is taken out of the room (the local one may rejoin by name): none stays inactive.
+	public bool IsInactive { get { return false; } }
 
 	internal PhotonPlayer(int id)
 	{
