@@ -89,6 +89,7 @@ public class CannonWeapon : WeaponBase
 			// runs it.
 			Invoke ("CanFireAgain", weapon.wait * weaponsController.bulletDelayMod);
 		}
+		canShoot = false;
 		while (burstCount > 0) {
 			burstCount--;
 			GameObject tempBullet = type == WeaponType.cannon ? ObjectPooler.bullets.GetPooledObject () : ObjectPooler.lightBullets.GetPooledObject ();
@@ -138,7 +139,6 @@ public class CannonWeapon : WeaponBase
 			for (int i = 0; i < colls.Length; i++) {
 				Physics.IgnoreCollision (bs.collide, colls [i]);
 			}
-			canShoot = false;
 			SoundManager.Instance.Play3D (weapon.sound, transform.position);
 			if (muzzleFire) {
 				MuzzleFireManager.Instance.Shoot (type, weaponsController.PowerUpState (), tankController.weaponLevel, muzzleFire);

@@ -74,8 +74,10 @@ public class DestructiblePropManager : Photon.MonoBehaviour {
 		for (int i = 0; i < states.Length && i < syncedProps.Length; i++) {
 			// 254 means the sender had no prop in this slot, so the local one is removed to match.
 			if (states[i] == 254) {
-				Destroy (syncedProps [i]);
-			} else {
+				if (syncedProps [i]) {
+					Destroy (syncedProps [i].gameObject);
+				}
+			} else if (syncedProps [i]) {
 				syncedProps [i].SetState ((PropState)states [i], runParticle: true, runAnim: false);
 			}
 		}

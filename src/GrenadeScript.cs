@@ -213,7 +213,9 @@ public class GrenadeScript : MonoBehaviour
 		if (trail) {
 			trail.SetActive (false);
 		}
-        GetComponent<Collider>().enabled = true;
+        if (GetComponent<Collider>()) {
+            GetComponent<Collider>().enabled = true;
+        }
         enabled = true;
         gameObject.SetActive (false);
 	}
@@ -326,7 +328,9 @@ public class GrenadeScript : MonoBehaviour
 		enabled = false;
 		body.SetActive (false);
 		trail.SetActive (false);
-        GetComponent<Collider>().enabled = false;
+        if (GetComponent<Collider>()) {
+            GetComponent<Collider>().enabled = false;
+        }
         explosion.SetActive (true);
 		Invoke ("Disable", 3);
 	}

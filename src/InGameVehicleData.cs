@@ -27,7 +27,7 @@ public class InGameVehicleData : MonoBehaviour
 
     void Awake()
     {
-        AudioSource a = GetComponentInChildren<AudioSource>();
+        AudioSource a = System.Array.Find(GetComponentsInChildren<AudioSource>(), s => s.gameObject != gameObject);
         if(a)
         {
             // Removes the first child AudioSource found in the model.

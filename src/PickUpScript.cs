@@ -129,6 +129,9 @@ public class PickUpScript : MonoBehaviour {
 		for(int i = 0; i < transform.childCount; i++) {
 			transform.GetChild(i).gameObject.SetActive(false);
 		}
+		for(int i = 0; i < effects.childCount; i++) {
+			effects.GetChild(i).gameObject.SetActive(false);
+		}
 	}
 
 	private IEnumerator DestroyPickup() {

@@ -152,6 +152,7 @@ public class ShieldWeapon : WeaponBase {
 		if (networkTank.IsMineAndNotNpc)
 			tankController.enabled = false;
 
+		ShowShield(true);
 		shield.DashEffect(true);
 
 		angle = direction;

@@ -18,7 +18,7 @@ public class TrailEmitter : MonoBehaviour
 	private float maxDist = 9f;
 	private Vector3 lastPos, lastEmitPos;
 	private Transform _transform;
-	private float delt, deltaByTime = 0.1f;
+	private float delt = 0.1f, deltaByTime = 0.1f;
 	private float initialRotation;
 	private ParticleSystem.MainModule mainMod;
 	private ParticleSystem.MinMaxCurve minMax;
@@ -79,10 +79,14 @@ public class TrailEmitter : MonoBehaviour
 			Vector3 pos = _transform.position;
 			float frameDist = (lastPos-pos).magnitude;
 			
-			// Moves of maxDist or more in one frame add no distance, though lastPos still follows.
+			// Moves of maxDist or more in one frame add no distance, and particles start again there.
 			if( frameDist < maxDist )
 			{
 				dist += frameDist;
+			}
+			else
+			{
+				lastEmitPos = pos;
 			}
 
 			lastPos = pos;

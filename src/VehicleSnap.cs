@@ -26,7 +26,7 @@ public class VehicleSnap : MonoBehaviour
 	private float noiseImpact;
 	private float noiseImpactTimer;
 	private bool changinNoise;
-	private float[] impactPerPoint = new float[3];
+	private float[] impactPerPoint;
 	private float rayCastTimer;
 	private bool onRampl;
 	
@@ -43,6 +43,7 @@ public class VehicleSnap : MonoBehaviour
 		networkTank = GetComponent<NetworkTank>();
 		
 		originPosition = new Vector3[arrayLength];
+		impactPerPoint = new float[arrayLength];
 		for(int i = 0; i < arrayLength; i++)
 		{
 			originPosition[i] = snapPoint[i].localPosition;
@@ -236,7 +237,7 @@ public class VehicleSnap : MonoBehaviour
 	
 	/// <summary>
 	/// Each point dips by its horizontal distance from the hit. At distance 2 with force 1 that is
-	/// 0.3. impactPerPoint has three entries.
+	/// 0.3.
 	/// </summary>
 	public void AddImpactNoise( Vector3 dir, WeaponType type )
 	{

@@ -48,6 +48,7 @@ namespace UnityEngine
 	{
 		public bool isPlaying { get; private set; }
 		public int emitted { get; private set; }
+		public Vector3 lastEmitPosition { get; private set; }
 		readonly EmissionModule m_Emission = new EmissionModule();
 		MainModule m_Main = new MainModule();
 
@@ -57,7 +58,7 @@ namespace UnityEngine
 		public void Play() { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
 		public void Emit(int count) { emitted += count; }
-		public void Emit(EmitParams emitParams, int count) { emitted += count; }
+		public void Emit(EmitParams emitParams, int count) { emitted += count; lastEmitPosition = emitParams.position; }
 
 		public class EmissionModule
 		{

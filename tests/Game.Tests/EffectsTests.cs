@@ -49,6 +49,16 @@ namespace Game.Tests
 			wake.transform.position += Vector3.forward * 2f;
 			EngineHost.Step();
 			Assert.Equal(8, wake.GetComponent<ParticleSystem>().emitted);
+			// A jump leaves no particles across the gap.
+			wake.transform.position += Vector3.forward * 20f;
+			EngineHost.Step();
+			wake.transform.position += Vector3.forward;
+			EngineHost.Step();
+			Assert.True(Vector3.Distance(wake.transform.position, wake.GetComponent<ParticleSystem>().lastEmitPosition) < 1f);
+			// A trail left at its default rate emits nothing while it stands still.
+			ParticleSystem still = new GameObject("Trail", typeof(ParticleSystem), typeof(TrailEmitter)).GetComponent<ParticleSystem>();
+			EngineHost.Step(3);
+			Assert.Equal(0, still.emitted);
 		}
 
 		[Fact]

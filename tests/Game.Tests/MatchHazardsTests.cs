@@ -90,6 +90,11 @@ namespace Game.Tests
 			EngineHost.Step();
 			Assert.Equal(new object[] { (byte)0, (byte)bot.MyId() }, Sent("DroneAction", go.transform).Single().args);
 			RunUntil(() => Sent("DroneAction", go.transform).Length != 1, 3f);
+			Vector3 at = bot.transform.position;
+			bot.transform.position += Vector3.right * 10f;
+			EngineHost.Step(2);
+			bot.transform.position = at;
+			EngineHost.Step(2);
 			var blast = Sent("AddDamage", bot).Single(r => (byte)r.args[2] == (byte)WeaponType.droneSuicide);
 			Assert.Equal((byte)me.MyId(), blast.args[1]);
 			Assert.Equal((short)-Catalog.Instance.GetTech((int)Tech.droneSuicide).attack, blast.args[0]);
@@ -244,6 +249,11 @@ namespace Game.Tests
 			var sent = Sent("ReceiveAll", Object.FindObjectOfType<DestructiblePropManager>()).Single();
 			Assert.Equal(joiner, sent.player);
 			Assert.Equal(new byte[] { (byte)PropState.damaged, (byte)PropState.intact }, sent.args[0]);
+			// A joiner takes them: a slot that the master has empty goes.
+			sent.view.RPC("ReceiveAll", PhotonTargets.All, new byte[] { 254, (byte)PropState.damaged });
+			EngineHost.Step();
+			Assert.Null(GameObject.Find("Crate0"));
+			Assert.Equal(PropState.damaged, Find<DestructibleProp>("Crate1").currentState);
 		}
 
 		[Fact]

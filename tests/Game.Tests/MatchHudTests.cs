@@ -29,6 +29,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AReusedPickupShowsOnlyItsNewTypesEffect()
+		{
+			InMatch();
+			PhotonView view = PickupsManager.Instance.photonView;
+			view.RPC("AddPickupInternal", PhotonTargets.All, (short)900, (byte)PickUpList.damageMulti, Vector2.zero, 0f);
+			view.RPC("RemovePickupInternal", PhotonTargets.All, (short)900);
+			view.RPC("AddPickupInternal", PhotonTargets.All, (short)900, (byte)PickUpList.shieldMulti, Vector2.zero, 0f);
+			PickUpScript pickup = UnityEngine.Object.FindObjectsOfType<PickUpScript>().Single(p => p.id == 900);
+			Assert.Equal(new[] { "PowerUpEffect_shieldMulti" }, pickup.GetComponentsInChildren<ParticleSystem>().Select(e => e.name));
+		}
+
+		[Fact]
 		public void ADestroyedVehicleDropsACurrencyWhereItDied()
 		{
 			NetworkTank me = InMatch();

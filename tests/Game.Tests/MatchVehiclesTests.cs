@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using UnityEngine;
+using Example;
 using Xunit;
 
 namespace Game.Tests
@@ -52,6 +54,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ABotsModelKeepsItsOwnSoundAtHalfVolume()
+		{
+			NetworkTank tank = StartMatch(1, () =>
+			{
+				foreach (string model in new[] { "tank", "boat", "heli", "hover" }) Resources.Load<GameObject>("Vehicles/" + model).AddComponent<AudioSource>();
+			});
+			NetworkTank bot = Bot(tank.transform.position + Vector3.forward * 20f);
+			EngineHost.Step(3);
+			Assert.Equal(0.5f, bot.GetComponentsInChildren<InGameVehicleData>().Single(d => !d.isPlaceHolder).GetComponent<AudioSource>().volume);
+		}
+
+		[Fact]
 		public void DrivesWithTheAxis()
 		{
 			NetworkTank tank = StartMatch();
@@ -61,6 +75,22 @@ namespace Game.Tests
 			Assert.True(tank.transform.position.z > start.z + 2f);
 			Assert.True(tank.GetComponent<AudioSource>().isPlaying);
 			Assert.True(tank.GetComponentInChildren<TrailEmitter>().GetComponent<ParticleSystem>().emitted > 0);
+		}
+
+		[Fact]
+		public void AVehicleWithAFourthSnapPointDipsItAtAHit()
+		{
+			NetworkTank tank = StartMatch(1, () =>
+			{
+				VehicleSnap snap = ((GameObject)Resources.Load("ground", typeof(GameObject))).GetComponent<VehicleSnap>();
+				Transform fourth = new GameObject("Snap3").transform;
+				fourth.SetParent(snap.transform);
+				fourth.localPosition = new Vector3(0f, 0f, 1.5f);
+				snap.Set("snapPoint", new[] { snap.transform.Find("Snap0"), snap.transform.Find("Snap1"), snap.transform.Find("Snap2"), fourth });
+			});
+			tank.AddImpactForce(Vector3.forward, WeaponType.cannon);
+			EngineHost.Step();
+			Assert.True(tank.transform.Find("Snap3").localPosition.y < 0f);
 		}
 
 		[Fact]
@@ -87,6 +117,19 @@ namespace Game.Tests
 			EngineHost.Run(cannon.weapon.wait + 0.1f);
 			Assert.True(cannon.canShoot);
 			Assert.False(WeaponButtons.Instance.secondayCoolDownBar.coolingDown);
+		}
+
+		[Fact]
+		public void ACannonThatDiesInItsBurstCanFireAgainAtOnce()
+		{
+			NetworkTank tank = StartMatch(2);
+			CannonWeapon cannon = tank.GetComponent<CannonWeapon>();
+			Assert.True(cannon.weapon.burst > 1);
+			Input.Press("Fire3");
+			EngineHost.Step();
+			tank.tankController.weaponsController.Dead();
+			EngineHost.Run(cannon.weapon.delay * cannon.weapon.burst);
+			Assert.True(cannon.canShoot);
 		}
 
 		[Fact]
@@ -204,6 +247,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AGrenadeWithoutAColliderExplodesAndGoesBackToItsPool()
+		{
+			StartMatch(4, () =>
+			{
+				foreach (Collider c in Find<ObjectPooler>("grenade").GetComponentsInChildren<Collider>(true)) UnityEngine.Object.Destroy(c);
+			});
+			Input.Press("Fire3");
+			EngineHost.Step();
+			GrenadeScript grenade = Pooled<GrenadeScript>("grenade");
+			EngineHost.Run(2f);
+			Assert.True(grenade.exploded);
+			EngineHost.Run(3f);
+			Assert.False(grenade.gameObject.activeSelf);
+		}
+
+		[Fact]
 		public void GrenadeLauncherDropsItsPendingCoolDownAtDeath()
 		{
 			NetworkTank hover = StartMatch(4);
@@ -224,6 +283,7 @@ namespace Game.Tests
 			Input.Press("Fire3");
 			EngineHost.Step(3);
 			Assert.NotEmpty(Sent("ShieldDash"));
+			Assert.NotNull(GameObject.Find("DashEffect"));
 			Assert.True((int)bot.hp < (int)bot.playerHp);
 			EngineHost.Run(0.6f);
 			Assert.True(tank.tankController.enabled);
