@@ -185,7 +185,7 @@ public class DroneScript : Photon.MonoBehaviour
         if (photonView.isMine && medicTimer > 1.5f && !follow.dead && follow.HpPercent < 1)
         {
             medicTimer = 0;
-            photonView.RPC("DroneAction", PhotonTargets.AllBuffered, (byte)0, (byte)0);
+            photonView.RPC("DroneAction", PhotonTargets.All, (byte)0, (byte)0);
         }
 
         medicTimer += Time.deltaTime;

@@ -49,6 +49,9 @@ public class HomingMissileWeapon : WeaponBase {
     [PunRPC]
     void HomingMissileShoot (float yAngle, byte shooter, byte target) {
         if (!turret.gameObject.activeSelf) {
+            if (photonView.isMine) {
+                CanFireAgain ();
+            }
             return;
         }
         Transform theTarget = null;

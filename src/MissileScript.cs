@@ -95,7 +95,7 @@ public class MissileScript : MonoBehaviour
         transform.up = velocity.normalized;
         // This twists around the flight axis only, so the visible spin changes while the heading
         // and movement stay the same.
-        transform.rotation *= Quaternion.AngleAxis(perlin, transform.up);
+        transform.rotation *= Quaternion.AngleAxis(perlin, Vector3.up);
         transform.position += transform.up * speed * Time.deltaTime;
 
         speed += acceleration * Time.deltaTime;

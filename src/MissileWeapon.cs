@@ -224,9 +224,13 @@ public class MissileWeapon : WeaponBase {
 
 	IEnumerator MissileShootCoroutine(Vector2 target, byte owner, byte seed)
 	{
-		// A hidden turret cancels the whole burst, cooldown included.
+		// A hidden turret cancels the whole burst, cooldown included, so the owner can fire again.
 		if (!turret.gameObject.activeSelf)
+		{
+			if (photonView.isMine)
+				MissileCanFireAgain();
 			yield break;
+		}
 		int burstCount = weapon.burst;
 		System.Random rand = new System.Random(seed);
 		if (photonView.isMine)

@@ -44,7 +44,7 @@ public class PlayerVFXPool : MonoBehaviour {
 	/// </summary>
 	public void StartVFX(NetworkTank player, PlayerState type, float time = 0) {
 		for(int i = 0; i < pool.Count; i++) {
-			if (!pool[i].vfx.activeSelf && pool[i].type == type) {
+			if (!pool[i].vfx.activeSelf && pool[i].type == type && !pool.Exists(p => p.vfx.activeSelf && p.type == type && p.linkedPlayer == player)) {
 				pool[i].Start(player, time == 0 ? GetTime(type) : time);
 				return;
 			} else if (pool[i].vfx.activeSelf && pool[i].type == type && pool[i].linkedPlayer == player) {

@@ -137,6 +137,7 @@ public class SuperWeaponMachineGun : Photon.MonoBehaviour
 
         if (!turret.gameObject.activeSelf)
         {
+            StopMachineGunSound();
             return;
         }
 

@@ -174,7 +174,7 @@ public abstract class WeaponBase : Photon.MonoBehaviour
 					// Objects without a NetworkTank skip the team check.
 					if (t)
 					{
-						if (NetworkManager.tutorial || !NetworkRoomManager.Instance.SameTeam(t.MyId(), networkTank.MyId()))
+						if (NetworkManager.tutorial || (!t.dead && !NetworkRoomManager.Instance.SameTeam(t.MyId(), networkTank.MyId())))
 						{
 							// Shrinking the bound makes each later candidate need to be closer, so
 							// the nearest one wins.
