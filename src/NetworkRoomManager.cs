@@ -604,7 +604,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 		UpdateFirstPlace ();
 
 		if (enemy != Const.EnviromentPhotonId)
-			MatchNotification.Instance.AddLine (matchInfo [enemy].name, matchInfo [player].name, weaponId);
+			MatchNotification.Instance.AddLine (GetPlayer (enemy).name, matchInfo [player].name, weaponId);
 		else
 			MatchNotification.Instance.AddLine (GamePool.SuperWeaponName ((WeaponType)weaponId), matchInfo [player].name, weaponId);
 	}

@@ -260,6 +260,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AShellOfAPlayerWhoLeftStillDestroys()
+		{
+			NetworkManager.matchType = MatchType.teamDeathMatch;
+			StartMatch();
+			PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob");
+			EngineHost.Step(2);
+			PhotonNetwork.RemoveRemotePlayer(bob);
+			EngineHost.Step(2);
+			NetworkTank me = NetworkManager.Instance.currentVehicle.GetComponent<NetworkTank>();
+			Hit(me, -100, bob.ID);
+			Assert.True(me.dead);
+			Player mine = NetworkRoomManager.matchInfo[PhotonNetwork.player.ID];
+			Assert.Equal(1, (int)mine.deads);
+			Assert.Equal(" [Cannon] " + mine.name, Text("FeedLine0"));
+		}
+
+		[Fact]
 		public void APauseLongerThanTheTimeoutEndsTheMatch()
 		{
 			StartMatch();
