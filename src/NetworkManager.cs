@@ -708,8 +708,8 @@ public class NetworkManager : MonoBehaviour
         }
             
         kicked = true;
-        // This overwrites the code set above, so kickedCode always ends up as 1.
-        kickedCode = 1;
+        if (cause != DisconnectCause.DisconnectByClientTimeout)
+            kickedCode = 1;
         DisconnectUser(true, DisconectReason.connectionFail, cause.ToString());
     }
 
