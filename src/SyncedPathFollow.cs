@@ -82,6 +82,7 @@ public class SyncedPathFollow : MonoBehaviour {
 			if (bs && !bs.photonView.isMine) bs.photonView.RPC ("SendDataToMe", PhotonNetwork.masterClient, (byte)PhotonNetwork.player.ID);
 			return;
 		}
+		if (!NetworkManager.Instance.roomTime || !NetworkManager.Instance.roomTime.isOk) return;
 		float interval = 0.1f;
 		// Replays the path from time zero in 0.1 s steps up to the room time, so all clients get
 		// the same spot; long rooms make this loop long.
