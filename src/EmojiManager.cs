@@ -32,6 +32,8 @@ public class EmojiManager : MonoBehaviour {
 		if (id < 0 || id >= pool.Length) {
 			return;
 		}
+		// An emoji destroyed with the vehicle that it was shown over leaves the pool.
+		pool [id].RemoveAll (x => x == null);
 		for (int i=0; i<pool [id].Count; i++) {
 			if (!pool [id] [i].activeSelf) {
 				pool [id] [i].transform.SetParent (paren);
@@ -52,6 +54,7 @@ public class EmojiManager : MonoBehaviour {
 	/// </summary>
 	public void StopEmoji(Transform paren) {
 		for (int i = 0; i < pool.Length; i++) {
+			pool [i].RemoveAll (x => x == null);
 			for (int j=0; j<pool[i].Count; j++) {
 				if (pool [i][j].activeSelf && pool[i][j].transform.parent == paren) {
 					pool[i][j].SetActive (false);
@@ -63,6 +66,7 @@ public class EmojiManager : MonoBehaviour {
 
 	public void StopAll () {
 		for (int i = 0; i < pool.Length; i++) {
+			pool [i].RemoveAll (x => x == null);
 			for (int j = 0; j < pool [i].Count; j++) {
 				if (pool [i] [j].activeSelf) {
 					pool [i] [j].SetActive (false);

@@ -137,6 +137,19 @@ namespace Game.Tests
 			Assert.Contains(Sent("PlayEmoji"), r => r.target == PhotonTargets.All);
 		}
 
+		// The stopped emoji went with the wreck: the vehicle that comes back shows a new one.
+		[Fact]
+		public void AnEmojiShowsOverTheVehicleThatComesBackAfterADeath()
+		{
+			NetworkTank me = InMatch();
+			me.photonView.RPC("PlayEmoji", PhotonTargets.All, (byte)1);
+			EmojiManager.Instance.StopEmoji(me.transform);
+			Hit(me, -100, Const.EnviromentPhotonId);
+			Assert.True(RunUntil(() => Player() != null && Player().gameObject != me.gameObject, 10f));
+			Player().GetComponent<NetworkTank>().photonView.RPC("PlayEmoji", PhotonTargets.All, (byte)1);
+			Assert.True(Player().transform.Find("Emoji1(Clone)").gameObject.activeInHierarchy);
+		}
+
 		[Fact]
 		public void CannonShotFlashesAtTheMuzzleBriefly()
 		{
