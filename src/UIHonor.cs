@@ -58,6 +58,8 @@ public class UIHonor : MonoBehaviour
     // collectable items.
     foreach (var honor in honorCache)
     {
+      if (gridId >= items.Length)
+        break;
       int honorIdPassed = 0;
       bool found = MyProfile.Instance.profile.HasHonorReward(honor.Key, out honorIdPassed);
       // Required to show title obtained, otherwise scroll rect wont refresh
@@ -72,6 +74,8 @@ public class UIHonor : MonoBehaviour
         if (found)
           rewardId = honorIdPassed;
 
+        // An item hidden on an earlier visit, when the list was shorter, shows again.
+        items[gridId].gameObject.SetActive(true);
         items[gridId].Refresh();
         items[gridId].textAchName.GetComponent<I2.Loc.Localize>().Term = "Honor/" + honor.Key + " title";
         string aux = I2.Loc.LocalizationManager.GetTermTranslation("Honor/" + honor.Key + " desc");

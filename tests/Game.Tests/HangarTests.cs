@@ -254,5 +254,31 @@ namespace Game.Tests
 			Assert.Equal("x 20", Text("HonorReward1"));
 			Assert.Equal("COMPLETED", Text("HonorDone0"));
 		}
+
+		// The title data gains an honor between visits: the item hidden on the first shows it.
+		[Fact]
+		public void AnHonorAddedBetweenVisitsShowsInTheItemHiddenBefore()
+		{
+			List<HonorItem> mas = TitleData.honor["mas"];
+			TitleData.honor.Remove("mas");
+			Click("HonorBtn");
+			Assert.Null(Find<UIHonorItem>("HonorItem1"));
+			Click("CloseHonor");
+			TitleData.honor["mas"] = mas;
+			Click("HonorBtn");
+			Assert.Equal("Climb the Ranks", Text("HonorName1"));
+		}
+
+		// A pool of one item: the collectable honor takes it, and the one in progress is left out.
+		[Fact]
+		public void HonorsBeyondThePooledItemsAreLeftOut()
+		{
+			Transform content = Find<Canvas>("Canvas").transform.Find("Honor/HonorContent");
+			content.Find("HonorItem1").gameObject.SetActive(false);
+			content.Find("HonorItem2").gameObject.SetActive(false);
+			Click("HonorBtn");
+			Assert.Equal("Destroyer", Text("HonorName0"));
+			Assert.NotNull(Find<Button>("HonorCollect0"));
+		}
 	}
 }
