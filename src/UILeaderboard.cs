@@ -326,9 +326,9 @@ public class UILeaderboard : UIBaseMultiScreen
     {
       // Layout must be updated first so the child positions read for scrolling are correct.
       Canvas.ForceUpdateCanvases();
-      // Scrolls so the player's own row is at the top; selectedUserPos is 1-based and is used as a
-      // child index.
-      grid.localPosition = new Vector3(grid.localPosition.x, Mathf.Abs(grid.GetChild(selectedUserPos - 1).localPosition.y), grid.localPosition.z);
+      // Scrolls so the player's own row is at the top; the rows shown are the grid's last children,
+      // in order, so the 1-based selectedUserPos counts from the first of them.
+      grid.localPosition = new Vector3(grid.localPosition.x, Mathf.Abs(grid.GetChild(grid.childCount - pos + selectedUserPos).localPosition.y), grid.localPosition.z);
     }
   }
 }

@@ -236,6 +236,27 @@ namespace Game.Tests
 			Assert.Equal(new[] { "1 ann 7,000", "2 bob 4,600" }, Rows("LeagueGrid"));
 		}
 
+		// The shown rows placed as the grid's layout places them, one under the other: shown again, the
+		// list scrolls to the player's row, the second shown, past the skipped entry's hidden one.
+		[Fact]
+		public void LeagueListScrollsToThePlayersRow()
+		{
+			profile.division = 1;
+			PlayFabClientAPI.RegisterCloudScript("getMyLeagueLeaderBoard", p => new MyLeagueLeaderBoard
+			{
+				myLeagueLeaderBoard = new[] { User("ann", 5000, 290, 1), User("low", 90, 20, 0), User(profile.id, 300, 150, 1) }
+			});
+			Click("LeaderboardBtn");
+			Transform grid = Find<UILeaderboardPresenter>("LeagueGrid").transform;
+			int shown = 0;
+			foreach (Transform row in grid)
+				if (row.gameObject.activeSelf)
+					row.localPosition = new Vector3(0f, -50f * shown++, 0f);
+			Click("LeaderboardTabGlobal");
+			Click("LeaderboardTabLeague");
+			Assert.Equal(50f, grid.localPosition.y);
+		}
+
 		// UIHonorItem.Refresh: a slot that showed a finished honor kept "COMPLETED" and hid the reward
 		// when it was reused for an unfinished one.
 		[Fact]
