@@ -572,6 +572,9 @@ public class UIChat : UIBaseMultiScreen, IChatClientListener
     #region UNIMPLEMNTED
     public void OnDisconnected()
     {
+        // A dropped connection or a failed connect: Reconnection tries again after its wait.
+        tryingReconnection = false;
+        reconectTimeout = Time.time;
     }
 
     public void DebugReturn(DebugLevel level, string message)

@@ -1,5 +1,6 @@
 // Stand-in for Photon Chat's ChatClient (not the library): an in-process chat service shared by every
 // ChatClient in the process; what the service answers reaches the listener on the client's next Service().
+// A test may take the service down: a connect then fails, as Photon Chat's does, with OnDisconnected.
 using System;
 using System.Collections.Generic;
 
@@ -15,6 +16,7 @@ namespace ExitGames.Client.Photon.Chat
 		}
 
 		static readonly Dictionary<string, Channel> channels = new Dictionary<string, Channel>();
+		public static bool down;
 
 		readonly IChatClientListener listener;
 		readonly Queue<Action> incoming = new Queue<Action>();
@@ -31,17 +33,26 @@ namespace ExitGames.Client.Photon.Chat
 		public static void Reset()
 		{
 			channels.Clear();
+			down = false;
 		}
 
 		public bool Connect(string appId, string appVersion, AuthenticationValues authValues)
 		{
 			userId = authValues.UserId;
 			state = ChatState.ConnectingToFrontEnd;
+			bool reached = !down;
 			incoming.Enqueue(() =>
 			{
-				state = ChatState.ConnectedToFrontEnd;
+				state = reached ? ChatState.ConnectedToFrontEnd : ChatState.Disconnected;
 				listener.OnChatStateChange(state);
-				listener.OnConnected();
+				if (reached)
+				{
+					listener.OnConnected();
+				}
+				else
+				{
+					listener.OnDisconnected();
+				}
 			});
 			return true;
 		}

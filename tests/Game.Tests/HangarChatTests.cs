@@ -77,6 +77,20 @@ namespace Game.Tests
 			Assert.Equal("Ann: hi there", Text("LobbyGlobal"));
 		}
 
+		// The chat drops while its service is down, so the first reconnect fails: it tries again.
+		[Fact]
+		public void ChatReconnectsOnceItsServiceIsBack()
+		{
+			ChatClient.down = true;
+			UIChat.Instance.chatClient.Disconnect();
+			EngineHost.Run(3f);
+			Assert.False(UIChat.Instance.chatClient.CanChat);
+			ChatClient.down = false;
+			EngineHost.Run(3f);
+			Assert.True(UIChat.Instance.chatClient.CanChat);
+			Assert.Null(Find<Image>("ChatLoading"));
+		}
+
 		// The record's two join requests, answered through the game's server: the next load of the chat
 		// shows the accepted member's arrival and neither request.
 		[Fact]
