@@ -221,6 +221,8 @@ public class ResultScreen : MonoBehaviour {
         streakCurrent = 0f;
         suicideCurrent = 0f;
         paybackCurrent = 0f;
+        totalCurrent = 0f;
+        killCache = streakCache = suicideCache = paybackCache = totalCache = 0;
         if (MyProfile.Instance) {
             rewardDiamonds.text = data.diamond.ToString("N0");
             rewardMoney.text = data.money.ToString("N0");

@@ -94,6 +94,8 @@ public class TopBar : MonoBehaviour {
         float ping = p;
         if (ping > 50) {
             ping -= 50;
+        } else {
+            ping = 0;
         }
         if (ping < 150f) {
             quality.color = new Color(ping / 150f, 1f, 0f);

@@ -14,7 +14,8 @@ public class WeaponIndicator : MonoBehaviour
 	
 	[SerializeField] float rotSpeed = 20f;
 
-	bool canShoot;
+	// As Awake paints the renderers.
+	bool canShoot = true;
 
 	public static WeaponIndicator Instance;
 
