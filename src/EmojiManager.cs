@@ -42,7 +42,7 @@ public class EmojiManager : MonoBehaviour {
 				return;
 			}
 		}
-		// When no instance is free a new one is made; pools only grow.
+		// When no instance is free a new one is made.
 		GameObject x = Instantiate (emojis [id]);
 		x.transform.SetParent (paren, false);
 		x.transform.localPosition = Vector3.zero;
