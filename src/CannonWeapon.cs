@@ -101,7 +101,7 @@ public class CannonWeapon : WeaponBase
 			tempBullet.transform.position = startPos;
 			// Spread widens over the burst. Half-width = maxError*shootTime/errorTime + minError.
 			// With min 1, max 4, errorTime 2 and shootTime 0.5, that is ±2 degrees.
-			tempBullet.transform.rotation = Quaternion.Euler (0, turret.eulerAngles.y + (float)((float)rand.NextDouble () - 0.5f) * 2 * (((float)weapon.maxError * shootTime / (float)weapon.errorTime + (float)weapon.minError)), 0);
+			tempBullet.transform.rotation = Quaternion.Euler (0, turret.eulerAngles.y + ((float)rand.NextDouble () - 0.5f) * 2 * (weapon.maxError * shootTime / weapon.errorTime + weapon.minError), 0);
 			networkTank.AddImpactForce (turret.transform.forward, WeaponType.cannon);
 			tempBullet.SetActive (true);
 			BulletScript bs = tempBullet.GetComponent<BulletScript> ();
@@ -126,7 +126,7 @@ public class CannonWeapon : WeaponBase
 			bs.isMine = photonView.isMine;
 			// Truncated to int. A local player using auto-target gets damagePenalty: 20 * 1.5 *
 			// 0.8 = 24.
-			bs.bulletDamage = (int)((float)weapon.damage * (float)weaponsController.damageMultiMod * (networkTank.IsMineAndNotNpc && MyProfile.autoTarget ? weapon.damagePenalty : 1));
+			bs.bulletDamage = (int)(weapon.damage * (float)weaponsController.damageMultiMod * (networkTank.IsMineAndNotNpc && MyProfile.autoTarget ? weapon.damagePenalty : 1));
 			bs.shooterId = shooter;
 			bs.shooterType = tankController.preferedType;
 			// Remote copies are kinematic triggers, so they only display hits.
@@ -143,8 +143,8 @@ public class CannonWeapon : WeaponBase
 			if (muzzleFire) {
 				MuzzleFireManager.Instance.Shoot (type, weaponsController.PowerUpState (), tankController.weaponLevel, muzzleFire);
 			}
-			shootTime += (float)weapon.delay * weaponsController.bulletDelayMod;
-			yield return new WaitForSeconds ((float)weapon.delay * weaponsController.bulletDelayMod);
+			shootTime += weapon.delay * weaponsController.bulletDelayMod;
+			yield return new WaitForSeconds (weapon.delay * weaponsController.bulletDelayMod);
 		}
 	}
 

@@ -83,7 +83,7 @@ public class GrenadeLauncherWeapon : WeaponBase
 			gs.acceleration = weapon.acceleration;
 			gs.isMine = photonView.isMine;
 			gs.direction = tempBullet.transform.forward;
-			gs.bulletDamage = (int)((float)weapon.damage * (float)weaponsController.damageMultiMod * (networkTank.IsMineAndNotNpc && MyProfile.autoTarget ? weapon.damagePenalty : 1));
+			gs.bulletDamage = (int)(weapon.damage * (float)weaponsController.damageMultiMod * (networkTank.IsMineAndNotNpc && MyProfile.autoTarget ? weapon.damagePenalty : 1));
 			gs.shooterId = shooter;
 			gs.shooterType = tankController.preferedType;
 			gs.rig.isKinematic = !photonView.isMine;

@@ -207,7 +207,7 @@ public class HomingMissile : MonoBehaviour {
                 NetworkTank tank = go.gameObject.GetComponent<NetworkTank>();
                 if (!NetworkRoomManager.Instance.SameTeam(shooterId, tank.MyId())) {
                     float multi = TitleData.GetDamageBonus(shooterType, tank.tankController.preferedType);
-                    tank.photonView.RPC("AddDamage", PhotonTargets.All, (short)((float)bulletDamage * multi), (byte)shooterId, (byte)WeaponType.HOMINGMISSILE, Utils.ByteAngle(tank.transform.position, point));
+                    tank.photonView.RPC("AddDamage", PhotonTargets.All, (short)(bulletDamage * multi), (byte)shooterId, (byte)WeaponType.HOMINGMISSILE, Utils.ByteAngle(tank.transform.position, point));
                 }
             } else if (go.gameObject.CompareTag("barrel")) {
                 go.gameObject.gameObject.GetComponent<BarrelScript>().photonView.RPC("Explode", PhotonTargets.All, (short)bulletDamage, (byte)shooterId, false);

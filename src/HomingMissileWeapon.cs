@@ -7,7 +7,7 @@ public class HomingMissileWeapon : WeaponBase {
             return;
         }
         if (canShoot && onRelease) {
-            var myId = tankController.npc ? (int)networkTank.npcId : (int)photonView.ownerId;
+            var myId = tankController.npc ? networkTank.npcId : photonView.ownerId;
             // With AllViaServer, the shooter also receives the shot through the server, like
             // everyone else.
             photonView.RPC("HomingMissileShoot", PhotonTargets.AllViaServer, angle, (byte)myId, AutoAimId());
@@ -101,7 +101,7 @@ public class HomingMissileWeapon : WeaponBase {
         bullet.isMine = photonView.isMine;
         // For example, damage 100 and damageMultiMod 1.2, with damagePenalty 0.8 for a local
         // player on auto aim, give 96.
-        bullet.bulletDamage = (int) ((float)weapon.damage * weaponsController.damageMultiMod * (networkTank.IsMineAndNotNpc && MyProfile.autoTarget ? ((float) weapon.damagePenalty) : 1f));
+        bullet.bulletDamage = (int) (weapon.damage * weaponsController.damageMultiMod * (networkTank.IsMineAndNotNpc && MyProfile.autoTarget ? weapon.damagePenalty : 1f));
         bullet.shooterId = shooter;
         bullet.shooterType = tankController.preferedType;
         // Only the owner's copy is physical. Other clients get kinematic triggers that just show
@@ -119,9 +119,9 @@ public class HomingMissileWeapon : WeaponBase {
         // Only the owner re-arms. The cooldown is delay times bulletDelayMod.
         if (photonView.isMine) {
             if (!tankController.npc) {
-                WeaponButtons.Instance.secondayCoolDownBar.StartCoolDown((float) weapon.delay * weaponsController.bulletDelayMod);
+                WeaponButtons.Instance.secondayCoolDownBar.StartCoolDown(weapon.delay * weaponsController.bulletDelayMod);
             }
-            Invoke("CanFireAgain", (float) weapon.delay * weaponsController.bulletDelayMod);
+            Invoke("CanFireAgain", weapon.delay * weaponsController.bulletDelayMod);
         }
         if (muzzleFire) {
             MuzzleFireManager.Instance.Shoot(weapon.type, weaponsController.PowerUpState(), tankController.weaponLevel, muzzleFire);
@@ -139,7 +139,7 @@ public class HomingMissileWeapon : WeaponBase {
     /// later candidate wins only if closer.
     /// </summary>
     byte AutoAimId() {
-        float maxSqrDist = (float)weapon.autoAimDistance * (float)weapon.autoAimDistance;
+        float maxSqrDist = weapon.autoAimDistance * weapon.autoAimDistance;
         byte retId = 250;
         for (int i = 0; i < GamePool.Instance.networkTank.Count; i++) {
             Transform t = GamePool.Instance.networkTank[i].transform;

@@ -47,13 +47,13 @@ public class MineScript : Photon.MonoBehaviour
     private float verticalSpeed = 3f;
 
     [HideInInspector]
-    public ObscuredByte shooterId = (byte)250;
+    public ObscuredByte shooterId = 250;
 
     private void Awake()
     {
         // Chance that this mine carves the navmesh, taken from the skill curve at league XP over
         // the top division threshold; a higher value means agents avoid the mine more often.
-        avoidChance = TitleData.npcParams.npcSkill.Evaluate((float)MyProfile.Instance.profile.leagueXP / (float)TitleData.division[TitleData.division.Length - 1]);
+        avoidChance = TitleData.npcParams.npcSkill.Evaluate((float)MyProfile.Instance.profile.leagueXP / TitleData.division[TitleData.division.Length - 1]);
         nObs = GetComponent<NavMeshObstacle>();
         nObs.shape = NavMeshObstacleShape.Box;
         // Carving only while stationary keeps the falling mine from re-carving every frame; it

@@ -131,7 +131,7 @@ public class MissileScript : MonoBehaviour
                         {
                             // The type bonus applies only to vehicles; barrels, summoned units and
                             // soldiers take the base damage.
-                            float multi = (float)TitleData.GetDamageBonus(shooterType, nTank.tankController.preferedType);
+                            float multi = TitleData.GetDamageBonus(shooterType, nTank.tankController.preferedType);
                             nTank.photonView.RPC("AddDamage", PhotonTargets.All, (short)(bulletDamage * multi), (byte)shooterId, (byte)type, 
                                 Utils.ByteAngle(nTank.transform.position, transform.position));
                         }

@@ -9,11 +9,11 @@ public class MissileWeapon : WeaponBase {
 	{
 		base.Start();
 		if (networkTank.IsMineAndNotNpc)
-			MissileAim.Instance.Setup(weapon.type, (float)weapon.autoAimDistance);
+			MissileAim.Instance.Setup(weapon.type, weapon.autoAimDistance);
 
 		// Stored squared so range checks can compare against sqrMagnitude without a square root,
 		// e.g. an aim distance of 30 gives 900.
-		autoTargetRange = (ObscuredFloat)((float)weapon.autoAimDistance * (float)weapon.autoAimDistance);
+		autoTargetRange = weapon.autoAimDistance * weapon.autoAimDistance;
 	}
 
 	public override void Shoot(float angle, Ray ray, bool onRelease)
@@ -267,7 +267,7 @@ public class MissileWeapon : WeaponBase {
 			// Direction of the miss comes from the shared seed, so the error matches on every
 			// client.
 			Vector2 error = new Vector2((float)rand.NextDouble() - 0.5f, (float)rand.NextDouble() - 0.5f);
-			error = error.normalized * ((float)rand.NextDouble() * (float)weapon.maxError);
+			error = error.normalized * ((float)rand.NextDouble() * weapon.maxError);
 			Vector3 tar = new Vector3(target.x + error.x, 0, target.y + error.y);
 			// Drops the aim point onto the floor; if no floor is hit, the target stays at height 0
 			// and onWater keeps its pooled value.
@@ -286,7 +286,7 @@ public class MissileWeapon : WeaponBase {
 			ms.isMine = photonView.isMine;
 			// Damage is scaled by the modifier and, for the local player in auto-aim, by the
 			// penalty.
-			ms.bulletDamage = (int)((float)weapon.damage * (float)weaponsController.damageMultiMod * ((networkTank.IsMineAndNotNpc && MyProfile.autoTarget) ? weapon.damagePenalty : 1));
+			ms.bulletDamage = (int)(weapon.damage * (float)weaponsController.damageMultiMod * ((networkTank.IsMineAndNotNpc && MyProfile.autoTarget) ? weapon.damagePenalty : 1));
 			ms.shooterId = owner;
 			SoundManager.Instance.Play3D(weapon.sound, transform.position);
 			if (muzzleFire)

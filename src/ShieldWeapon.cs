@@ -13,7 +13,7 @@ public class ShieldWeapon : WeaponBase {
 	protected override void Awake() {
 		base.Awake();
 		// Each weapon owns its shield instance, and OnDestroy removes it.
-		shield = ((GameObject)Instantiate(Resources.Load("Weapons/Shield", typeof(GameObject))) as GameObject).GetComponent<ShieldScript>();
+		shield = ((GameObject)Instantiate(Resources.Load("Weapons/Shield", typeof(GameObject)))).GetComponent<ShieldScript>();
 		shield.transform.position = transform.position;
 		shield.GetComponent<ShieldScript>().weapon = this;
 		shield.gameObject.SetActive(false);
@@ -123,7 +123,7 @@ public class ShieldWeapon : WeaponBase {
 				if (!nt.dead && !AlreadyHit(nt.MyId()) && !NetworkRoomManager.Instance.SameTeam(nt.MyId(), networkTank.MyId())) {
 					alreadyHit.Add(nt.MyId());
 					float damageBonus = TitleData.GetDamageBonus(networkTank.tankController.preferedType, nt.tankController.preferedType);
-					nt.photonView.RPC("AddDamage", PhotonTargets.All, (short)((float)weapon.damage * (float)weaponsController.damageMultiMod *
+					nt.photonView.RPC("AddDamage", PhotonTargets.All, (short)(weapon.damage * (float)weaponsController.damageMultiMod *
 						(damageBonus) *
 						((networkTank.IsMineAndNotNpc && MyProfile.autoTarget) ? weapon.damagePenalty : 1)), (byte)networkTank.MyId(), (byte)DamageDoneBy.shield, Utils.ByteAngle(nt.transform.position, transform.position));
 				}

@@ -125,7 +125,7 @@ public class SpreadGun : WeaponBase
 
             // Damage
             bullet.isMine = photonView.isMine;
-            bullet.bulletDamage = (int)((float)weapon.damage * weaponsController.damageMultiMod 
+            bullet.bulletDamage = (int)(weapon.damage * weaponsController.damageMultiMod 
                 * (networkTank.IsMineAndNotNpc && MyProfile.autoTarget ? weapon.damagePenalty : 1));
             bullet.shooterId = shooter;
             bullet.shooterType = tankController.preferedType;

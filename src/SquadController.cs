@@ -319,8 +319,8 @@ public class SquadController : Photon.MonoBehaviour
 
                 if (totalCount > 0)
                 {
-                    velocity /= (float)totalCount; //weight the average
-                    center /= (float)totalCount; // weight the average
+                    velocity /= totalCount; //weight the average
+                    center /= totalCount; // weight the average
 
                     // With live units, each pass takes about 1 second: this 0.5 s wait plus the
                     // one at the end of the loop.

@@ -54,7 +54,7 @@ public abstract class SquadUnitBase : MonoBehaviour
             // rather than once per client.
             if (target.isMine)
             {
-                target.RPC("AddDamage", PhotonTargets.All, (short)(-controller.damage), Const.EnviromentPhotonId, (byte)(int)type, Utils.ByteAngle(target.transform.position, transform.position));
+                target.RPC("AddDamage", PhotonTargets.All, (short)(-controller.damage), Const.EnviromentPhotonId, (byte)type, Utils.ByteAngle(target.transform.position, transform.position));
                 // -1 matches no Photon player ID, so the unit is destroyed with no reward.
                 AddDamage(-1);
             }
@@ -70,7 +70,7 @@ public abstract class SquadUnitBase : MonoBehaviour
                 InGameTask.Instance.AddProgress(IGTask.drones, 1);
                 // The money drop is split across the squad and truncated to an int. For example, a
                 // drop of 100 over 3 units gives 33 each.
-                CashCounter.Instance.Add( (int)((float)TitleData.GetMoneyDrop() / (float)controller.unit.Length), isV3:false) ;
+                CashCounter.Instance.Add( (int)((float)TitleData.GetMoneyDrop() / controller.unit.Length), isV3:false) ;
             }
             // Sent to All so every client explodes this unit.
             controller.photonView.RPC("DestroyUnit", PhotonTargets.All, (byte)id);

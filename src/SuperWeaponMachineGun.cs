@@ -12,7 +12,7 @@ public class SuperWeaponMachineGun : Photon.MonoBehaviour
     public int owner;
 
     [HideInInspector]
-    public ObscuredShort damagePercent = (short)0;
+    public ObscuredShort damagePercent = 0;
     [HideInInspector]
     public SuperWeaponMachineGunCollision machineGun;
     [HideInInspector]

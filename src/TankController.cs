@@ -81,7 +81,7 @@ public class TankController : Photon.MonoBehaviour {
 		rig = GetComponent<Rigidbody>();
 		networkTank = GetComponent<NetworkTank>(); //for networkSync
 
-		vehicleId = (int)(byte)photonView.instantiationData[5];
+		vehicleId = (byte)photonView.instantiationData[5];
 		VehicleData data = Catalog.Instance.GetVehicle(vehicleId);
 
 		stats = Catalog.Instance.GetVehicleStats(

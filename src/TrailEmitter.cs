@@ -58,12 +58,12 @@ public class TrailEmitter : MonoBehaviour
 		{
 			// Spacing between particles; a rate of 4 gives 0.25 units. A zero rate leaves the
 			// previous spacing.
-			delt = 1f / (float)rateOverDistance;
+			delt = 1f / rateOverDistance;
 		}
 		
 		if( rateOverTime != 0 )
 		{
-			deltaByTime = 1f / (float)rateOverTime;
+			deltaByTime = 1f / rateOverTime;
 		}
 
 		lastPos = transform.position;
@@ -101,7 +101,7 @@ public class TrailEmitter : MonoBehaviour
 				{
 					for(int v = 0; v<ets; v++ )
 					{
-						am = (float)v/(float)ets;
+						am = (float)v/ets;
 						
 						p.x = lastEmitPos.x + (pos.x-lastEmitPos.x)*am;
 						p.y = lastEmitPos.y + (pos.y-lastEmitPos.y)*am;
@@ -136,7 +136,7 @@ public class TrailEmitter : MonoBehaviour
 		if ( localRotationToWorld )
 		{
 			// Yaw 90° gives -(180-90)° = -π/2 rad; yaw 180° gives 0.
-			initialRotation = (float)-(180f-_transform.rotation.eulerAngles.y)*Mathf.Deg2Rad;
+			initialRotation = -(180f-_transform.rotation.eulerAngles.y)*Mathf.Deg2Rad;
 			minMax = mainMod.startRotationZ;
 			minMax.constant = initialRotation;
 			mainMod.startRotationZ = minMax;

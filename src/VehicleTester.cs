@@ -38,7 +38,7 @@ public class VehicleTester : MonoBehaviour
 				this.vehicles[i].SetActive(false);
 			}
 			this.vehicles[id].SetActive(true);
-			if ((bool)DebugButtons.Instance)
+			if (DebugButtons.Instance)
 			{
 				DebugButtons.Instance.SetVehicle();
 			}
