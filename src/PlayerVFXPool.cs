@@ -76,7 +76,7 @@ public class PlayerVFXPool : MonoBehaviour {
 			case PlayerState.playerSpeedMulti:
 				return PickUps.pickups[(PickUpList)sta].time;
 			case PlayerState.shieldMulti:
-				return (int)Catalog.Instance.GetTech(3).lifeTime;
+				return (int)Catalog.Instance.GetTech((int)Tech.shield).lifeTime;
 		}
 		return 0;
 	}

@@ -356,8 +356,8 @@ public class TankController : Photon.MonoBehaviour {
 	}
 	
 	void EMPBurst(){
-		TechData d = Catalog.Instance.GetTech(6);
-		int dmg = (int)d.attack;
+		TechData d = Catalog.Instance.GetTech((int)Tech.emp);
+		int dmg = d.attack;
 		int time = (int)d.lifeTime;
 
 		PlayerVFXPool.Instance.StartVFX(networkTank, PlayerState.empBurst);
@@ -621,7 +621,7 @@ public class TankController : Photon.MonoBehaviour {
                 if(photonView.isMine && !npc){
                     CashCounter.Instance.Add(TitleData.GetMoneyDrop());
                     SoundManager.Instance.Play(SoundName.pickup_money);
-                    if(NetworkManager.tutorial && (int)TutorialCanvas.Instance.current == 0)
+                    if(NetworkManager.tutorial && TutorialCanvas.Instance.current == TutorialState.movement)
                         TutorialCanvas.Instance.TextDone();
                 }
                 break;
@@ -661,7 +661,7 @@ public class TankController : Photon.MonoBehaviour {
 	void ActiveTech(byte t){
 		switch((Tech)t){
 			case Tech.medkit:
-                MedkitPicked((short)(-(int)Catalog.Instance.GetTech(4).armor), PlayerState.medkit);
+                MedkitPicked((short)(-(int)Catalog.Instance.GetTech((int)Tech.medkit).armor), PlayerState.medkit);
 				break;
 			case Tech.shield:
 				ShieldPicked();
@@ -695,8 +695,8 @@ public class TankController : Photon.MonoBehaviour {
 		}
 	}
 	public void ShieldPicked(bool respawn = false){
-        int armor = (int)Catalog.Instance.GetTech(3).armor;
-		float time = (int)Catalog.Instance.GetTech(3).lifeTime;
+        int armor = (int)Catalog.Instance.GetTech((int)Tech.shield).armor;
+		float time = (int)Catalog.Instance.GetTech((int)Tech.shield).lifeTime;
 		if(respawn)
 			time = 5f;
 		PlayerVFXPool.Instance.StartVFX(networkTank, PlayerState.shieldMulti);
