@@ -89,9 +89,9 @@ public class BulletScript : MonoBehaviour
 		// previous target.
 		if (rayCastTimer > 0.05f) {
 			rayCastTimer = 0;
-			Vector3 pos2 = transform.position;
-			pos2.y = 0.25f;
-			if (Physics.Raycast (pos2, transform.forward, out hit, float.PositiveInfinity, hitMask)) {
+			Vector3 raypos = transform.position;
+			raypos.y = 0.25f;
+			if (Physics.Raycast (raypos, transform.forward, out hit, float.PositiveInfinity, hitMask)) {
 				if (hit.collider.CompareTag ("tank") && hit.collider.GetComponent<NetworkTank> ().MyId () != shooterId) {
 					target = hit.collider.GetComponentInChildren<InGameVehicleData> ().transform;
 				} else if (hit.collider.CompareTag ("monster") || hit.collider.CompareTag ("defenseturret") || hit.collider.CompareTag ("destructibleProp") || hit.collider.CompareTag ("barrel")) {

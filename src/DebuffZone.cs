@@ -94,20 +94,20 @@ public class DebuffZone : Photon.MonoBehaviour {
 
 		// Distance ignores height; each player is hit at most once per activation.
 		for (int i = 0; i < GamePool.Instance.networkTank.Count; i++) {
-			var ni = GamePool.Instance.networkTank [i];
-				Vector3 dist = ni.transform.position - transform.position;
+			var tank = GamePool.Instance.networkTank [i];
+				Vector3 dist = tank.transform.position - transform.position;
 				dist.y = 0;
-			if (!ni.dead && !affectedPlayers.Contains(ni.MyId())
+			if (!tank.dead && !affectedPlayers.Contains(tank.MyId())
 			    && dist.sqrMagnitude < affectRadius * affectRadius)
 				{
-					affectedPlayers.Add (ni.MyId ());
+					affectedPlayers.Add (tank.MyId ());
 					switch (type) {
 						case DebuffType.fireSpeed:
 							// debuffPercent 50 gives a factor of 0.5.
-							ni.tankController.EMPAffect (debuffPercent / 100f, affectDuration);
+							tank.tankController.EMPAffect (debuffPercent / 100f, affectDuration);
 							break;
 						case DebuffType.movement:
-							ni.tankController.SpeedBoostPicked (debuffPercent / 100f, affectDuration, true);
+							tank.tankController.SpeedBoostPicked (debuffPercent / 100f, affectDuration, true);
 							break;
 					}
 				}

@@ -270,17 +270,17 @@ public class DefenseTurret : Photon.MonoBehaviour
         }
     }
 
-    private void ActiveState(int num)
+    private void ActiveState(int state)
     {
-        activeState = num;
+        activeState = state;
 
         for (int i = 0; i < states.Length; i++)
         {
-            if (states[i].activeSelf && i != num)
+            if (states[i].activeSelf && i != state)
             {
                 states[i].SetActive(false);
             }
-            else if (!states[i].activeSelf && i == num)
+            else if (!states[i].activeSelf && i == state)
             {
                 states[i].SetActive(true);
             }

@@ -36,7 +36,7 @@ public class HomingMissile : MonoBehaviour {
     [HideInInspector]
     public float steeringAcceleration = 1;
     private float steering = 4;
-    private Transform target2;
+    private Transform objectAhead;
     private float rayCastTimer;
     private RaycastHit hit;
     [HideInInspector]
@@ -64,7 +64,7 @@ public class HomingMissile : MonoBehaviour {
         rig.velocity = Vector3.zero;
         rig.angularVelocity = Vector3.zero;
         steering = steeringStart;
-        target2 = null;
+        objectAhead = null;
     }
 
     void Update() {
@@ -90,11 +90,11 @@ public class HomingMissile : MonoBehaviour {
             raypos.y = .25f;
             if (Physics.Raycast(raypos, transform.forward, out hit, float.PositiveInfinity, hitMask)) {
                 if (hit.collider.CompareTag("tank") && hit.collider.GetComponent<NetworkTank> ().MyId () != shooterId) {
-                    target2 = hit.collider.GetComponentInChildren<InGameVehicleData>().transform;
+                    objectAhead = hit.collider.GetComponentInChildren<InGameVehicleData>().transform;
                 } else if (hit.collider.CompareTag("monster") || hit.collider.CompareTag("defenseturret") || hit.collider.CompareTag("destructibleProp") || hit.collider.CompareTag("barrel")){
-                    target2 = hit.collider.transform;
+                    objectAhead = hit.collider.transform;
                 } else {
-                    target2 = null;
+                    objectAhead = null;
                 }
             }
         }
@@ -108,7 +108,7 @@ public class HomingMissile : MonoBehaviour {
         Vector3 pos = transform.position;
         // Eases height toward the object ahead plus .1, or to .25 when there is none. At 60 fps
         // each frame closes about a sixth of the gap.
-        pos.y = Mathf.Lerp(pos.y, (target2 != null ? target2.position.y : .15f) + .1f, Time.deltaTime * 10);
+        pos.y = Mathf.Lerp(pos.y, (objectAhead != null ? objectAhead.position.y : .15f) + .1f, Time.deltaTime * 10);
         transform.position = pos;
 
         transform.position += transform.forward * Time.deltaTime * speed;

@@ -128,10 +128,10 @@ public class ShieldWeapon : WeaponBase {
 						((networkTank.IsMineAndNotNpc && MyProfile.autoTarget) ? weapon.damagePenalty : 1)), (byte)networkTank.MyId(), (byte)DamageDoneBy.shield, Utils.ByteAngle(nt.transform.position, transform.position));
 				}
 			}
-			GameObject tobj = ObjectPooler.shieldHit.GetPooledObject();
-			tobj.transform.position = shield.transform.position;
-			tobj.transform.rotation = shield.transform.rotation;
-			tobj.SetActive(true);
+			GameObject hitEffect = ObjectPooler.shieldHit.GetPooledObject();
+			hitEffect.transform.position = shield.transform.position;
+			hitEffect.transform.rotation = shield.transform.rotation;
+			hitEffect.SetActive(true);
 		}
 	}
 

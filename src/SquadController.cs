@@ -219,7 +219,7 @@ public class SquadController : Photon.MonoBehaviour
         for (int i = 0; i < attempts; i++)
         {
             Vector3 evalPos = center + lastPos;
-            bool isInPosition = false;
+            bool nearPlayer = false;
 
             for (int e = 0; e < GamePool.Instance.networkTank.Count; e++)
             {
@@ -232,12 +232,12 @@ public class SquadController : Photon.MonoBehaviour
                 if (diff.sqrMagnitude < 20 * 20)
                 {
                     lastPos = Random.onUnitSphere * 20;
-                    isInPosition = true;
+                    nearPlayer = true;
                     break;
                 }
             }
 
-            if (!isInPosition)
+            if (!nearPlayer)
                 break;
         }
 

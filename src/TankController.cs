@@ -96,7 +96,7 @@ public class TankController : Photon.MonoBehaviour {
 
 		weaponLevel = Mathf.Clamp( (Mathf.FloorToInt( 2f * ((byte)photonView.instantiationData[7] + (byte)photonView.instantiationData[8]) / Catalog.Instance.GetVehicleMaxLevelUpgrade(vehicleId))), 0, 3);
 
-		float planeHpBoost = 0.01f * (byte)photonView.instantiationData[12];
+		float hpBoost = 0.01f * (byte)photonView.instantiationData[12];
 
 		VehicleStat stat = VehicleUpgradeTransform.Instance.GetTransformedStats(stats);
 
@@ -105,8 +105,8 @@ public class TankController : Photon.MonoBehaviour {
 
 		preferedType = data.vehicleType;
 
-		networkTank.playerHp = (int)((float)stat.hp * (1 + planeHpBoost));
-		networkTank.hp = (int)((float)stat.hp * (1 + planeHpBoost));
+		networkTank.playerHp = (int)(stat.hp * (1 + hpBoost));
+		networkTank.hp = (int)(stat.hp * (1 + hpBoost));
 		networkTank.vehicleName = data.name;
 
 		amphibian = data.amphibian;
@@ -310,8 +310,7 @@ public class TankController : Photon.MonoBehaviour {
 			idleTimer += dt;
 		}
 
-        InGameData d = MyProfile.Instance.inGameData;
-        d.drivenDistance += playerVelocity.sqrMagnitude * dt * 0.01f;
+        MyProfile.Instance.inGameData.drivenDistance += playerVelocity.sqrMagnitude * dt * 0.01f;
 
 		float prevMagnitude = playerVelocity.magnitude;
 		Vector3 actualVelocity = _transform.forward * (inertia * prevMagnitude) + playerVelocity;
@@ -334,11 +333,11 @@ public class TankController : Photon.MonoBehaviour {
 			raycastTimer += Time.deltaTime;
 			if(raycastTimer > 1.50f){
 				int i = 0;
-				bool allocated = false;
+				bool stranded = false;
 				bool onWater = Utils.OnWater(_transform.position);
 				while( (onWater && vehicleType == VehicleType.ground) || (!onWater && vehicleType == VehicleType.water)){
 					if(i > 3){
-						allocated = true;
+						stranded = true;
 						break;
 					}
 					Vector3 pos = Vector3.zero; pos.y = 0;
@@ -347,7 +346,7 @@ public class TankController : Photon.MonoBehaviour {
 					onWater = Utils.OnWater(_transform.position + pos);
 					i ++;
 				}
-				if(allocated){
+				if(stranded){
                     networkTank.photonView.RPC("AddDamage", PhotonTargets.All, (short)-100, (byte)networkTank.MyId(), (byte)120, (byte)0);
 				}
 				raycastTimer = 0f;
