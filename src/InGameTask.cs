@@ -228,7 +228,7 @@ public class InGameTask : MonoBehaviour
                 if (type == "t")
                 {
                     int itemId = int.Parse(om.itemId.Remove(0, 1));
-                    int amount = (int)om.amount;
+                    int amount = om.amount;
                     MyProfile.Instance.profile.UpdateTechCount(itemId, amount, om.instanceId);
                     bool slotCheck = true;
                     TechCategory cat = Enums.GetTechCategory((Tech)itemId);

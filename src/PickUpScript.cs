@@ -266,7 +266,7 @@ public class PickUpScript : MonoBehaviour {
 			if (spawnPoint) {
 				spawnPoint.SetNewTime(eTime);
 			}
-			enableTime = (float)eTime;
+			enableTime = eTime;
 			Activate(false);
 			StartCoroutine(EnableInTime());
 			return;

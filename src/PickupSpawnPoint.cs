@@ -65,7 +65,7 @@ public class PickupSpawnPoint : MonoBehaviour {
 		internalClock += Time.deltaTime;
 
 		// As soon as room time passes the scheduled spawn time, the point is marked ready.
-		if ((float)NetworkManager.Instance.roomTime.RoomTime > startSpawnTime) {
+		if (NetworkManager.Instance.roomTime.RoomTime > startSpawnTime) {
 			Ready();
 		}
 	}

@@ -309,7 +309,7 @@ public class PickupsManager : Photon.MonoBehaviour {
 		}
 		if (id > lastId)
 			lastId = id;
-		PickUpScript ups = (Instantiate (pickupPrefab) as GameObject).GetComponent<PickUpScript> ();
+		PickUpScript ups = Instantiate (pickupPrefab).GetComponent<PickUpScript> ();
 		ups.id = id;
 		ups.StartPickup (new Vector3 (pos.x, 0.5f, pos.y), (PickUpList)type, enableTime);
 		pickups.Add (ups);
@@ -339,7 +339,7 @@ public class PickupsManager : Photon.MonoBehaviour {
 		for (int i = 0; i < count; i++) {
 			if (ids [i] > lastId)
 				lastId = ids [i];
-			PickUpScript pick = (Instantiate (pickupPrefab) as GameObject).GetComponent<PickUpScript> ();
+			PickUpScript pick = Instantiate (pickupPrefab).GetComponent<PickUpScript> ();
 			pick.id = ids [i];
 			if (active [i]) {
 				if (currentPickupsCount.ContainsKey ((PickUpList)types [i]))
@@ -350,9 +350,9 @@ public class PickupsManager : Photon.MonoBehaviour {
 			}
 			pickups.Add (pick);
 		}
-		diamondCount = (int)dCount;
-		fuelCount = (int)fCount;
-		vipCount = (int)vCount;
+		diamondCount = dCount;
+		fuelCount = fCount;
+		vipCount = vCount;
 	}
 	#endregion
 

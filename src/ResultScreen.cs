@@ -228,20 +228,20 @@ public class ResultScreen : MonoBehaviour {
             rewardMoney.text = data.money.ToString("N0");
             if (!MyProfile.Instance.VIPEnabled && !NetworkManager.tutorial) {
                 // VIP level is 1-based, so one is subtracted to index the extra-reward arrays.
-                int index = (int)Utils.GetVipLevel((ulong)MyProfile.Instance.profile.vp) - 1;
+                int index = (int)Utils.GetVipLevel(MyProfile.Instance.profile.vp) - 1;
                 // Shows what a VIP would have got, e.g. extraDm 0.5 on 20 diamonds gives 30.
                 rewardDiamondsVip.text = ((1 + (TitleData.vipData.extraDm[index])) * (int)data.diamond).ToString("N0");
                 rewardMoneyVip.text = ((1 + (TitleData.vipData.extraMn[index])) * (int)data.money).ToString("N0");
             }
 
-            int divisionIndex = (int)MyProfile.Instance.profile.division;
+            int divisionIndex = MyProfile.Instance.profile.division;
             divisionIcon.SetInfo(UISpriteManager.Instance.sprites.GetDivision(divisionIndex), String.Empty, TitleData.divisionName[divisionIndex], divisionIndex, false);
-            rankIcon.SetInfo((int)Utils.GetRank((ulong)MyProfile.Instance.profile.xp) - 1, false, (ulong)MyProfile.Instance.profile.xp);
+            rankIcon.SetInfo((int)Utils.GetRank(MyProfile.Instance.profile.xp) - 1, false, MyProfile.Instance.profile.xp);
             rewardFuel.text = data.fuel.ToString("N0");
             rewardDivision.text = "+ 0";
             // The division is clamped so that both division - 1 and division index
             // TitleData.division.
-            int division = (int)MyProfile.Instance.profile.division;
+            int division = MyProfile.Instance.profile.division;
             division += 1;
             if (division < 1) {
                 division = 1;
@@ -253,7 +253,7 @@ public class ResultScreen : MonoBehaviour {
             int max = (int)TitleData.division[division];
             // Fraction of the league range already covered, e.g. min 100, max 300 and 250 league
             // XP give 0.75.
-            targetLeagueFill = 1f- ((max - (int)(ulong)MyProfile.Instance.profile.leagueXP)  / (float)(max - min));
+            targetLeagueFill = 1f- ((max - (int)MyProfile.Instance.profile.leagueXP)  / (float)(max - min));
             // Rank is 1-based; the level bar is filled only when a next rank threshold exists,
             // otherwise it keeps its default of 1.
             int index2 = (int)Utils.GetRank((ulong)MyProfile.Instance.profile.xp);

@@ -207,7 +207,7 @@ public class TouchJoystick : MonoBehaviour
 							{
 								// Scale is 0.6*0.015 = 0.009 per pixel, so the axis reaches length
 								// 1 about 111 px from center. Beyond that it is normalized.
-								directionLeft = (Vector3) ((t.position - dragCenterLeft) * 0.6f);
+								directionLeft = (t.position - dragCenterLeft) * 0.6f;
 								directionLeft *= 0.015f;
 								leftAxis = directionLeft;
 								if (leftAxis.sqrMagnitude > 1)
@@ -232,7 +232,7 @@ public class TouchJoystick : MonoBehaviour
 								}
 								else
 								{
-									directionRight = (Vector3) ((t.position - dragCenterRight) * 0.6f);
+									directionRight = (t.position - dragCenterRight) * 0.6f;
 									directionRight *= 0.015f;
 									rightAxis = directionRight;
 									if (rightAxis.sqrMagnitude > 1)

@@ -269,11 +269,11 @@ public class TutorialCanvas : MonoBehaviour {
 
     /// <summary>
     /// Ignored unless state is the current HUD step, so an old or repeated button press does
-    /// nothing. Step 0 can finish only once, tracked by movementFinished.
+    /// nothing. The movement step can finish only once, tracked by movementFinished.
     /// </summary>
     public void StopStateHud(TutorialHudState state) {
         if (currentHud != state) return;
-        if (state == 0 && movementFinished) return;
+        if (state == TutorialHudState.movement && movementFinished) return;
         if (!movementFinished) {
             movementFinished = true;
         }
