@@ -199,16 +199,16 @@ public class EmojiButtons : MonoBehaviour,IPointerUpHandler,IPointerDownHandler 
 	private void ShowSelected () {
 		int id = GetPressedEmoji (pData);
 		for (int i = 0; i < btns.Length; i++) {
-			float num = 1;
+			float scale = 1;
 			if (id == i) {
 				// The chosen button moves out left to twice the radius and is drawn at double
 				// size.
 				btns [i].transform.position = center.position + (radius * 2) * Vector3.left;
-				num = 2;
+				scale = 2;
 			} else {
 				btns [i].transform.position = center.position + new Vector3 (Mathf.Sin ((dist * (i + offset)) * Mathf.Deg2Rad), Mathf.Cos ((dist * (i + offset)) * Mathf.Deg2Rad), 0) * radius;
 			}
-			btns [i].transform.localScale = Vector3.one * num;
+			btns [i].transform.localScale = Vector3.one * scale;
 		}
 	}
 }

@@ -132,10 +132,10 @@ public class GamePool : MonoBehaviour
     /// </summary>
     public Vector3 ClosestEnemy(Transform me, bool all = false, bool random = false)
     {
-        Vector3 ve = Vector3.zero;
-        float num = float.PositiveInfinity;
-        Vector3 npcPoint = Vector3.zero;
-        float npcMinSqr = float.PositiveInfinity;
+        Vector3 closest = Vector3.zero;
+        float minSqr = float.PositiveInfinity;
+        Vector3 playerPoint = Vector3.zero;
+        float playerMinSqr = float.PositiveInfinity;
 
         TankController tc = me.GetComponent<TankController>();
 
@@ -149,18 +149,18 @@ public class GamePool : MonoBehaviour
                 {
                     if (NetworkManager.tutorial || ((!nt.tankController.hidden || Random.value > 0.8f) && (all || !NetworkRoomManager.Instance.SameTeam(me.GetComponent<NetworkTank>().MyId(), nt.MyId()))))
                     {
-                        float num2 = (t.position - me.position).sqrMagnitude;
-                        if (num2 < num)
+                        float sqrDist = (t.position - me.position).sqrMagnitude;
+                        if (sqrDist < minSqr)
                         {
-                            ve = t.position;
-                            num = num2;
+                            closest = t.position;
+                            minSqr = sqrDist;
                         }
                         // Tracks the nearest non-bot vehicle separately so that real players are
                         // preferred over bots when all is false.
-                        if (num2 < npcMinSqr && !nt.tankController.npc)
+                        if (sqrDist < playerMinSqr && !nt.tankController.npc)
                         {
-                            npcPoint = t.position;
-                            npcMinSqr = num2;
+                            playerPoint = t.position;
+                            playerMinSqr = sqrDist;
                         }
                     }
                 }
@@ -169,7 +169,7 @@ public class GamePool : MonoBehaviour
 
         // Vector3.zero doubles as "not found", so a target standing exactly at the origin also
         // falls through to a spawn point.
-        if (ve == Vector3.zero || random)
+        if (closest == Vector3.zero || random)
         {
             if (tc)
             {
@@ -199,38 +199,38 @@ public class GamePool : MonoBehaviour
             }
         }
 
-        if (!all && npcPoint != Vector3.zero && !random)
+        if (!all && playerPoint != Vector3.zero && !random)
         {
-            return npcPoint;
+            return playerPoint;
         }
         else
         {
-            return ve;
+            return closest;
         }
     }
 
     /// <summary>
-    /// The nearest living vehicle within minDistance, or null. Because num starts at 10000,
+    /// The nearest living vehicle within minDistance, or null. Because minSqr starts at 10000,
     /// anything 100 units or more away is never picked, whatever minDistance is.
     /// </summary>
     public NetworkTank ClosestPlayer(Vector3 me, float minDistance)
     {
-        NetworkTank ve = null;
-        float num = 10000;
+        NetworkTank closest = null;
+        float minSqr = 10000;
         for (int i = 0; i < vehicles.Count; i++)
         {
             NetworkTank nt =  vehicles[i].GetComponent<NetworkTank>();
             if (!nt.dead)
             {
-                float num2 = (nt.transform.position - me).sqrMagnitude;
-                if (num2 < num && num2 <= (minDistance * minDistance))
+                float sqrDist = (nt.transform.position - me).sqrMagnitude;
+                if (sqrDist < minSqr && sqrDist <= (minDistance * minDistance))
                 {
-                    ve = nt;
-                    num = num2;
+                    closest = nt;
+                    minSqr = sqrDist;
                 }
             }
         }
-        return ve;
+        return closest;
     }
 
     public Vector3 RandomDistantPoint(VehicleType type, bool random = false)
@@ -254,38 +254,38 @@ public class GamePool : MonoBehaviour
     /// </summary>
     public Vector3 RandomDistantPoint(Vector3[] point, bool random = false)
     {
-        float num = 0f;
-        Vector3 ve = point[Random.Range(0, point.Length)];
+        float bestSqr = 0f;
+        Vector3 best = point[Random.Range(0, point.Length)];
         if (random)
         {
-            return ve;
+            return best;
         }
         if (vehicles.Count == 0)
         {
-            return ve;
+            return best;
         }
         for (int i = 0; i < point.Length; i++)
         {
-            Vector3 vector = point[i];
+            Vector3 candidate = point[i];
             // Squared distances are capped at 2000, so points more than about 44.7 units from
             // every vehicle all score the same and the first such point wins.
-            float num2 = 2000f;
+            float nearestSqr = 2000f;
             for (int j = 0; j < vehicles.Count; j++)
             {
-                float sqrMagnitude = (vector - vehicles[j].transform.position).sqrMagnitude;
-                if (sqrMagnitude < num2)
+                float sqrMagnitude = (candidate - vehicles[j].transform.position).sqrMagnitude;
+                if (sqrMagnitude < nearestSqr)
                 {
-                    num2 = sqrMagnitude;
+                    nearestSqr = sqrMagnitude;
                 }
             }
-            if (num2 > num)
+            if (nearestSqr > bestSqr)
             {
-                num = num2;
-                ve = vector;
+                bestSqr = nearestSqr;
+                best = candidate;
             }
         }
 
-        return ve;
+        return best;
     }
 
     public Vector3 RandomRevivePoint(VehicleType type)
@@ -309,15 +309,15 @@ public class GamePool : MonoBehaviour
     /// </summary>
     Vector3 RandomRevivePoint(Vector3[] point)
     {
-        int num = point.Length;
+        int n = point.Length;
         // Fisher–Yates shuffle: each index swaps with a random index at or below it.
-        while (num > 1)
+        while (n > 1)
         {
-            num--;
-            int num2 = Random.Range(0, num + 1);
-            Vector3 vector = point[num2];
-            point[num2] = point[num];
-            point[num] = vector;
+            n--;
+            int k = Random.Range(0, n + 1);
+            Vector3 swap = point[k];
+            point[k] = point[n];
+            point[n] = swap;
         }
 
         int count = networkTank.Count;
@@ -394,48 +394,48 @@ public class GamePool : MonoBehaviour
 
     public Vector3 RandomNearestPoint(Vector3[] point, Vector3 deadPos)
     {
-        float num = 500f;
-        Vector3 ve = Vector3.zero;
-        GameObject[] veH = vehicles.ToArray();
+        float nearestSqr = 500f;
+        Vector3 nearest = Vector3.zero;
+        GameObject[] allVehicles = vehicles.ToArray();
 
         for (int i = 0; i < point.Length; i++)
         {
-            Vector3 vector = point[i];
-            float num2 = (vector - deadPos).sqrMagnitude;
-            if (num2 < num)
+            Vector3 candidate = point[i];
+            float sqrDist = (candidate - deadPos).sqrMagnitude;
+            if (sqrDist < nearestSqr)
             {
-                if(veH.Length == 0)
+                if(allVehicles.Length == 0)
                 {
-                    ve = vector;
-                    num = num2;
+                    nearest = candidate;
+                    nearestSqr = sqrDist;
                 }
                 else
                 {
                     float dist = 1000f;
-                    for (int k = 0; k < veH.Length; k++)
+                    for (int k = 0; k < allVehicles.Length; k++)
                     {
-                        float num3 = (vector - veH[k].transform.position).sqrMagnitude;
-                        if (num3 < dist)
+                        float vehicleSqr = (candidate - allVehicles[k].transform.position).sqrMagnitude;
+                        if (vehicleSqr < dist)
                         {
-                            dist = num3;
+                            dist = vehicleSqr;
                         }
                     }
                     // Rejects points where a vehicle already sits within 1 unit.
                     if (dist > 1f)
                     {
-                        ve = vector;
-                        num = num2;
+                        nearest = candidate;
+                        nearestSqr = sqrDist;
                     }
                 }
             }
         }
         // If nothing qualified, or the only match lies at the origin, fall back to the most
         // distant point.
-        if (ve == Vector3.zero)
+        if (nearest == Vector3.zero)
         {
-            ve = RandomDistantPoint(point, false);
+            nearest = RandomDistantPoint(point, false);
         }
-        return ve;
+        return nearest;
     }
 
     /// <summary>

@@ -210,10 +210,10 @@ public class PickupsManager : Photon.MonoBehaviour {
 				}
 			}
 		}
-		GameObject mine = ObjectPooler.megaExplosion.GetPooledObject ();
+		GameObject explosion = ObjectPooler.megaExplosion.GetPooledObject ();
 		pos.y = 0.1f;
-		mine.transform.position = pos;
-		mine.SetActive (true);
+		explosion.transform.position = pos;
+		explosion.SetActive (true);
 	}
 
 	public void AddPickup(PickUpList type, Vector3 pos, float enableTime = 0f) {
@@ -257,9 +257,8 @@ public class PickupsManager : Photon.MonoBehaviour {
 				continue;
 			float tempDist = (go.transform.position - tankController.transform.position).sqrMagnitude;
 			if (tempDist < visionRange * visionRange && tempDist < minDist) {
-				bool water = true;
                 PickUpScript script = ups [k];
-                water = script.onWater;
+                bool water = script.onWater;
 				if (onlyCollectables == true && (script.type == PickUpList.diamond || script.type == PickUpList.money || script.type == PickUpList.fuel) == false)
 					continue;
 				if (water == true && tankController.vehicleType == VehicleType.water) {

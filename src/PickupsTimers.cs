@@ -24,9 +24,9 @@ public class PickupsTimers : MonoBehaviour {
 		for (int i = 0; i < arrayLenght; i++) {
 			GameObject o = Instantiate(prefab, points[i].transform.position, Quaternion.Euler(90, 0, 0));
 			o.transform.SetParent(transform,true);
-			Image img2 = o.GetComponent<Image>();
-			img2.fillAmount = 0;
-			img[i] = img2;
+			Image image = o.GetComponent<Image>();
+			image.fillAmount = 0;
+			img[i] = image;
 		}
 
 		if (NetworkManager.tutorial) {

@@ -256,9 +256,9 @@ public class ResultScreen : MonoBehaviour {
             targetLeagueFill = 1f- ((max - (int)MyProfile.Instance.profile.leagueXP)  / (float)(max - min));
             // Rank is 1-based; the level bar is filled only when a next rank threshold exists,
             // otherwise it keeps its default of 1.
-            int index2 = (int)Utils.GetRank((ulong)MyProfile.Instance.profile.xp);
-            if (index2 < TitleData.rankTable.Length) {
-                targetXpFill = 1f - ((TitleData.rankTable[index2] - MyProfile.Instance.profile.xp) / (float)(TitleData.rankTable[index2] - TitleData.rankTable[index2 - 1]));
+            int rank = (int)Utils.GetRank(MyProfile.Instance.profile.xp);
+            if (rank < TitleData.rankTable.Length) {
+                targetXpFill = 1f - ((TitleData.rankTable[rank] - MyProfile.Instance.profile.xp) / (float)(TitleData.rankTable[rank] - TitleData.rankTable[rank - 1]));
             }
         }
 

@@ -152,7 +152,7 @@ public class TouchJoystick : MonoBehaviour
 				{
 					case TouchPhase.Began:
 					{
-						bool touchFound = true;
+						bool freeTouch = true;
 						// The left stick is tested first, but a touch inside both radii claims
 						// both sticks.
 						if ( (t.position - dragCenterLeft).magnitude < diagonal*0.15 )
@@ -160,7 +160,7 @@ public class TouchJoystick : MonoBehaviour
 							dragginLeft = true;
 							joystickLeftImage.transform.position = dragCenterLeft;
 							leftJoyFingerId = t.fingerId;
-							touchFound = false;
+							freeTouch = false;
 						}
 						
 						if( !MyProfile.autoTarget && joystickRightImage.gameObject.activeInHierarchy)
@@ -170,13 +170,13 @@ public class TouchJoystick : MonoBehaviour
 								dragginRight = true;
 								joystickRightImage.transform.position = dragCenterRight;
 								rightJoyFingerId = t.fingerId;
-								touchFound = false;
+								freeTouch = false;
 							}
 						}
 						
 						// A touch that misses both sticks and is not over UI becomes the tap
 						// point.
-						if(touchFound) 
+						if(freeTouch) 
 						{
 							if( !OnButton(t.fingerId) )
 							{
