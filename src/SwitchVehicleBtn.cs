@@ -51,14 +51,14 @@ public class SwitchVehicleBtn : MonoBehaviour {
     }
 
     private void OnEnable() {
-        ChangeSwitchBtnSprite((int)(uint)MyProfile.Instance.profile.activeVehicle);
+        ChangeSwitchBtnSprite((int)MyProfile.Instance.profile.activeVehicle);
     }
 
     private void OnClickBtn(bool left) {
         int cIdx = 0;
         // If the active vehicle is not in the list, stepping starts from index 0.
         for (int i = 0; i < mySortedVehicles.Length; i++) {
-            if ((uint)mySortedVehicles[i] == (uint)MyProfile.Instance.profile.activeVehicle) {
+            if ((uint)mySortedVehicles[i] == MyProfile.Instance.profile.activeVehicle) {
                 cIdx = i;
             }
         }
@@ -73,11 +73,11 @@ public class SwitchVehicleBtn : MonoBehaviour {
         // Wraps the right step past the end back to 0.
         cIdx %= mySortedVehicles.Length;
         MyProfile.Instance.profile.activeVehicle = mySortedVehicles[cIdx];
-        ChangeSwitchBtnSprite((int)(uint)MyProfile.Instance.profile.activeVehicle);
+        ChangeSwitchBtnSprite((int)MyProfile.Instance.profile.activeVehicle);
 
         // Records the change for the profile's epValues.
         MyProfile.epValues.vehicle_changed = true;
-        MyProfile.epValues.vehicle_used = (int)(uint)MyProfile.Instance.profile.activeVehicle;
+        MyProfile.epValues.vehicle_used = (int)MyProfile.Instance.profile.activeVehicle;
     }
 
     private void ChangeSwitchBtnSprite(int v) {

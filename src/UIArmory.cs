@@ -274,9 +274,9 @@ public class UIArmory : UIScrollRectController
 
     public void FocusOnCurrentUpgrade()
     {
-        // Upgrade types 0 to 4 are scanned; if more than one were upgrading, the last match would
+        // Upgrade types up to mobility are scanned; if more than one were upgrading, the last match would
         // stay selected.
-        for (int i = 0; i <= 4; i++)
+        for (int i = 0; i <= (int)UpgradeType.mobility; i++)
         {
             if (MyProfile.Instance.profile.IsUpgrading((UpgradeType)i))
             {

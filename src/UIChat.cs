@@ -124,7 +124,7 @@ public class UIChat : UIBaseMultiScreen, IChatClientListener
                     reconectTimeout = Time.time;
 
                     loadingIcon.SetActive(true);
-                    InvokeRepeating("Reconnection", 0.0f, (float)0.5);
+                    InvokeRepeating("Reconnection", 0.0f, 0.5f);
                 }
             }
             else
@@ -276,7 +276,7 @@ public class UIChat : UIBaseMultiScreen, IChatClientListener
         {
             loadingIcon.SetActive(true);
 
-            legionChatChannelName = (string)MyProfile.Instance.profile.legionId;
+            legionChatChannelName = MyProfile.Instance.profile.legionId;
 
             if (legionChatChannelName != null && legionChatChannelName != "null")
             {
@@ -522,7 +522,7 @@ public class UIChat : UIBaseMultiScreen, IChatClientListener
         
         UIJoinRequestButton button = ob.GetComponent<UIJoinRequestButton>();
 
-        if(TitleData.legionRoles.roles[(int)MyProfile.Instance.profile.legionRole].a == 0)button.HideButtons();
+        if(TitleData.legionRoles.roles[MyProfile.Instance.profile.legionRole].a == 0)button.HideButtons();
         else button.ShowButtons();
 
         ob.GetComponent<UIAutoSizeChat>().UpdateHeight();
@@ -718,7 +718,7 @@ public class UIChat : UIBaseMultiScreen, IChatClientListener
                 
                 UIJoinRequestButton requestButton = obRequest.GetComponent<UIJoinRequestButton>();
 
-                if (TitleData.legionRoles.roles[(int)MyProfile.Instance.profile.legionRole].a == 0) requestButton.HideButtons();
+                if (TitleData.legionRoles.roles[MyProfile.Instance.profile.legionRole].a == 0) requestButton.HideButtons();
                 else requestButton.ShowButtons();
 
                 obRequest.GetComponent<UIAutoSizeChat>().UpdateHeight();

@@ -98,7 +98,7 @@ public class UIHonor : MonoBehaviour
             items[gridId].rewardIcon.sprite = UISpriteManager.Instance.sprites.dm;
           }
 
-          items[gridId].SetProgress((ulong)MyProfile.Instance.profile.honorItems[honor.Key], honor.Value[rewardId].target);
+          items[gridId].SetProgress(MyProfile.Instance.profile.honorItems[honor.Key], honor.Value[rewardId].target);
         }
         else
         {

@@ -62,7 +62,7 @@ public class UIHonorItem : MonoBehaviour
   {
     textProgress.text = current.ToString("N0") + "/" + target.ToString("N0");
     // A zero target gives a non-finite fill amount.
-    fillProgress.fillAmount = (float)current / (float)target;
+    fillProgress.fillAmount = (float)current / target;
     if (!fillProgress.transform.parent.gameObject.activeSelf)
       fillProgress.transform.parent.gameObject.SetActive(true);
 

@@ -69,7 +69,7 @@ public class UILeaderboard : UIBaseMultiScreen
 
   void OnEnable()
   {
-    ShowScreen((int)0); // init
+    ShowScreen((int)LeaderboardCategory.MyLeague); // init
 
     GetLeagueLeaderboard();
 
@@ -95,10 +95,10 @@ public class UILeaderboard : UIBaseMultiScreen
   {
     switch (category)
     {
-      case 0: GetLeagueLeaderboard(); break;
-      case 1: GetGlobalLeaderBoard(); break;
-      case 2: GetWeeklyLeaderBoard(); break;
-      case 3: UILegion.Instance.GetLeaderBoard(); break;
+      case (int)LeaderboardCategory.MyLeague: GetLeagueLeaderboard(); break;
+      case (int)LeaderboardCategory.Global: GetGlobalLeaderBoard(); break;
+      case (int)LeaderboardCategory.Weekly: GetWeeklyLeaderBoard(); break;
+      case (int)LeaderboardCategory.Legion: UILegion.Instance.GetLeaderBoard(); break;
 
       default: break;
     }
@@ -125,20 +125,20 @@ public class UILeaderboard : UIBaseMultiScreen
   {
     divisionStats.SetActive(true);
 
-    leagueBonusText.text = TitleData.bonus[(int)MyProfile.Instance.profile.division].ToString("N0");
-    leagueDivision.text = TitleData.divisionName[(int)MyProfile.Instance.profile.division];
-    divisionMedal.SetInfo(UISpriteManager.Instance.sprites.GetDivision((int)MyProfile.Instance.profile.division), string.Empty, string.Empty, (int)MyProfile.Instance.profile.division, false);
-    moneyDrop.text = "+ " + TitleData.mnDrop[(int)MyProfile.Instance.profile.division].ToString("N0");
-    diamondDrop.text = "+ " + TitleData.dmDrop[(int)MyProfile.Instance.profile.division].ToString("N0");
+    leagueBonusText.text = TitleData.bonus[MyProfile.Instance.profile.division].ToString("N0");
+    leagueDivision.text = TitleData.divisionName[MyProfile.Instance.profile.division];
+    divisionMedal.SetInfo(UISpriteManager.Instance.sprites.GetDivision(MyProfile.Instance.profile.division), string.Empty, string.Empty, MyProfile.Instance.profile.division, false);
+    moneyDrop.text = "+ " + TitleData.mnDrop[MyProfile.Instance.profile.division].ToString("N0");
+    diamondDrop.text = "+ " + TitleData.dmDrop[MyProfile.Instance.profile.division].ToString("N0");
 
     // The top division has no upper border, so it shows as "N +".
-    if ((int)MyProfile.Instance.profile.division >= TitleData.division.Length - 1)
+    if (MyProfile.Instance.profile.division >= TitleData.division.Length - 1)
     {
       divisionBorders.text = TitleData.division[TitleData.division.Length - 1].ToString("N0") + " + ";
     }
     else
     {
-      divisionBorders.text = TitleData.division[(int)MyProfile.Instance.profile.division].ToString("N0") + " - " + TitleData.division[(int)MyProfile.Instance.profile.division + 1].ToString("N0");
+      divisionBorders.text = TitleData.division[MyProfile.Instance.profile.division].ToString("N0") + " - " + TitleData.division[MyProfile.Instance.profile.division + 1].ToString("N0");
     }
 
     // Header values above are refreshed every time; only the player list comes from the cache.
@@ -262,13 +262,13 @@ public class UILeaderboard : UIBaseMultiScreen
     UILeaderboardItem item;
 
     // League entries outside this XP range are skipped; the top division has no ceiling.
-    ulong minLeague = (ulong)TitleData.division[(int)MyProfile.Instance.profile.division];
+    ulong minLeague = TitleData.division[MyProfile.Instance.profile.division];
     ulong maxLeague = ulong.MaxValue;
 
     // pos counts only the rows shown, so skipped league entries leave no gaps in the ranking.
     int pos = 1;
-    if ((int)MyProfile.Instance.profile.division < TitleData.division.Length - 1)
-      maxLeague = (ulong)TitleData.division[(int)MyProfile.Instance.profile.division + 1];
+    if (MyProfile.Instance.profile.division < TitleData.division.Length - 1)
+      maxLeague = TitleData.division[MyProfile.Instance.profile.division + 1];
 
     for (int i = 0; i < users.Length; i++)
     {

@@ -23,7 +23,7 @@ public class UITopBar : MonoBehaviour
 
     public void UpdateInfo()
     {
-        money.text = Utils.GetFormattedNumber((ulong)MyProfile.Instance.profile.money);
-        diamond.text = Utils.GetFormattedNumber((ulong)MyProfile.Instance.profile.diamond);
+        money.text = Utils.GetFormattedNumber(MyProfile.Instance.profile.money);
+        diamond.text = Utils.GetFormattedNumber(MyProfile.Instance.profile.diamond);
     }
 }
