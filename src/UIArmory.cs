@@ -242,10 +242,10 @@ public class UIArmory : UIScrollRectController
             int vehUpgradelvl = vehicle.GetUpgradeLevel(selectedUpgradeType);
             // The call to action lights up only when the player has enough money for the next
             // level.
-            bool money = MyProfile.Instance.profile.money >= (ulong)((int)Catalog.Instance.GetUpgradePrice(selectedUpgradeType, vehUpgradelvl + 1).price);
+            bool canAfford = MyProfile.Instance.profile.money >= (ulong)((int)Catalog.Instance.GetUpgradePrice(selectedUpgradeType, vehUpgradelvl + 1).price);
 
             if (buyBtnCta)
-                buyBtnCta.SetActive(money);
+                buyBtnCta.SetActive(canAfford);
         }
     }
 

@@ -828,28 +828,28 @@ public class UIChat : UIBaseMultiScreen, IChatClientListener
                 DeleteChat(chatContent);
                 break;
             case ChatType.memberMovement:
-                GameObject ob1 = ChatPool.memberMovements.GetPooledObject(legionChatGrid);
+                GameObject obMovement = ChatPool.memberMovements.GetPooledObject(legionChatGrid);
 
                 string phrase = chatContent.msg == "t" ? "NewLegionMember" : "LegionMemberLeft";
                 Color color = chatContent.msg == "t" ? UIColorManager.Instance.cols.memberJoin : UIColorManager.Instance.cols.memberLeave;
 
-                ob1.GetComponentInChildren<Text>(true).text = string.Format(LocalizationManager.GetTermTranslation(string.Format("Chat/{0}", phrase)), chatContent.username);
+                obMovement.GetComponentInChildren<Text>(true).text = string.Format(LocalizationManager.GetTermTranslation(string.Format("Chat/{0}", phrase)), chatContent.username);
 
-                ob1.GetComponent<UIAutoSizeChat>().UpdateHeight();
+                obMovement.GetComponent<UIAutoSizeChat>().UpdateHeight();
 
-                ob1.GetComponent<UIAutoSizeChat>().SetImgColor(color);
+                obMovement.GetComponent<UIAutoSizeChat>().SetImgColor(color);
 
-                legionChats.Add(ob1);
+                legionChats.Add(obMovement);
                 break;
             case ChatType.helpRequest:
-                GameObject ob2 = ChatPool.helpRequests.GetPooledObject(legionChatGrid);
-                ob2.GetComponent<UIHelpRequest>().SetInfo(chatContent.id, chatContent.username, 0, chatContent.vehicleId , chatContent.upgrade, chatContent.time, null);
+                GameObject obHelp = ChatPool.helpRequests.GetPooledObject(legionChatGrid);
+                obHelp.GetComponent<UIHelpRequest>().SetInfo(chatContent.id, chatContent.username, 0, chatContent.vehicleId , chatContent.upgrade, chatContent.time, null);
 
-                ob2.GetComponent<UIAutoSizeChat>().UpdateHeight();
+                obHelp.GetComponent<UIAutoSizeChat>().UpdateHeight();
 
-                legionChats.Add(ob2);
+                legionChats.Add(obHelp);
 
-                DeleteChatFormat help = new DeleteChatFormat() { ob = ob2, chat = new ChatFormat() { vehicleId = chatContent.vehicleId, upgrade = chatContent.upgrade, time = chatContent.time, id = chatContent.id.ToString() } };
+                DeleteChatFormat help = new DeleteChatFormat() { ob = obHelp, chat = new ChatFormat() { vehicleId = chatContent.vehicleId, upgrade = chatContent.upgrade, time = chatContent.time, id = chatContent.id.ToString() } };
                 helpRequests.Add(help);
 
                 SoundManager.Instance.Play(SoundName.newMessage);
@@ -1038,11 +1038,7 @@ public class UIChat : UIBaseMultiScreen, IChatClientListener
             }
         }
 
-        pending.RemoveAll(x =>
-        {
-            bool check = true;
-            return x.sent == check;
-        });
+        pending.RemoveAll(x => x.sent);
 
         channels = Array.FindAll(channels, x => x != globalChatChannelName && x != legionChatChannelName && x != profanityChannel);
         chatClient.Unsubscribe(channels);

@@ -178,7 +178,7 @@ public struct CatalogPrice
 	public CodeStage.AntiCheat.ObscuredTypes.ObscuredInt price;
 }
 
-public struct Chang
+public struct ChangelogList
 {
 	public Changelog[] logs;
 }
