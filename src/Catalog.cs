@@ -69,7 +69,7 @@ public class Catalog : MonoBehaviour
 	public int GetVehicleMaxLevelUpgrade(int id)
 	{
 		if (id < 0)
-			id = (int)(uint)MyProfile.Instance.profile.activeVehicle;
+			id = (int)MyProfile.Instance.profile.activeVehicle;
 		return GetVehicle(id).stats.Length - 1;
 	}
 

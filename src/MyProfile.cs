@@ -65,7 +65,7 @@ public class MyProfile : MonoBehaviour
 		// -1 stands for the active vehicle.
 		public ObscuredPlayerVehicle GetVehicleData(int id = -1)
 		{
-			uint vehicleId = id < 0 ? (uint)activeVehicle : (uint)id;
+			uint vehicleId = id < 0 ? activeVehicle : (uint)id;
 			return vehicles.Find(v => v.id == vehicleId);
 		}
 

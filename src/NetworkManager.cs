@@ -193,10 +193,10 @@ public class NetworkManager : MonoBehaviour
     void SetupAnalytics()
     {
         MyProfile.epValues.Clear();
-        MyProfile.epValues.starting_vehicle = (int)(uint)MyProfile.Instance.profile.activeVehicle;
-        MyProfile.epValues.vehicle_used = (int)(uint)MyProfile.Instance.profile.activeVehicle;
-        MyProfile.epValues.defend_equip = (int)MyProfile.Instance.profile.activeDefensive;
-        MyProfile.epValues.attack_equip = (int)MyProfile.Instance.profile.activeOffensive;
+        MyProfile.epValues.starting_vehicle = (int)MyProfile.Instance.profile.activeVehicle;
+        MyProfile.epValues.vehicle_used = (int)MyProfile.Instance.profile.activeVehicle;
+        MyProfile.epValues.defend_equip = MyProfile.Instance.profile.activeDefensive;
+        MyProfile.epValues.attack_equip = MyProfile.Instance.profile.activeOffensive;
     }
 
     #region Match Making
@@ -206,7 +206,7 @@ public class NetworkManager : MonoBehaviour
 
         properties.Add(RoomProperties.map, mapName);
         properties.Add(RoomProperties.mode, (int)matchType);
-        properties.Add(RoomProperties.skillLevel, (int)MyProfile.Instance.profile.division);
+        properties.Add(RoomProperties.skillLevel, MyProfile.Instance.profile.division);
         properties.Add(RoomProperties.legion, "false");
         properties.Add(RoomProperties.TeamRed, "false");
         properties.Add(RoomProperties.TeamBlue, "false");
@@ -265,15 +265,15 @@ public class NetworkManager : MonoBehaviour
 
         // The lowest division searched is the player's division minus leagueRange, clamped at 0.
         // With division 2 and range 3 that gives 0.
-        int divisionMin             = (int)MyProfile.Instance.profile.division - (int)TitleData.matchMaking.leagueRange > 0 ? (int)MyProfile.Instance.profile.division - (int)TitleData.matchMaking.leagueRange : 0;
+        int divisionMin             = MyProfile.Instance.profile.division - TitleData.matchMaking.leagueRange > 0 ? MyProfile.Instance.profile.division - TitleData.matchMaking.leagueRange : 0;
         // The highest division is clamped to the last index of TitleData.division. With 10
         // divisions, division 8 and range 3, it gives 9.
-        int divisionMax             = (int)MyProfile.Instance.profile.division + (int)TitleData.matchMaking.leagueRange < TitleData.division.Length ? (int)MyProfile.Instance.profile.division + (int)TitleData.matchMaking.leagueRange : TitleData.division.Length - 1;
+        int divisionMax             = MyProfile.Instance.profile.division + TitleData.matchMaking.leagueRange < TitleData.division.Length ? MyProfile.Instance.profile.division + TitleData.matchMaking.leagueRange : TitleData.division.Length - 1;
 
         // The strength window is clamped below at 0 but has no upper clamp. With strength 500 and
         // range 100, rooms from 400 to 600 match.
-        int strengthMin             = strength - (int)TitleData.matchMaking.strengthRange > 0 ? strength - (int)TitleData.matchMaking.strengthRange : 0;
-        int strengthMax             = strength + (int)TitleData.matchMaking.strengthRange;
+        int strengthMin             = strength - TitleData.matchMaking.strengthRange > 0 ? strength - TitleData.matchMaking.strengthRange : 0;
+        int strengthMax             = strength + TitleData.matchMaking.strengthRange;
 
         return RoomProperties.map + " = \"" + EscapeSql(mapName)
             + "\" AND " + RoomProperties.mode + " = " + (int)matchType
@@ -291,10 +291,10 @@ public class NetworkManager : MonoBehaviour
     {
         return RoomProperties.map + " = \"" + EscapeSql(mapName)
             + "\" AND " + RoomProperties.mode + " = " + (int)matchType
-            + " AND " + RoomProperties.skillLevel + " >= " + (legionMeanDivision - (int)TitleData.matchMaking.legionLeagueRange)
-            + " AND " + RoomProperties.skillLevel + " <= " + (legionMeanDivision + (int)TitleData.matchMaking.legionLeagueRange)
-            + " AND " + RoomProperties.strength + " >= " + (legionMeanStrength - (int)TitleData.matchMaking.legionStrengthRange)
-            + " AND " + RoomProperties.strength + " <= " + (legionMeanStrength + (int)TitleData.matchMaking.legionStrengthRange)
+            + " AND " + RoomProperties.skillLevel + " >= " + (legionMeanDivision - TitleData.matchMaking.legionLeagueRange)
+            + " AND " + RoomProperties.skillLevel + " <= " + (legionMeanDivision + TitleData.matchMaking.legionLeagueRange)
+            + " AND " + RoomProperties.strength + " >= " + (legionMeanStrength - TitleData.matchMaking.legionStrengthRange)
+            + " AND " + RoomProperties.strength + " <= " + (legionMeanStrength + TitleData.matchMaking.legionStrengthRange)
             + " AND " + RoomProperties.legion + " != \"false\""
             + " AND " + RoomProperties.legion + " != \""+ EscapeSql(MyProfile.Instance.profile.legionId.ToString()) + "\""
             + " AND " + RoomProperties.TeamBlue + " = \"false\""
@@ -786,7 +786,7 @@ public class NetworkManager : MonoBehaviour
             }
         }
 
-        VehicleType type                        = Catalog.Instance.GetVehicleType((int)(uint)MyProfile.Instance.profile.activeVehicle);
+        VehicleType type                        = Catalog.Instance.GetVehicleType((int)MyProfile.Instance.profile.activeVehicle);
         ObscuredPlayerVehicle vehData           = MyProfile.Instance.profile.GetVehicleData(-1);
 
         // Instantiation data layout: 0 country, 1 isNpc, 2 team, 3 NPC id (0 for humans), 4
@@ -798,13 +798,13 @@ public class NetworkManager : MonoBehaviour
         data[2] = (byte)team;
         data[3] = (byte)(0);
         data[4] = tutorial? (byte)0 : (byte)(MyProfile.Instance.profile.activePattern + 1);
-        data[5] = tutorial ? (byte)(Catalog.Instance.GetFirstVehicle()) : (byte)(uint)MyProfile.Instance.profile.activeVehicle;
+        data[5] = tutorial ? (byte)(Catalog.Instance.GetFirstVehicle()) : (byte)MyProfile.Instance.profile.activeVehicle;
         data[6] = tutorial ? (byte)0 : (byte)(MyProfile.Instance.profile.activeDecal + 1);
-        data[7] = tutorial ? (byte)(uint)(0) : (byte)(uint)vehData.firePower;
-        data[8] = tutorial ? (byte)(uint)(0) : (byte)(uint)vehData.supply;
-        data[9] = tutorial ? (byte)(uint)(0) : (byte)(uint)vehData.hull;
-        data[10] = tutorial ? (byte)(uint)(0) : (byte)(uint)vehData.engine;
-        data[11] = tutorial ? (byte)(uint)(0) : (byte)(uint)vehData.mobility;
+        data[7] = tutorial ? (byte)0 : (byte)(uint)vehData.firePower;
+        data[8] = tutorial ? (byte)0 : (byte)(uint)vehData.supply;
+        data[9] = tutorial ? (byte)0 : (byte)(uint)vehData.hull;
+        data[10] = tutorial ? (byte)0 : (byte)(uint)vehData.engine;
+        data[11] = tutorial ? (byte)0 : (byte)(uint)vehData.mobility;
         data[12] = (byte)(tutorial ? 0 : TitleData.GetHPBonus((ulong)MyProfile.Instance.profile.battles));
 
         currentVehicle = PhotonNetwork.Instantiate(
@@ -840,7 +840,7 @@ public class NetworkManager : MonoBehaviour
             }
         }
 
-        VehicleType type = Catalog.Instance.GetVehicleType((int)(uint)MyProfile.Instance.profile.activeVehicle);
+        VehicleType type = Catalog.Instance.GetVehicleType((int)MyProfile.Instance.profile.activeVehicle);
         ObscuredPlayerVehicle vehData = MyProfile.Instance.profile.GetVehicleData(-1);
 
         object[] data = new object[13];
@@ -849,7 +849,7 @@ public class NetworkManager : MonoBehaviour
         data[2] = (byte)team;
         data[3] = (byte)(0);
         data[4] = (byte)(MyProfile.Instance.profile.activePattern + 1);
-        data[5] = (byte)(uint)MyProfile.Instance.profile.activeVehicle;
+        data[5] = (byte)MyProfile.Instance.profile.activeVehicle;
         data[6] = (byte)(MyProfile.Instance.profile.activeDecal + 1);
         data[7] = (byte)(uint)vehData.firePower;
         data[8] = (byte)(uint)vehData.supply;

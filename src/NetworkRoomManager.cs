@@ -255,18 +255,18 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 
 		if (MyProfile.Instance.VIPEnabled) {
 			int
-				vipLevel = (int)Utils.GetVipLevel ((ulong)MyProfile.Instance.profile.vp);
+				vipLevel = (int)Utils.GetVipLevel (MyProfile.Instance.profile.vp);
 			if (vipLevel > TitleData.vipData.extraMn.Length)
 				vipLevel = TitleData.vipData.extraMn.Length;
-			moneyBonus = (float)TitleData.vipData.extraMn [vipLevel - 1];
-			diamondBonus = (float)TitleData.vipData.extraDm [vipLevel - 1];
+			moneyBonus = TitleData.vipData.extraMn [vipLevel - 1];
+			diamondBonus = TitleData.vipData.extraDm [vipLevel - 1];
 		}
 
 		MyProfile.Instance.inGameData.money = Mathf.RoundToInt ((int)CashCounter.cash * (1f + moneyBonus));
 		MyProfile.Instance.inGameData.diamond = Mathf.RoundToInt ((int)DiamondCounter.diamond * (1f + diamondBonus));
-		MyProfile.Instance.inGameData.money = (int)MyProfile.Instance.inGameData.money + Mathf.RoundToInt ((1f + moneyBonus) * (int)TitleData.bonus [(int)MyProfile.Instance.profile.division]);
+		MyProfile.Instance.inGameData.money = (int)MyProfile.Instance.inGameData.money + Mathf.RoundToInt ((1f + moneyBonus) * TitleData.bonus [MyProfile.Instance.profile.division]);
 
-		if ((int)MyProfile.Instance.inGameData.result == 0) {
+		if (MyProfile.Instance.inGameData.result == MatchResult.win) {
 			RewardType
 				rewardType;
 			int
@@ -503,10 +503,10 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 				//strikes
 				matchInfo [enemy].killStrikeCount++;
 
-				xpEarned += (int)TitleData.xpMulti.kills;
+				xpEarned += TitleData.xpMulti.kills;
 				//kill for a payback
 				if (matchInfo [enemy].lastKiller == player) {
-					xpEarned += (int)TitleData.xpMulti.paybacks;
+					xpEarned += TitleData.xpMulti.paybacks;
 					matchInfo [enemy].lastKiller = 250;
 
 					if (isMy) {
@@ -516,7 +516,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 				}
 				//bonus strikes
 				if (matchInfo [enemy].killStrikeCount >= 4) {
-					xpEarned += (int)TitleData.xpMulti.megaKill;
+					xpEarned += TitleData.xpMulti.megaKill;
 
 					if (isMy) {
 						InGameTask.Instance.AddProgress (IGTask.megaKill, 1);
@@ -524,14 +524,14 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 						MyProfile.Instance.inGameData.megaKill++;
 					}
 				} else if (matchInfo [enemy].killStrikeCount == 3) {
-					xpEarned += (int)TitleData.xpMulti.tripleKill;
+					xpEarned += TitleData.xpMulti.tripleKill;
 
 					if (isMy) {
 						InGameTask.Instance.AddProgress (IGTask.tripleKill, 1);
 						MyProfile.Instance.inGameData.tripleKill++;
 					}
 				} else if (matchInfo [enemy].killStrikeCount == 2) {
-					xpEarned += (int)TitleData.xpMulti.dobleKill;
+					xpEarned += TitleData.xpMulti.dobleKill;
 
 					if (isMy) {
 						InGameTask.Instance.AddProgress (IGTask.doubleKill, 1);
@@ -577,7 +577,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 					InGameTask.Instance.ResetProgress (IGTask.megaKillRow);
 				}
 			} else {
-				xpEarned += (int)TitleData.xpMulti.suicide;
+				xpEarned += TitleData.xpMulti.suicide;
 
 				if (isMy)
 					MyProfile.Instance.inGameData.suicide++;
@@ -623,9 +623,9 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 			if (!matchInfo.ContainsKey (enemy)) {
 				return;
 			}
-			matchInfo [enemy].xp += (int)TitleData.xpMulti.kills;
+			matchInfo [enemy].xp += TitleData.xpMulti.kills;
 			if (enemy == PhotonNetwork.player.ID) {
-				XPCounter.Instance.Add ((int)TitleData.xpMulti.kills);
+				XPCounter.Instance.Add (TitleData.xpMulti.kills);
 			}
 			MatchNotification.Instance.AddLine (matchInfo [enemy].name, GamePool.SuperWeaponName (superWeaponId), weaponId);
 		} else {

@@ -129,7 +129,7 @@ public class QuickMatchManager : MonoBehaviour {
 		int rand = UnityEngine.Random.Range(0, randomModeOptions.Count);
 		matchType = randomModeOptions[rand].matchType;
 		eventId = randomModeOptions[rand].eventId;
-		mapType = (MapType)((eventId == -1)?0:1);
+		mapType = eventId == -1 ? MapType.Normal : MapType.Event;
 		mapName = randomModeOptions [rand].map;
 		randomModeOptions.RemoveAt (rand);
 		return true;
@@ -138,10 +138,10 @@ public class QuickMatchManager : MonoBehaviour {
     string CreateSqlSearchString()
     {
         int strength = MyProfile.Instance.profile.GetStrongestVehicle();
-        int lDown = (int)MyProfile.Instance.profile.division - (int)TitleData.matchMaking.leagueRange > 0 ? (int)MyProfile.Instance.profile.division - (int)TitleData.matchMaking.leagueRange : 0;
-        int lUp = ((int)MyProfile.Instance.profile.division + (int)TitleData.matchMaking.leagueRange < TitleData.division.Length) ? (int)MyProfile.Instance.profile.division + (int)TitleData.matchMaking.leagueRange : TitleData.division.Length - 1;
-        int sDown = strength - (int)TitleData.matchMaking.strengthRange > 0 ? strength - (int)TitleData.matchMaking.strengthRange : 0;
-        int sUp = strength + (int)TitleData.matchMaking.strengthRange;
+        int lDown = MyProfile.Instance.profile.division - TitleData.matchMaking.leagueRange > 0 ? MyProfile.Instance.profile.division - TitleData.matchMaking.leagueRange : 0;
+        int lUp = (MyProfile.Instance.profile.division + TitleData.matchMaking.leagueRange < TitleData.division.Length) ? MyProfile.Instance.profile.division + TitleData.matchMaking.leagueRange : TitleData.division.Length - 1;
+        int sDown = strength - TitleData.matchMaking.strengthRange > 0 ? strength - TitleData.matchMaking.strengthRange : 0;
+        int sUp = strength + TitleData.matchMaking.strengthRange;
         string safeMapName = (mapName ?? string.Empty).Replace("\"", "\"\"");
         return RoomProperties.map + " = \"" + safeMapName + "\" AND "
                 + RoomProperties.mode + " = " + (int)matchType + " AND "
