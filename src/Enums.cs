@@ -5,8 +5,8 @@ using UnityEngine;
 /// </summary>
 public struct Enums {
 
-	public static TechCategory GetTechCategory (Tech sp) {
-		switch (sp) {
+	public static TechCategory GetTechCategory (Tech tech) {
+		switch (tech) {
 			case Tech.nuke:
 			case Tech.defenseTurret:
 			case Tech.godzilla:

@@ -84,9 +84,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 	private void Update ()
 	{
 		if (matchEndCoroutineIsRunning && NetworkManager.matchOver) {
-			bool
-				con = runningCoroutine.MoveNext ();
-			if (!con) {
+			if (!runningCoroutine.MoveNext ()) {
 				enabled = false;
 				matchEndCoroutineIsRunning = false;
 			}
@@ -175,14 +173,14 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 	private void UpdateFirstPlace ()
 	{
 		int
-			scores = 0,
+			bestXp = 0,
 			_bestPlayer = -1;
 		bool
 			isDraw = false;
 		foreach (KeyValuePair<CodeStage.AntiCheat.ObscuredTypes.ObscuredInt, Player> player in matchInfo) {
-			if (player.Value.xp >= scores) {
-				isDraw = player.Value.xp == scores;
-				scores = player.Value.xp;
+			if (player.Value.xp >= bestXp) {
+				isDraw = player.Value.xp == bestXp;
+				bestXp = player.Value.xp;
 				_bestPlayer = player.Key;
 			}
 		}

@@ -55,14 +55,14 @@ public class QuickMatchManager : MonoBehaviour {
 	void Start() {
 		if (PhotonNetwork.connected == false && PhotonNetwork.connecting == false) {
 			CloudRegionCode r = NetworkManager.region;
-			CloudRegionCode r1 = r;
+			CloudRegionCode firstRegion = r;
 			PhotonNetwork.autoJoinLobby = false;
 			while (PhotonNetwork.ConnectToRegion (r, Const.VERSION) == false) {
 				int k = (int)r;
 				k++;
 				k %= System.Enum.GetNames(typeof(CloudRegionCode)).Length;
 				r = (CloudRegionCode)k;
-				if (r == r1) {
+				if (r == firstRegion) {
 					NetworkSetup.Instance.disconnectReason = DisconectReason.failedConnectPhoton;
 					SceneManager.LoadScene (2);
 					return;

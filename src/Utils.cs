@@ -56,42 +56,41 @@ public class Utils : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Compares the unit price of pack id against pack 0 of the same currency. In every case
-	/// diamondPackData holds the priced pack and moneyPackData holds pack 0. Currency.special is
+	/// Compares the unit price of pack id against pack 0 of the same currency. Currency.special is
 	/// not handled and returns "00" untranslated.
 	/// </summary>
 	public static string GetDiscountForItem(int id, Currency type)
 	{
-		int num = 0;
-		CurrencyBundleData diamondPackData;
-		CurrencyBundleData moneyPackData;
+		int discount = 0;
+		CurrencyBundleData pack;
+		CurrencyBundleData basePack;
 		switch (type)
 		{
 		case Currency.dm:
-			diamondPackData = Catalog.Instance.GetDiamondPackData(id);
-			moneyPackData = Catalog.Instance.GetDiamondPackData(0);
+			pack = Catalog.Instance.GetDiamondPackData(id);
+			basePack = Catalog.Instance.GetDiamondPackData(0);
 			break;
 		case Currency.mn:
-			diamondPackData = Catalog.Instance.GetMoneyPackData(id);
-			moneyPackData = Catalog.Instance.GetMoneyPackData(0);
+			pack = Catalog.Instance.GetMoneyPackData(id);
+			basePack = Catalog.Instance.GetMoneyPackData(0);
 			break;
 		case Currency.vp:
-			diamondPackData = Catalog.Instance.GetVIPPointsPackData(id);
-			moneyPackData = Catalog.Instance.GetVIPPointsPackData(0);
+			pack = Catalog.Instance.GetVIPPointsPackData(id);
+			basePack = Catalog.Instance.GetVIPPointsPackData(0);
 			break;
 		case Currency.vt:
-			diamondPackData = Catalog.Instance.GetVIPTimePackData(id);
-			moneyPackData = Catalog.Instance.GetVIPTimePackData(0);
+			pack = Catalog.Instance.GetVIPTimePackData(id);
+			basePack = Catalog.Instance.GetVIPTimePackData(0);
 			break;
 		default:
 			return 0.ToString("D2");
 		}
-		float num2 = moneyPackData.price / moneyPackData.amount;
-		float num3 = diamondPackData.price / diamondPackData.amount;
+		float baseUnitPrice = basePack.price / basePack.amount;
+		float unitPrice = pack.price / pack.amount;
 		// The cast truncates. Pack 0 at 1.0 for 100 (0.01 each) and a pack at 7.5 for 1000 (0.0075
 		// each) give 100 - 75 = 25.
-		num = 100 - (int)(num3 * 100f / num2);
-		return string.Format(LocalizationManager.GetTermTranslation("Store/Save"), num.ToString("D2"));
+		discount = 100 - (int)(unitPrice * 100f / baseUnitPrice);
+		return string.Format(LocalizationManager.GetTermTranslation("Store/Save"), discount.ToString("D2"));
 	}
 
 	public static string GetDeviceID()
@@ -161,13 +160,13 @@ public class Utils : MonoBehaviour
 		}
 		// Numerals count down within each group of three: pos 1 gives "III", 2 gives "II", 3 gives
 		// "I", and 4 starts again at "III".
-		int num = pos % 3;
-		if (num == 0)
+		int numerals = pos % 3;
+		if (numerals == 0)
 		{
-			num = 3;
+			numerals = 3;
 		}
-		num = 4 - num;
-		for (int i = 0; i < num; i++)
+		numerals = 4 - numerals;
+		for (int i = 0; i < numerals; i++)
 		{
 			str += "I";
 		}
@@ -180,17 +179,16 @@ public class Utils : MonoBehaviour
 	/// </summary>
 	public static int ChildCountActive(Transform t)
 	{
-		int num = 0;
-		Transform transform = t;
-		IEnumerator enumerator = transform.GetEnumerator();
+		int count = 0;
+		IEnumerator enumerator = t.GetEnumerator();
 		try
 		{
 			while (enumerator.MoveNext())
 			{
-				Transform transform2 = (Transform)enumerator.Current;
-				if (transform2.gameObject.activeSelf)
+				Transform child = (Transform)enumerator.Current;
+				if (child.gameObject.activeSelf)
 				{
-					num++;
+					count++;
 				}
 			}
 		}
@@ -202,7 +200,7 @@ public class Utils : MonoBehaviour
 				disposable.Dispose();
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public static byte ByteAngle(Vector3 from, Vector3 target)
@@ -219,8 +217,8 @@ public class Utils : MonoBehaviour
 	{
 		// Inverse of ByteAngle. 127 gives (1,0,0), and 254 gives about 179.3 degrees. The result's
 		// z is never negative.
-		float num = (Convert.ToSingle(angle) - 127f) / 0.7083f;
-		return new Vector3(Mathf.Cos(0.017453292f * num), 0f, Mathf.Sin(0.017453292f * num));
+		float degrees = (Convert.ToSingle(angle) - 127f) / 0.7083f;
+		return new Vector3(Mathf.Cos(Mathf.Deg2Rad * degrees), 0f, Mathf.Sin(Mathf.Deg2Rad * degrees));
 	}
 
 	/// <summary>
@@ -230,11 +228,11 @@ public class Utils : MonoBehaviour
 	/// </summary>
 	public static ObscuredInt GetLevel(ulong xp)
 	{
-		for (int num = TitleData.levelTable.Length - 1; num >= 0; num--)
+		for (int i = TitleData.levelTable.Length - 1; i >= 0; i--)
 		{
-			if (xp >= TitleData.levelTable[num])
+			if (xp >= TitleData.levelTable[i])
 			{
-				return num + 1;
+				return i + 1;
 			}
 		}
 		return 1;
@@ -242,11 +240,11 @@ public class Utils : MonoBehaviour
 
 	public static ObscuredInt GetRank(ulong xp)
 	{
-		for (int num = TitleData.rankTable.Length - 1; num >= 0; num--)
+		for (int i = TitleData.rankTable.Length - 1; i >= 0; i--)
 		{
-			if (xp >= TitleData.rankTable[num])
+			if (xp >= TitleData.rankTable[i])
 			{
-				return num + 1;
+				return i + 1;
 			}
 		}
 		return 1;
@@ -254,11 +252,11 @@ public class Utils : MonoBehaviour
 
 	public static ObscuredInt GetVipLevel(ulong vp)
 	{
-		for (int num = TitleData.vipTable.Length - 1; num >= 0; num--)
+		for (int i = TitleData.vipTable.Length - 1; i >= 0; i--)
 		{
-			if (vp >= TitleData.vipTable[num])
+			if (vp >= TitleData.vipTable[i])
 			{
-				return num + 1;
+				return i + 1;
 			}
 		}
 		return 1;
@@ -310,27 +308,27 @@ public class Utils : MonoBehaviour
 
 	public static string Md5String(string stringToHash)
 	{
-		MD5 mD = new MD5CryptoServiceProvider();
+		MD5 md5 = new MD5CryptoServiceProvider();
 		// Bytes come from Encoding.Default, while SHAString uses UTF-8. Non-ASCII text may
 		// therefore hash differently between the two and across platforms.
-		byte[] value = mD.ComputeHash(Encoding.Default.GetBytes(stringToHash));
+		byte[] hash = md5.ComputeHash(Encoding.Default.GetBytes(stringToHash));
 		Utils.sb.Length = 0;
-		for (int i = 0; i < value.Length; i++)
+		for (int i = 0; i < hash.Length; i++)
 		{
 			// Lowercase hex, two characters per byte: 32 for MD5, 64 for SHA-256.
-			Utils.sb.Append(value[i].ToString("x2"));
+			Utils.sb.Append(hash[i].ToString("x2"));
 		}
 		return Utils.sb.ToString();
 	}
 
 	public static string SHAString(string stringToHash)
 	{
-		SHA256Managed sHA256Managed = new SHA256Managed();
-		byte[] value = sHA256Managed.ComputeHash(Encoding.UTF8.GetBytes(stringToHash));
+		SHA256Managed sha256 = new SHA256Managed();
+		byte[] hash = sha256.ComputeHash(Encoding.UTF8.GetBytes(stringToHash));
 		Utils.sb.Length = 0;
-		for (int i = 0; i < value.Length; i++)
+		for (int i = 0; i < hash.Length; i++)
 		{
-			Utils.sb.Append(value[i].ToString("x2"));
+			Utils.sb.Append(hash[i].ToString("x2"));
 		}
 		return Utils.sb.ToString();
 	}
@@ -382,21 +380,21 @@ public class Utils : MonoBehaviour
 	public static Dictionary<string, string> DeserializeDictionary(string s)
 	{
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		string[] array = s.Split(',');
-		for (int i = 0; i < array.Length; i++)
+		string[] pairs = s.Split(',');
+		for (int i = 0; i < pairs.Length; i++)
 		{
-			string[] array2 = array[i].Split(':');
-			dictionary.Add(array2[0], array2[1]);
+			string[] pair = pairs[i].Split(':');
+			dictionary.Add(pair[0], pair[1]);
 		}
 		return dictionary;
 	}
 
 	public static bool ValidateCustomId(string id)
 	{
-		int num;
+		int parsed;
 		// Needs exactly eight characters that int.TryParse accepts. A leading sign counts toward
 		// the eight.
-		return !string.IsNullOrEmpty(id) && id.Length == 8 && int.TryParse(id, out num);
+		return !string.IsNullOrEmpty(id) && id.Length == 8 && int.TryParse(id, out parsed);
 	}
 
 	public static int GetUpgradeLevel(ObscuredPlayerVehicle v, UpgradeType t)
