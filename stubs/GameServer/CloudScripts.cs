@@ -91,7 +91,7 @@ namespace GameServer
 			Add("getGlobalLeaderboard", p => new GlobalLeaderboard { globalLeaderboard = Top(p, u => u.xp) });
 			Add("getWeeklyLeaderboard", p => new WeeklyLeaderBoard { weeklyLeaderboard = Top(p, u => u.xp) });
 			Add("getLegionLeaderboard", p => new LegionLeaderBoard { legionLeaderboard = InLegion() ? new[] { new LeaderboardUser { id = legion.id, name = legion.name, country = legion.country, xp = (ulong)Players().Sum(u => (long)u.xp) } } : new LeaderboardUser[0] });
-			Add("getLegionChat", p => InLegion(p) ? (object)legion : new { success = false });
+			Add("getLegionChat", p => InLegion(p) ? legion : new { success = false });
 			Add("getLegionMembers", p => new { success = InLegion(p), members = InLegion(p) ? Players() : new LeaderboardUser[0] });
 			Add("saveLegionChat", p => Change(p, () =>
 			{

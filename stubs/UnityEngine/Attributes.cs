@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine's serialization and editor attributes (not Unity): markers that the
-// engine stand-in reads when it clones objects.
+// Stand-in for UnityEngine's serialization and editor attributes (not Unity): SerializeField, read
+// when objects are cloned and by JsonUtility; RequireComponent, read by AddComponent; Header and
+// HideInInspector, editor markers that nothing here reads.
 using System;
 
 namespace UnityEngine
@@ -11,9 +12,9 @@ namespace UnityEngine
 	public sealed class HideInInspector : Attribute {}
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public sealed class Header : Attribute
+	public sealed class HeaderAttribute : Attribute
 	{
-		public Header(string header) {}
+		public HeaderAttribute(string header) {}
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -104,11 +104,11 @@ namespace UnityEngine
 		}
 
 		// The project's layer collision matrix: pairs of layers whose colliders never touch.
-		static readonly HashSet<int> ignoredLayers = new HashSet<int>();
+		static readonly HashSet<int> ignoredLayerPairs = new HashSet<int>();
 		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
 		{
 			int key = Mathf.Min(layer1, layer2) * 32 + Mathf.Max(layer1, layer2);
-			if (ignore) ignoredLayers.Add(key); else ignoredLayers.Remove(key);
+			if (ignore) ignoredLayerPairs.Add(key); else ignoredLayerPairs.Remove(key);
 		}
 
 		public static void IgnoreCollision(Collider collider1, Collider collider2) { IgnoreCollision(collider1, collider2, true); }
@@ -224,7 +224,7 @@ namespace UnityEngine
 		static bool Ignored(Collider a, Collider b)
 		{
 			int la = a.gameObject.layer, lb = b.gameObject.layer;
-			return ignored.Contains(Key(a, b)) || ignoredLayers.Contains(Mathf.Min(la, lb) * 32 + Mathf.Max(la, lb));
+			return ignored.Contains(Key(a, b)) || ignoredLayerPairs.Contains(Mathf.Min(la, lb) * 32 + Mathf.Max(la, lb));
 		}
 
 		// The shortest way out of b for a along an axis that a may move on, leaving them touching by
@@ -289,7 +289,7 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			colliders.Clear(); bodies.Clear(); ignored.Clear(); ignoredLayers.Clear(); touching.Clear(); byId.Clear();
+			colliders.Clear(); bodies.Clear(); ignored.Clear(); ignoredLayerPairs.Clear(); touching.Clear(); byId.Clear();
 		}
 	}
 }
