@@ -1,7 +1,8 @@
 // The data and services the game keeps across scenes, as login leaves them: the catalog, the
 // player's profile (which loads the title data and logs in to the game's server, registered first
-// with its player's record), the weapon settings, the assets, the loader, the connection state
-// and the flags. Each keeps itself with DontDestroyOnLoad, so they are built once, in this order.
+// with its player's record), the weapon settings, the assets, the loader, the connection state,
+// the sharing and the flags. Each keeps itself with DontDestroyOnLoad, so they are built once, in
+// this order.
 using UnityEngine;
 
 namespace Example

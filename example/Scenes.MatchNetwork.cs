@@ -25,7 +25,7 @@ namespace Example
 			Object("NetworkManager", null, typeof(NetworkManager), typeof(InRoomTime));
 
 			GameObject ground = Object("Ground", world, typeof(BoxCollider));
-			ground.layer = 17;
+			ground.layer = VehFloor;
 			ground.tag = "floor";
 			ground.transform.position = new Vector3(0f, -0.5f, 0f);
 			ground.GetComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);

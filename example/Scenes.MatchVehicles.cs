@@ -12,8 +12,8 @@ namespace Example
 {
 	public static partial class Scenes
 	{
-		// Layers: 0 props and support units, 9 ground vehicles, 15 water vehicles (and the player's
-		// layer after a bridge), 21 vehicles under a bridge, 17 the floor probe, 25 shore ramps.
+		// Layers: 0 props and support units, 9 ground vehicles, 15 water and sky vehicles (and the
+		// player's layer after a bridge), 21 vehicles under a bridge, 17 the floor probe, 25 shore ramps.
 		const int VehGround = 9, VehWater = 15, VehUnderBridge = 21, VehFloor = 17, VehRamp = 25;
 
 		static partial void VehiclePrefabs()

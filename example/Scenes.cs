@@ -28,12 +28,12 @@ namespace Example
 			foreach (int shell in shells)
 			{
 				foreach (int other in shells) Physics.IgnoreLayerCollision(shell, other);
-				Physics.IgnoreLayerCollision(shell, 17);
+				Physics.IgnoreLayerCollision(shell, VehFloor);
 				Physics.IgnoreLayerCollision(shell, Zones);
-				Physics.IgnoreLayerCollision(shell, 25);
+				Physics.IgnoreLayerCollision(shell, VehRamp);
 			}
-			foreach (int vehicle in new[] { 9, 15, 21 })
-				Physics.IgnoreLayerCollision(vehicle, 17);
+			foreach (int vehicle in new[] { VehGround, VehWater, VehUnderBridge })
+				Physics.IgnoreLayerCollision(vehicle, VehFloor);
 			EngineHost.BeginEdit();
 			Prefabs();
 			GameData();
