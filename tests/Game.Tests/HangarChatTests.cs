@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Chat;
-using PlayFab;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;

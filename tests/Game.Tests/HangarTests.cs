@@ -221,8 +221,7 @@ namespace Game.Tests
 			Assert.Equal(Color.green, Find<Image>("TestVehicle2").color);
 		}
 
-		// UILeaderboard.cs:266-267: the top division took its own lower border as its ceiling too, so
-		// only players at exactly that border were listed.
+		// The top division has no ceiling: everyone at or above its lower border is listed.
 		[Fact]
 		public void TopDivisionListsEveryoneAboveItsBorder()
 		{
@@ -257,8 +256,8 @@ namespace Game.Tests
 			Assert.Equal(50f, grid.localPosition.y);
 		}
 
-		// UIHonorItem.Refresh: a slot that showed a finished honor kept "COMPLETED" and hid the reward
-		// when it was reused for an unfinished one.
+		// UIHonorItem.Refresh: a slot that showed a finished honor, reused for an unfinished one, drops
+		// "COMPLETED" and shows the reward again.
 		[Fact]
 		public void ReusedHonorSlotDropsTheCompletedMark()
 		{

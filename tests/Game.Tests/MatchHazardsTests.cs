@@ -6,7 +6,8 @@ namespace Game.Tests
 {
 	public class MatchHazardsTests : SceneTest
 	{
-		// Frames go by while the bots' fire keeps the player's vehicle alive, for the seconds or until done.
+		// Frames go by, the player's vehicle kept at full hp against the bots' fire, for the seconds or
+		// until done.
 		static void Run(float seconds, NetworkTank keep, System.Func<bool> done = null)
 		{
 			RunUntil(() =>

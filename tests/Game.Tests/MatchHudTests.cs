@@ -88,7 +88,7 @@ namespace Game.Tests
 			Assert.Equal("COMPLETE THE TASKS TO WIN: MEDKIT", Text("TaskTitle"));
 			InGameTask.Instance.AddProgress(IGTask.kill);
 			DiamondCounter.Instance.Add(3);
-			Assert.Equal(4, MyProfile.Instance.profile.activeDefensive);
+			Assert.Equal((int)Tech.medkit, MyProfile.Instance.profile.activeDefensive);
 			Assert.True(WeaponButtons.Instance.defensiveBtn.gameObject.activeSelf);
 			Assert.False(WeaponButtons.Instance.superWeaponBtn.gameObject.activeSelf);
 		}
@@ -97,12 +97,12 @@ namespace Game.Tests
 		public void DiamondCounterAddsTheMatchGainToTheProfilesDiamonds()
 		{
 			Load("match");
-			string profile = MyProfile.Instance.profile.diamond.ToString("N0");
-			Assert.Equal(profile + "(+0)", Text("DiamondTotal"));
+			string diamonds = MyProfile.Instance.profile.diamond.ToString("N0");
+			Assert.Equal(diamonds + "(+0)", Text("DiamondTotal"));
 			DiamondCounter.Instance.Add(3);
 			Assert.Equal("+3", Text("DiamondAdded"));
 			EngineHost.Run(3f);
-			Assert.Equal(profile + "(+3)", Text("DiamondTotal"));
+			Assert.Equal(diamonds + "(+3)", Text("DiamondTotal"));
 		}
 
 		[Fact]
@@ -124,8 +124,8 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Destroy enemies 1/1", "Collect diamonds 3/3" }, TaskRows());
 			Assert.Equal("2/2", Text("TaskCount"));
 			Assert.Equal(new[] { "t5" }, equipped);
-			Assert.Equal(5, MyProfile.Instance.profile.activeOffensive);
-			Assert.Equal(2, MyProfile.Instance.profile.techs[5]);
+			Assert.Equal((int)Tech.defenseTurret, MyProfile.Instance.profile.activeOffensive);
+			Assert.Equal(2, MyProfile.Instance.profile.techs[(int)Tech.defenseTurret]);
 			Assert.True(WeaponButtons.Instance.superWeaponBtn.gameObject.activeSelf);
 
 			EngineHost.Run(7f);
@@ -305,8 +305,6 @@ namespace Game.Tests
 			Assert.Equal(new Vector2(1000f, 700f), TouchJoystick.touchPos);
 		}
 
-		// The rules the jobs rest on.
-
 		[Fact]
 		public void DeathResetsEveryUnfinishedStreakTaskButNotAFinishedOne()
 		{
@@ -326,10 +324,10 @@ namespace Game.Tests
 			PlayFabClientAPI.RegisterCloudScript("taskCompleted", p => { if (down) throw new Exception("timeout"); return Turret; });
 			InGameTask.Instance.Set(new ServerTask { type = new[] { "kill" }, target = new[] { 1 }, id = 4, reward = "t5" });
 			InGameTask.Instance.AddProgress(IGTask.kill);
-			Assert.False(MyProfile.Instance.profile.techs.ContainsKey(5));
+			Assert.False(MyProfile.Instance.profile.techs.ContainsKey((int)Tech.defenseTurret));
 			down = false;
 			InGameTask.Instance.AddProgress(IGTask.kill);
-			Assert.Equal(2, MyProfile.Instance.profile.techs[5]);
+			Assert.Equal(2, MyProfile.Instance.profile.techs[(int)Tech.defenseTurret]);
 		}
 
 		[Fact]

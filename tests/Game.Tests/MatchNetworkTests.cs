@@ -191,18 +191,18 @@ namespace Game.Tests
 		{
 			StartMatch();
 			EngineHost.Run(5f);
-			byte me = (byte)PhotonNetwork.player.ID, a = GamePool.Instance.npcIds[0], b = GamePool.Instance.npcIds[1];
+			byte me = (byte)PhotonNetwork.player.ID, bot1 = GamePool.Instance.npcIds[0], bot2 = GamePool.Instance.npcIds[1];
 			NetworkRoomManager room = NetworkRoomManager.Instance;
-			room.AddKillDead(me, a, (byte)WeaponType.cannon);
-			room.AddKillDead(me, b, (byte)WeaponType.cannon);
-			room.AddKillDead(a, me, (byte)WeaponType.cannon);
-			room.AddKillDead(me, a, (byte)WeaponType.cannon);
+			room.AddKillDead(me, bot1, (byte)WeaponType.cannon);
+			room.AddKillDead(me, bot2, (byte)WeaponType.cannon);
+			room.AddKillDead(bot1, me, (byte)WeaponType.cannon);
+			room.AddKillDead(me, bot1, (byte)WeaponType.cannon);
 			Player mine = NetworkRoomManager.matchInfo[me];
 			Assert.Equal(3, (int)mine.kills);
 			Assert.Equal(1, (int)mine.deads);
 			Assert.Equal(10 + 15 + 15, (int)mine.xp);
-			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[a].kills);
-			Assert.Equal(mine.name + " [Cannon] " + NetworkRoomManager.matchInfo[a].name, Text("FeedLine0"));
+			Assert.Equal(1, (int)NetworkRoomManager.matchInfo[bot1].kills);
+			Assert.Equal(mine.name + " [Cannon] " + NetworkRoomManager.matchInfo[bot1].name, Text("FeedLine0"));
 		}
 
 		[Fact]
@@ -233,8 +233,6 @@ namespace Game.Tests
 			Assert.True(Find<Image>("FlagFill1").fillAmount > 0.9f);
 			Assert.True(Find<Image>("DominationBarFill").fillAmount > 0.9f);
 		}
-
-		// The rules the jobs rest on.
 
 		[Fact]
 		public void TheFirstMatchIsAClosedRoomOfOne()

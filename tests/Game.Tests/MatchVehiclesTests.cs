@@ -231,19 +231,19 @@ namespace Game.Tests
 			Input.Press("Fire3");
 			EngineHost.Step();
 			GrenadeScript grenade = Pooled<GrenadeScript>("grenade");
-			Transform go = grenade.transform;
+			Transform t = grenade.transform;
 			float lowest = 1f, afterBounce = 0f;
 			for (int i = 0; i < 60; i++)
 			{
 				EngineHost.Step();
-				lowest = Mathf.Min(lowest, go.position.y);
-				if (lowest <= 0.1f) afterBounce = Mathf.Max(afterBounce, go.position.y);
+				lowest = Mathf.Min(lowest, t.position.y);
+				if (lowest <= 0.1f) afterBounce = Mathf.Max(afterBounce, t.position.y);
 			}
 			Assert.Equal(0.1f, lowest, 3);
 			Assert.True(afterBounce > 0.2f);
 			EngineHost.Run(2f);
 			Assert.True(grenade.exploded);
-			Assert.True(go.Find("Explosion").gameObject.activeSelf);
+			Assert.True(t.Find("Explosion").gameObject.activeSelf);
 		}
 
 		[Fact]
@@ -321,7 +321,7 @@ namespace Game.Tests
 			Player me = NetworkRoomManager.matchInfo[tank.MyId()];
 			Assert.Equal(1, (int)me.deads);
 			Assert.Equal(0, (int)me.kills);
-			Assert.Equal((int)TitleData.xpMulti.suicide, (int)me.xp);
+			Assert.Equal(TitleData.xpMulti.suicide, (int)me.xp);
 		}
 
 		[Fact]
@@ -330,17 +330,17 @@ namespace Game.Tests
 			NetworkTank tank = StartMatch();
 			Hit(tank, 100, Const.EnviromentPhotonId);
 			int hurt = tank.hp;
-			UseTech("DefensiveTech", 4);
+			UseTech("DefensiveTech", (int)Tech.medkit);
 			Assert.Contains(Sent("ActiveTech"), r => (byte)r.args[0] == (byte)Tech.medkit);
-			Assert.Equal(hurt + (int)Catalog.Instance.GetTech(4).armor, (int)tank.hp);
-			Assert.Equal(0, MyProfile.Instance.profile.techs[4]);
+			Assert.Equal(hurt + (int)Catalog.Instance.GetTech((int)Tech.medkit).armor, (int)tank.hp);
+			Assert.Equal(0, MyProfile.Instance.profile.techs[(int)Tech.medkit]);
 		}
 
 		[Fact]
 		public void ShieldTechCutsTheDamageTaken()
 		{
 			NetworkTank tank = StartMatch();
-			UseTech("DefensiveTech", 3);
+			UseTech("DefensiveTech", (int)Tech.shield);
 			Hit(tank, 100, Const.EnviromentPhotonId);
 			Assert.Equal((int)tank.playerHp - 30, (int)tank.hp);
 		}
@@ -350,7 +350,7 @@ namespace Game.Tests
 		{
 			NetworkTank tank = StartMatch();
 			WeaponsController enemy = Bot(tank.transform.position + Vector3.right * 5f).tankController.weaponsController;
-			UseTech("DefensiveTech", 6);
+			UseTech("DefensiveTech", (int)Tech.emp);
 			Assert.Equal(5f, (float)enemy.bulletDelayMod, 3);
 			EngineHost.Run(3.1f);
 			Assert.Equal(1f, (float)enemy.bulletDelayMod, 3);
@@ -360,9 +360,9 @@ namespace Game.Tests
 		public void SuperWeaponButtonThrowsTheMineAsThePlayers()
 		{
 			NetworkTank tank = StartMatch();
-			UseTech("SuperWeapon", 9, true);
-			Assert.Equal(tank.MyId(), (int)(byte)UnityEngine.Object.FindObjectOfType<MineScript>().shooterId);
-			Assert.Equal(0, MyProfile.Instance.profile.techs[9]);
+			UseTech("SuperWeapon", (int)Tech.mine, true);
+			Assert.Equal(tank.MyId(), (byte)UnityEngine.Object.FindObjectOfType<MineScript>().shooterId);
+			Assert.Equal(0, MyProfile.Instance.profile.techs[(int)Tech.mine]);
 		}
 
 		[Fact]
